@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ForceUpdatePanel : MonoBehaviour
+{
+    public void OnForceUpdate()
+    {
+    }
+}

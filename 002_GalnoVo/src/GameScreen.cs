@@ -1,0 +1,30 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+public class GameScreen : MonoBehaviour
+{
+    public void OnButtonPauseClicked()
+    {
+        // Pauses before opening a window, so the game does not run behind it.
+        LocalSingletonBehaviour<PlayManager>.I.Pause();
+
+        if (GlobalSingletonBehaviour<TransitionManager>.I.CurrentPlayType == PlayType.Practice)
+        {
+            var playPracticeScreen = LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.GetWindow(
+                "PlayPracticeScreen").GetComponent<PlayPracticeScreen>();
+            // Only the practice pause window offers replay.
+            playPracticeScreen.SetActiveReplayButton(true);
+            LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.OpenWindow(null, null, "PlayPracticeScreen", true, false, false);
+        }
+        else
+        {
+            LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.OpenWindow(null, null, "PlayOfficialScreen", true, false, false);
+        }
+    }
+
+    public void UpdateScores()
+    {
+
+    }
+}

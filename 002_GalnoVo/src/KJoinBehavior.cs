@@ -1,0 +1,150 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Makes another scene object a child of this one so it moves with it, and turns off collision
+/// between the two.
+/// </summary>
+public class KJoinBehavior : KBehavior
+{
+    public KObject joinObj;
+
+    protected override void BehaviorSetup()
+    {
+        attributeMask = BehaviorAttribute.Simulated | BehaviorAttribute.ObjectBase;
+        behaviorName = "Join";
+        behaviorClassName = "KJoinBehavior";
+        version = new int[] { 2, 0, 0 };
+
+        AddCategoryIcon(behaviorClassName, "Behaviors/b_join.png");
+
+        Dictionary<string, object> options = new Dictionary<string, object>();
+        options.Add("useSceneObjects", true);
+        options.Add("removeSelf", true);
+        options.Add("removeParent", true);
+        AddProperty("Join To", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_join", null, options));
+        AddAction("JoinTo", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_join", null, options));
+        AddAction("UnJoin", new KProperty(KProperty.KPropertyGUI.None, behaviorName, "lbl_dsp_unjoin"));
+        AddProperty("ShowJoint", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_show_joint", false));
+    }
+
+    public override void PropertyUpdated(string propertyName)
+    {
+        KObject JoinedToOBj = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
+        GameObject cameraObj = GameObject.Find("Runtime Scene UI Camera");
+
+        if (joinObj != null)
+        {
+            // Collision with the previous target is turned back on first, so switching targets
+            // does not leave it ignored.
+            Physics2D.IgnoreCollision(GetComponent<Collider2D>(), joinObj.GetComponent<Collider2D>(), false);
+        }
+
+        if(JoinedToOBj != joinObj)
+        {
+            if(joinObj != null)
+            {
+                float result = joinObj.transform.position.z;
+                // Objects on layer 8 are placed using the "Runtime Scene UI Camera". When one is
+                // released, it is moved to the same screen spot under the main camera and keeps
+                // its z.
+                if (joinObj.gameObject.layer == 8) {
+                    Vector3 jTempPos = cameraObj.GetComponent<Camera>().WorldToScreenPoint(joinObj.transform.position);
+                    jTempPos = UnityEngine.Camera.main.ScreenToWorldPoint(jTempPos);
+                    jTempPos.z = result;
+                    joinObj.transform.position = jTempPos;
+                }
+                joinObj.gameObject.transform.parent = KBaseEnviromentManager.GetInstance().rootObject.transform;
+
+                // Its whole hierarchy goes back to layer 0 along with the move.
+                foreach(Transform transf in joinObj.gameObject.GetComponentsInChildren<Transform>(true))
+                {
+                    transf.gameObject.layer = 0;
+                }
+            }
+        }
+
+        joinObj = JoinedToOBj;
+        if (JoinedToOBj != null)
+        {
+            gameObject.GetComponent<KSceneObject>().AllowNewDuplication = !true;
+
+            float result = transform.position.z;
+            // When the layers differ, the target is moved between the two cameras so it keeps its
+            // screen spot, using this object's z.
+            if (JoinedToOBj.gameObject.layer != gameObject.layer) {
+                Vector3 jTempPos;
+                if (JoinedToOBj.gameObject.layer == 8) {
+                    jTempPos = cameraObj.GetComponent<Camera>().WorldToScreenPoint(JoinedToOBj.transform.position);
+                    jTempPos = UnityEngine.Camera.main.ScreenToWorldPoint(jTempPos);
+                    jTempPos.z = result;
+                } else {
+                    jTempPos = UnityEngine.Camera.main.WorldToScreenPoint(JoinedToOBj.transform.position);
+                    jTempPos = cameraObj.GetComponent<Camera>().ScreenToWorldPoint(jTempPos);
+                    jTempPos.z = result;
+                }
+                JoinedToOBj.transform.position = jTempPos;
+            }
+
+            JoinedToOBj.gameObject.transform.parent = gameObject.transform;
+
+            // set/remove some stuff (kind of a hack)
+            if (JoinedToOBj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Position").value != null)
+            {
+                JoinedToOBj.gameObject.transform.localScale = (Vector3)JoinedToOBj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Scale").value;
+                Vector3 pos = (Vector3)JoinedToOBj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Position").value;
+                pos.x *= 10;
+                pos.y *= 10;
+                JoinedToOBj.gameObject.transform.position = pos;
+                JoinedToOBj.gameObject.transform.eulerAngles = new Vector3(0f, 0f, (float)JoinedToOBj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Rotation").value);
+            }
+
+            Transform laserSprite = JoinedToOBj.transform.Find("Sprite");
+            if (laserSprite != null) {
+                Transform rotation = laserSprite.Find("Rotation");
+                if (rotation != null) {
+                    rotation.localScale = Vector3.one;
+                }
+            }
+
+            KBaseEnviromentManager.GetInstance().RenameObjects(this, behaviorName, JoinedToOBj, behaviorRunning);
+        }
+    }
+
+    private void Update()
+    {
+        if (joinObj != null)
+        {
+            // The parent is set again every frame so the join stays in place if something else
+            // moves the target out from under this object.
+            joinObj.transform.parent = this.transform;
+        }
+
+        if (joinObj != null)
+        {
+            Physics2D.IgnoreCollision(GetComponent<Collider2D>(), joinObj.GetComponent<Collider2D>(), true);
+        }
+    }
+
+    public void JoinTo(KSceneObject obj)
+    {
+        // This stores the object itself, while PropertyUpdated casts the value to a string name.
+        SetProperty("Join To", obj);
+    }
+
+    public void UnJoin()
+    {
+        KObject JoinedToOBj = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
+        if (JoinedToOBj != null)
+        {
+            Physics2D.IgnoreCollision(GetComponent<Collider2D>(), JoinedToOBj.GetComponent<Collider2D>(), false);
+        }
+        SetProperty("Join To", null);
+    }
+
+    protected override void OnBehaviorRemoved()
+    {
+        UnJoin();
+        gameObject.GetComponent<KSceneObject>().AllowNewDuplication = true;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class LoadingScreen : MonoBehaviour
+{
+    void OnEnable()
+    {
+        GlobalSingletonBehaviour<AudioWrapper>.I.PlaySfx("load");
+    }
+}
