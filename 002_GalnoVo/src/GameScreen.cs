@@ -9,7 +9,7 @@ public class GameScreen : MonoBehaviour
         // Pauses before opening a window, so the game does not run behind it.
         LocalSingletonBehaviour<PlayManager>.I.Pause();
 
-        if (GlobalSingletonBehaviour<TransitionManager>.I.CurrentPlayType == PlayType.Practice)
+        if (GlobalSingletonBehaviour<TransitionManager>.I.CurrentPlayType == PlayTypes.Practice)
         {
             var playPracticeScreen = LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.GetWindow(
                 "PlayPracticeScreen").GetComponent<PlayPracticeScreen>();

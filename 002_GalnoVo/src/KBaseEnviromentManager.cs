@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System;
 using System.Reflection;
 using GalnoVo;
-using RENDATIA;
+using HGL;
 
 public class KBaseEnviromentManager : MonoBehaviour
 {
@@ -1122,7 +1122,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 
 		// This object is never duplicated; a panel opens and null is returned.
 		if (objectToDup.Name.Equals ("Arduino UNO")) {
-			LocalSingletonBehaviour<RENDATIA_WindowManager>.I.OpenWindow (null, null, "ArduinoDropPanel", false, false, false);
+			LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow (null, null, "ArduinoDropPanel", false, false, false);
 			return null;
 		}
 		

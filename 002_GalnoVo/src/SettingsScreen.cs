@@ -1,6 +1,5 @@
 using UnityEngine;
 using GalnoVo;
-using Doozy.Engine.UI;
 using WyrmTale;
 using BestHTTP;
 using TMPro;

@@ -1,0 +1,72 @@
+// The start: does the engine host's part for GalnoVo. It registers the scenes, loads Splash and runs frames in
+// real time, reading one command a line from standard input until `quit` or the end of input.
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Program
+{
+    public static void Main()
+    {
+        var commands = new BlockingCollection<string>();
+        var reader = new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null) commands.Add(line);
+            commands.CompleteAdding();
+        }) { IsBackground = true };
+        reader.Start();
+
+        SceneLayouts.Register();
+        SceneManager.LoadScene("Splash");
+
+        while (!commands.IsCompleted)
+        {
+            if (!commands.TryTake(out var line, 0))
+            {
+                Host.Run(0.05);
+                continue;
+            }
+            if (!Execute(line.Trim())) break;
+        }
+    }
+
+    /// <summary>Runs one command; false means quit.</summary>
+    private static bool Execute(string line)
+    {
+        if (line.Length == 0) return true;
+        var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        switch (parts[0])
+        {
+            case "quit":
+                return false;
+            case "wait":
+                Host.Run(parts.Length > 1 ? double.Parse(parts[1], CultureInfo.InvariantCulture) : 1);
+                break;
+            case "screen":
+                Console.WriteLine(Host.ScreenText());
+                break;
+            case "click" when parts.Length > 1:
+                Host.Click(line.Substring(line.IndexOf(' ') + 1));
+                break;
+            case "touch" when parts.Length > 1:
+                if (!Host.Touch(line.Substring(line.IndexOf(' ') + 1))) Host.Print("[host] no active object " + parts[1]);
+                break;
+            case "type" when parts.Length > 1:
+                Host.Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty);
+                break;
+            case "key" when parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key):
+                Host.Key(key);
+                break;
+            default:
+                Host.Print("[host] unknown command: " + line);
+                break;
+        }
+        // Each command is followed by a frame, so what it started is seen by the next command.
+        Host.Step();
+        return true;
+    }
+}

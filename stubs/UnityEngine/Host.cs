@@ -1,0 +1,114 @@
+// Stand-in for the engine host (not Unity's API; core part): scenes, prefabs, frames, output and input for launcher and tests.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public static partial class Host
+    {
+        private static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
+        private static readonly List<string> output = new List<string>();
+
+        /// <summary>A scene builder (scenes are built in code); run in loading mode by SceneManager.LoadScene.</summary>
+        public static void RegisterScene(string name, Action build) { SceneManager.builders[name] = build; }
+
+        /// <summary>A prefab for Resources.Load(path); built once, in asset mode, on first load.</summary>
+        public static void RegisterPrefab(string path, Func<GameObject> build) { Resources.prefabs[path] = build; }
+
+        public static string ActiveScene => SceneManager.active;
+
+        /// <summary>Every printed line.</summary>
+        public static List<string> Output => output;
+
+        /// <summary>Writes one line to standard output and to Output.</summary>
+        public static void Print(string line)
+        {
+            lock (output) output.Add(line);
+            Console.WriteLine(line);
+        }
+
+        /// <summary>Thread-safe: the action runs on the main thread at the start of the next frame.</summary>
+        public static void Post(Action action) { posted.Enqueue(action); }
+
+        internal static void RunPosted()
+        {
+            int n = posted.Count;
+            while (n-- > 0 && posted.TryDequeue(out var action))
+            {
+                try { action(); }
+                catch (Exception e) { Engine.Report(e); }
+            }
+        }
+
+        /// <summary>Runs exactly one frame of dt unscaled seconds.</summary>
+        public static void Step(float dt = 1f / 60f) { Engine.Frame(dt); }
+
+        /// <summary>Runs frames in real time (about 60 a second) for that long.</summary>
+        public static void Run(double seconds) { RunUntil(() => false, seconds); }
+
+        /// <summary>Runs frames in real time until done() (checked after each frame) or the timeout; returns done().</summary>
+        public static bool RunUntil(Func<bool> done, double timeoutSeconds)
+        {
+            const double frame = 1.0 / 60.0;
+            var clock = Stopwatch.StartNew();
+            double last = 0, dt = frame;
+            while (true)
+            {
+                Step((float)dt);
+                if (done()) return true;
+                double wait = last + frame - clock.Elapsed.TotalSeconds;
+                if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
+                double now = clock.Elapsed.TotalSeconds;
+                if (now >= timeoutSeconds) return done();
+                dt = now - last;
+                last = now;
+            }
+        }
+
+        /// <summary>For tests: destroys every object and clears the frame state; registrations stay.</summary>
+        public static void Reset()
+        {
+            Engine.Clear();
+            SceneManager.pending = null;
+            SceneManager.active = string.Empty;
+            while (posted.TryDequeue(out _)) { }
+            Time.Reset();
+            Input.Reset();
+            Screen.orientation = ScreenOrientation.Portrait;
+            Resources.Forget();
+            PlayerPrefs.Forget();
+            EventSystem.current = null;
+            lock (output) output.Clear();
+        }
+
+        /// <summary>Active scene roots, then DontDestroyOnLoad roots, in creation order (no assets, nothing destroyed).</summary>
+        internal static IEnumerable<GameObject> SceneRoots()
+        {
+            var roots = Engine.SceneObjects().Where(o => o.transform.parentValue == null).ToList();
+            return roots.Where(o => !o.dontDestroyOnLoad).Concat(roots.Where(o => o.dontDestroyOnLoad));
+        }
+
+        /// <summary>Presses (next frame) and releases (the frame after) the pointer on an active object of that name.</summary>
+        public static bool Touch(string objectName)
+        {
+            var go = Engine.SceneObjects().FirstOrDefault(o => o.m_name == objectName && o.activeInHierarchy);
+            if (go == null) return false;
+            var cam = Camera.main;
+            Vector3 point = go.transform is RectTransform || cam == null ? go.transform.position : cam.WorldToScreenPoint(go.transform.position);
+            var data = new PointerEventData(EventSystem.current) { position = point, pressPosition = point, button = PointerEventData.InputButton.Left };
+            Input.Press(KeyCode.Mouse0,
+                () => { Input.mousePosition = new Vector3(point.x, point.y, 0f); ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler); },
+                () => ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler));
+            return true;
+        }
+
+        /// <summary>The key is down for the next frame and up the frame after.</summary>
+        public static void Key(KeyCode key) { Input.Press(key); }
+    }
+}

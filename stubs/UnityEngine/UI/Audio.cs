@@ -1,0 +1,156 @@
+// Stand-in for Unity's UnityEngine.AudioSource and AudioClip (plain, headless): no sound; a play clock on unscaled time so isPlaying ends, and a line on standard output when a clip starts.
+using System;
+
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object
+    {
+        private float[] m_Data;
+
+        public int samples { get; private set; }
+
+        public int channels { get; private set; }
+
+        public int frequency { get; private set; }
+
+        /// <summary>Seconds; a placeholder clip lasts one second.</summary>
+        public float length
+        {
+            get { return frequency > 0 ? (float)samples / frequency : 0f; }
+        }
+
+        /// <summary>Blank one-second placeholder (Resources.Load of a clip that is not there).</summary>
+        internal AudioClip()
+        {
+            samples = 44100;
+            channels = 1;
+            frequency = 44100;
+        }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            var clip = new AudioClip();
+            clip.name = name;
+            clip.samples = lengthSamples;
+            clip.channels = channels;
+            clip.frequency = frequency;
+            return clip;
+        }
+
+        /// <summary>Interleaved samples, starting at frame offsetSamples.</summary>
+        public bool GetData(float[] data, int offsetSamples)
+        {
+            var all = Samples();
+            int start = offsetSamples * channels;
+            int count = Math.Max(0, Math.Min(data.Length, all.Length - start));
+            Array.Copy(all, start, data, 0, count);
+            return true;
+        }
+
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            var all = Samples();
+            int start = offsetSamples * channels;
+            int count = Math.Max(0, Math.Min(data.Length, all.Length - start));
+            Array.Copy(data, 0, all, start, count);
+            return true;
+        }
+
+        private float[] Samples()
+        {
+            if (m_Data == null) m_Data = new float[samples * channels];
+            return m_Data;
+        }
+    }
+
+    /// <summary>
+    /// A clip plays for clip.length seconds of unscaled time; a looped one until stopped.
+    /// </summary>
+    public sealed class AudioSource : Behaviour
+    {
+        private bool m_Playing;
+        private bool m_Paused;
+        private float m_StartTime;
+        private float m_PausedAt;
+        private float m_OneShotEnd = -1f;
+
+        public AudioClip clip { get; set; }
+
+        public bool loop { get; set; }
+
+        public float volume { get; set; } = 1f;
+
+        public bool playOnAwake { get; set; } = true;
+
+        public bool isPlaying
+        {
+            get
+            {
+                float now = Time.unscaledTime;
+                if (now < m_OneShotEnd) return true;
+                if (!m_Playing || m_Paused || clip == null) return false;
+                return loop || now < m_StartTime + clip.length;
+            }
+        }
+
+        private void OnEnable()
+        {
+            if (playOnAwake && clip != null) Play();
+        }
+
+        private void OnDisable()
+        {
+            m_Playing = false;
+            m_Paused = false;
+            m_OneShotEnd = -1f;
+        }
+
+        public void Play()
+        {
+            if (clip == null) return;
+            m_Playing = true;
+            m_Paused = false;
+            m_StartTime = Time.unscaledTime;
+            Host.Print("[sound] " + clip.name);
+        }
+
+        public void Stop()
+        {
+            if (loop && clip != null && (isPlaying || (m_Playing && m_Paused)))
+            {
+                Host.Print("[music] stop " + clip.name);
+            }
+            m_Playing = false;
+            m_Paused = false;
+            m_OneShotEnd = -1f;
+        }
+
+        public void Pause()
+        {
+            if (!m_Playing || m_Paused) return;
+            m_Paused = true;
+            m_PausedAt = Time.unscaledTime;
+        }
+
+        /// <summary>Goes on from where it was paused.</summary>
+        public void UnPause()
+        {
+            if (!m_Paused) return;
+            m_Paused = false;
+            m_StartTime += Time.unscaledTime - m_PausedAt;
+        }
+
+        public void PlayOneShot(AudioClip clip)
+        {
+            if (clip == null) return;
+            m_OneShotEnd = Math.Max(m_OneShotEnd, Time.unscaledTime + clip.length);
+            Host.Print("[sound] " + clip.name);
+        }
+
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
+        {
+            if (clip == null) return;
+            Host.Print("[sound] " + clip.name);
+        }
+    }
+}

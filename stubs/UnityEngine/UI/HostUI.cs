@@ -1,0 +1,220 @@
+// Stand-in host API, UI part (not Unity's; for the launcher and tests): click a button, type into a field, and print the screen as text.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using TMPro;
+using UnityEngine.UI;
+
+namespace UnityEngine
+{
+    public static partial class Host
+    {
+        /// <summary>
+        /// Invokes onClick of the active button of that name, if it is enabled, interactable and
+        /// not behind a CanvasGroup that blocks raycasts; otherwise prints why and returns false.
+        /// </summary>
+        public static bool Click(string name)
+        {
+            var found = FindActive(name);
+            if (found.Count == 0)
+            {
+                Print("[host] cannot click " + name + ": no active object of that name");
+                return false;
+            }
+
+            string why = null;
+            foreach (var go in found)
+            {
+                var button = go.GetComponent<Button>();
+                var reason = WhyNotClickable(button);
+                if (reason == null)
+                {
+                    try
+                    {
+                        button.onClick.Invoke();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
+                    return true;
+                }
+                if (why == null) why = reason;
+            }
+            Print("[host] cannot click " + name + ": " + why);
+            return false;
+        }
+
+        /// <summary>Sets the text of the active input field of that name (onValueChanged fires).</summary>
+        public static bool Type(string name, string text)
+        {
+            var found = FindActive(name);
+            if (found.Count == 0)
+            {
+                Print("[host] cannot type into " + name + ": no active object of that name");
+                return false;
+            }
+
+            foreach (var go in found)
+            {
+                var field = go.GetComponent<TMP_InputField>();
+                if (field == null) continue;
+                try
+                {
+                    field.text = text;
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+                return true;
+            }
+            Print("[host] cannot type into " + name + ": it has no TMP_InputField");
+            return false;
+        }
+
+        /// <summary>
+        /// The screen as text: "scene: NAME", then the active objects that show something (texts,
+        /// buttons, fields, images; game objects with their position), indented two spaces per level.
+        /// </summary>
+        public static string ScreenText()
+        {
+            var lines = new List<string>();
+            lines.Add("scene: " + ActiveScene);
+            foreach (var root in SceneRoots())
+            {
+                if (root != null && root.activeSelf) Describe(root, 0, lines);
+            }
+            return string.Join("\n", lines);
+        }
+
+        private static string WhyNotClickable(Button button)
+        {
+            if (button == null) return "it has no Button";
+            if (!button.enabled) return "the button is not enabled";
+            if (!button.IsInteractable()) return "the button is not interactable";
+            for (var t = button.transform; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group != null && group.enabled)
+                {
+                    if (!group.blocksRaycasts) return "a CanvasGroup on " + t.gameObject.name + " does not block raycasts";
+                    if (group.ignoreParentGroups) break;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Active-in-hierarchy objects of that name, depth first in scene order.</summary>
+        private static List<GameObject> FindActive(string name)
+        {
+            var found = new List<GameObject>();
+            foreach (var root in SceneRoots())
+            {
+                if (root != null && root.activeSelf) CollectActive(root, name, found);
+            }
+            return found;
+        }
+
+        private static void CollectActive(GameObject go, string name, List<GameObject> found)
+        {
+            if (go.name == name) found.Add(go);
+            var t = go.transform;
+            for (int i = 0; i < t.childCount; i++)
+            {
+                var child = t.GetChild(i).gameObject;
+                if (child.activeSelf) CollectActive(child, name, found);
+            }
+        }
+
+        /// <summary>Adds the object's line (if it or a descendant shows something) and its children's.</summary>
+        private static void Describe(GameObject go, int depth, List<string> lines)
+        {
+            int at = lines.Count;
+            var t = go.transform;
+            for (int i = 0; i < t.childCount; i++)
+            {
+                var child = t.GetChild(i).gameObject;
+                if (child.activeSelf) Describe(child, depth + 1, lines);
+            }
+
+            var shown = WhatItShows(go);
+            if (shown == null && lines.Count == at) return;
+            lines.Insert(at, new string(' ', depth * 2) + go.name + (shown ?? ""));
+        }
+
+        /// <summary>What follows the name on the object's line, or null when it shows nothing.</summary>
+        private static string WhatItShows(GameObject go)
+        {
+            var sb = new StringBuilder();
+
+            var field = go.GetComponent<TMP_InputField>();
+            var button = go.GetComponent<Button>();
+            var text = go.GetComponent<TMP_Text>();
+            if (field != null)
+            {
+                sb.Append(field.enabled && field.IsInteractable() ? " [field] " : " [field, disabled] ");
+                sb.Append(Quote(field.text));
+            }
+            else if (button != null)
+            {
+                sb.Append(button.enabled && button.IsInteractable() ? " [button]" : " [button, disabled]");
+            }
+            else
+            {
+                var image = go.GetComponent<Image>();
+                var raw = go.GetComponent<RawImage>();
+                if (image != null && image.enabled && image.sprite != null)
+                {
+                    sb.Append(" [image" + NameOf(image.sprite, image.sprite.texture) + "]");
+                }
+                else if (raw != null && raw.enabled && raw.texture != null)
+                {
+                    sb.Append(" [image" + NameOf(raw.texture, null) + "]");
+                }
+            }
+
+            bool worldText = text is TextMeshPro;
+            if ((!(go.transform is RectTransform) || worldText) && (worldText || HasRenderer(go)))
+            {
+                var p = go.transform.position;
+                sb.Append(string.Format(CultureInfo.InvariantCulture, " @({0:0.00}, {1:0.00})", p.x, p.y));
+            }
+
+            if (text != null && text.enabled && field == null)
+            {
+                var visible = text.VisibleText;
+                if (visible.Length > 0) sb.Append(": " + Quote(visible));
+            }
+
+            return sb.Length > 0 ? sb.ToString() : null;
+        }
+
+        private static string NameOf(Object first, Object second)
+        {
+            if (first != null && !string.IsNullOrEmpty(first.name)) return " " + first.name;
+            if (second != null && !string.IsNullOrEmpty(second.name)) return " " + second.name;
+            return "";
+        }
+
+        private static string Quote(string s)
+        {
+            return "\"" + (s ?? "").Replace("\r\n", "\\n").Replace("\n", "\\n") + "\"";
+        }
+
+        /// <summary>Renderers are the game issue's; found by type name so this file does not depend on them.</summary>
+        private static bool HasRenderer(GameObject go)
+        {
+            foreach (var c in go.GetComponents<Component>())
+            {
+                if (c == null) continue;
+                for (var type = c.GetType(); type != null; type = type.BaseType)
+                {
+                    if (type.FullName == "UnityEngine.Renderer") return true;
+                }
+            }
+            return false;
+        }
+    }
+}

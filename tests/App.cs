@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using GalnoVo.StubServer;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GalnoVo.Tests
+{
+    /// <summary>
+    /// Starts the app as the launcher does (scenes registered, Splash loaded) on a fresh engine and its own data folder,
+    /// and finds what is on screen.
+    /// </summary>
+    public static class App
+    {
+        private static bool registered;
+
+        public static ApiServer Server(int clientVersion = 14, double competitionSeconds = 7 * 24 * 3600, bool scores = true)
+        {
+            var server = new ApiServer(new ServerOptions { ClientVersion = clientVersion, CompetitionSeconds = competitionSeconds, NoScores = !scores });
+            server.Start();
+            return server;
+        }
+
+        /// <summary>A loopback URL where nothing listens.</summary>
+        public static string DeadUrl()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return "http://127.0.0.1:" + port;
+        }
+
+        public static string NewData() => Directory.CreateTempSubdirectory("galnovo-").FullName;
+
+        /// <summary>Starts the app on Splash; the same data folder again is the next start on the same device.</summary>
+        public static void Start(string serverUrl, string data = null)
+        {
+            if (!registered) SceneLayouts.Register();
+            registered = true;
+            Host.Reset();
+            Environment.SetEnvironmentVariable("STUB_SERVER_URL", serverUrl);
+            Environment.SetEnvironmentVariable("GALNOVO_DATA", data ?? NewData());
+            SceneManager.LoadScene("Splash");
+        }
+
+        /// <summary>Starts the app and runs it until the main scene shows its main screen with the cover loaded.</summary>
+        public static void StartToMain(string serverUrl, string data = null)
+        {
+            Start(serverUrl, data);
+            Assert.True(Until(() => Shown("MainScreen") && !Shown("loader")), "main screen did not load:\n" + Host.ScreenText());
+        }
+
+        public static bool Until(Func<bool> done, double seconds = 10) => Host.RunUntil(done, seconds);
+
+        public static void Wait(double seconds) => Host.Run(seconds);
+
+        /// <summary>The active object of that name, or null.</summary>
+        public static GameObject Find(string name) => GameObject.Find(name);
+
+        public static bool Shown(string name) => Find(name) != null;
+
+        public static string Text(string name) => Find(name).GetComponent<TMP_Text>().text;
+
+        public static void Click(string name) => Assert.True(Host.Click(name), "cannot click " + name + ":\n" + Host.ScreenText());
+
+        public static void Type(string name, string text) => Assert.True(Host.Type(name, text));
+
+        public static int Printed(string line) => Host.Output.Count(l => l == line);
+
+        /// <summary>Signs in with Facebook through the login window and waits for the confirmation screen.</summary>
+        public static void SignInWithFacebook()
+        {
+            Click("PlayOfficialButton");
+            Assert.True(Until(() => Shown("LogInScreen")));
+            Click("FacebookButton");
+            Assert.True(Until(() => Shown("OfficialRunConfirmationScreen")), Host.ScreenText());
+        }
+    }
+}
