@@ -51,11 +51,21 @@ namespace GalnoVo.Tests
             SceneManager.LoadScene("Splash");
         }
 
-        /// <summary>Starts the app and runs it until the main scene shows its main screen with the cover loaded.</summary>
+        /// <summary>
+        /// Starts the app and runs it until the main screen shows with its cover loaded, stepping through the
+        /// first-launch slides when they show.
+        /// </summary>
         public static void StartToMain(string serverUrl, string data = null)
         {
             Start(serverUrl, data);
-            Assert.True(Until(() => Shown("MainScreen") && !Shown("loader")), "main screen did not load:\n" + Host.ScreenText());
+            Assert.True(Until(() => Shown("MainScreen") || Shown("HowItWorksScreen")), Host.ScreenText());
+            if (Shown("HowItWorksScreen"))
+            {
+                Click("ContinueButton");
+                Click("ContinueButton");
+                Click("HowItWorksCloseButton");
+            }
+            Assert.True(Until(() => Shown("MainScreen") && !Shown("Loader")), "main screen did not load:\n" + Host.ScreenText());
         }
 
         public static bool Until(Func<bool> done, double seconds = 10) => Host.RunUntil(done, seconds);
