@@ -178,6 +178,13 @@ namespace GalnoVo.Tests
             App.Wait(0.5);
             Assert.DoesNotContain(server.Log, l => l.StartsWith("POST /users/"));
 
+            App.Type("UserNameField", "alice");
+            App.Type("PaymentEmailField", "player1@mail.example");
+            App.Click("SettingsSaveButton");
+            Assert.True(App.Until(() => App.Shown("MessagePanel")));
+            Assert.Equal(Localization.GetString("dsc_username_error"), App.Text("messageText"));
+            App.Click("OkButton");
+
             App.Type("UserNameField", "Star_Pilot");
             App.Type("PaymentEmailField", "pay@mail.com");
             App.Click("SettingsSaveButton");

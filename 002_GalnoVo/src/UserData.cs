@@ -145,13 +145,9 @@ public class UserData : GlobalSingletonBehaviour<UserData>
         PlayerPrefs.Save();
     }
 
-    /// <summary>
-    /// Scores are kept per user and competition, so another account signed in on this device is not
-    /// taken for one that has already played.
-    /// </summary>
-    private string UserScoresKey(string jalbevikUrl)
+    private static string UserScoresKey(string jalbevikUrl)
     {
-        return UserScoresKeyPrefix + UserHref + " " + jalbevikUrl;
+        return UserScoresKeyPrefix + jalbevikUrl;
     }
 
     /// <summary>
