@@ -47,6 +47,5 @@ namespace UnityEngine
         private static bool landscape => current == ScreenOrientation.LandscapeLeft || current == ScreenOrientation.LandscapeRight;
         public static int width => landscape ? 1920 : 1080;
         public static int height => landscape ? 1080 : 1920;
-        public static float dpi => 420f;
     }
 }

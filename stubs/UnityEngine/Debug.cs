@@ -8,7 +8,6 @@ namespace UnityEngine
         private static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
         public static void Log(object message) { Host.Print("[log] " + Text(message)); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Host.Print("[warning] " + Text(message)); }
         public static void LogError(object message) { Host.Print("[error] " + Text(message)); }
 

@@ -11,10 +11,8 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float deltaTime => inFixed ? fixedDeltaTime : scaledDelta;
-        public static float unscaledDeltaTime => unscaledDelta;
         public static float time => (float)(inFixed ? fixedTimeDouble : timeDouble);
         public static float unscaledTime => (float)unscaledDouble;
-        public static float fixedTime => (float)fixedTimeDouble;
         /// <summary>Accumulated unscaled frame time, so stepping is deterministic.</summary>
         public static float realtimeSinceStartup => (float)realtimeDouble;
         public static int frameCount { get; private set; }

@@ -97,7 +97,6 @@ namespace UnityEngine
             list.Add(this);
         }
 
-        public int GetSiblingIndex() { return parentValue == null ? 0 : parentValue.children.IndexOf(this); }
 
         /// <summary>A direct child by name (active or not); `a/b` walks down a path.</summary>
         public Transform Find(string n)

@@ -5,18 +5,11 @@ using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-    }
-
     public static class SceneManager
     {
         internal static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
         internal static string active = string.Empty;
         internal static string pending;
-
-        public static Scene GetActiveScene() { return new Scene { name = active }; }
 
         /// <summary>Loaded at the end of the current frame (or of the next Step when called between frames).</summary>
         public static void LoadScene(string sceneName)

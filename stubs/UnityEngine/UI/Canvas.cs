@@ -11,7 +11,6 @@ namespace UnityEngine
 
         public int sortingOrder { get; set; }
 
-        public bool overrideSorting { get; set; }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -31,9 +30,7 @@ namespace UnityEngine.UI
 {
     public class CanvasScaler : MonoBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
 
-        public ScaleMode uiScaleMode { get; set; } = ScaleMode.ConstantPixelSize;
 
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
 

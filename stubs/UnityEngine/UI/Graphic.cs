@@ -5,7 +5,6 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = Color.white;
 
-        public bool raycastTarget { get; set; } = true;
 
         /// <summary>UI elements live on a RectTransform; one is added if the object has a plain Transform.</summary>
         public RectTransform rectTransform
