@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using HGL;
 using UnityEngine;
 using UnityEngine.UI;
@@ -134,6 +136,33 @@ namespace GalnoVo.Tests
             App.Click("LeaderboardButton");
             Assert.True(App.Shown("LeaderboardScreen"));
             Assert.False(App.Shown("LeaderboardHint"));
+        }
+
+        [Fact]
+        public void LeaderboardFooterShowsTheSignedInPlayersOwnScoreBelowTheTopTen()
+        {
+            using var server = App.Server();
+            var data = App.NewData();
+            App.StartToMain(server.Url, data);
+            App.SignInWithFacebook();
+            using (var http = new HttpClient())
+            {
+                string Post(string path, string form = "") =>
+                    http.PostAsync(server.Url + path, new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsStringAsync().Result;
+                for (var i = 0; i < 10; i++)
+                {
+                    var token = Post("/meta/login/oauth?token=other" + i + "&client=competition_android&provider=google").Split('"')[5];
+                    Post("/scores", "value=" + (2000 + i) + "&jalbevik=/kandus/k1&_access_token=" + token);
+                }
+                Post("/scores", "value=5&jalbevik=/kandus/k1&_access_token=" + UserData.I.UserToken);
+            }
+
+            App.StartToMain(server.Url, data);
+            App.Click("LeaderboardButton");
+            Assert.Equal(10, App.Find("Container").transform.childCount);
+            Assert.True(App.Until(() => App.Shown("FooterItem")));
+            Assert.Equal(" player1", App.Text("footerUserText"));
+            Assert.Equal("5", App.Text("footerScoreText"));
         }
 
         [Fact]

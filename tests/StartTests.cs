@@ -14,12 +14,14 @@ namespace GalnoVo.Tests
             App.Start(App.DeadUrl());
             Host.Step(0.1f);
             Assert.StartsWith("scene: Splash", Host.ScreenText());
+            Assert.Contains("\nSplashScreen", Host.ScreenText());
             for (var i = 0; i < 3; i++) Host.Step(0.1f);
             Assert.Equal("Splash", Host.ActiveScene);
 
             for (var i = 0; i < 3; i++) Host.Step(0.1f);
             Assert.Equal("StartLoader", Host.ActiveScene);
             Assert.Contains("LoadingView", Host.ScreenText());
+            Assert.DoesNotContain("SplashScreen", Host.ScreenText());
         }
 
         [Fact]

@@ -128,7 +128,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Adds the object's line (if it or a descendant shows something) and its children's.</summary>
+        /// <summary>Adds the object's line (if it is a root, or it or a descendant shows something) and its children's.</summary>
         private static void Describe(GameObject go, int depth, List<string> lines)
         {
             int at = lines.Count;
@@ -140,7 +140,8 @@ namespace UnityEngine
             }
 
             var shown = WhatItShows(go);
-            if (shown == null && lines.Count == at) return;
+            // Root objects always show, so the screen tells which objects the scene has active.
+            if (shown == null && lines.Count == at && depth > 0) return;
             lines.Insert(at, new string(' ', depth * 2) + go.name + (shown ?? ""));
         }
 
