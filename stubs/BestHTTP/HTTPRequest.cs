@@ -51,6 +51,7 @@ namespace BestHTTP
         public HTTPRequest Send()
         {
             State = HTTPRequestStates.Processing;
+            int resets = Host.Resets;
 
             var message = new HttpRequestMessage(MethodType == HTTPMethods.Post ? HttpMethod.Post : HttpMethod.Get, TargetUri());
             if (formFields.Count > 0)
@@ -84,6 +85,8 @@ namespace BestHTTP
 
                 Host.Post(() =>
                 {
+                    if (resets != Host.Resets)
+                        return;
                     State = state;
                     if (Callback != null)
                         Callback(this, response);

@@ -33,6 +33,9 @@ namespace UnityEngine
             Console.WriteLine(line);
         }
 
+        /// <summary>How many times Reset ran: work started before a Reset delivers nothing after it.</summary>
+        internal static int Resets { get; private set; }
+
         /// <summary>Thread-safe: the action runs on the main thread at the start of the next frame.</summary>
         public static void Post(Action action) { posted.Enqueue(action); }
 
@@ -74,6 +77,7 @@ namespace UnityEngine
         /// <summary>For tests: destroys every object and clears the frame state; registrations stay.</summary>
         public static void Reset()
         {
+            Resets++;
             Engine.Clear();
             SceneManager.pending = null;
             SceneManager.active = string.Empty;
