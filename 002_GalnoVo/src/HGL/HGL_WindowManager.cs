@@ -23,12 +23,8 @@ namespace HGL
         /// <param name="unused">Always false in the callers; no effect.</param>
         public void OpenWindow(Action onBeforeOpen, Action onAfterOpen, string windowName, bool fullScreen = true, bool hint = false, bool unused = false)
         {
-            GameObject window = FindWindow(windowName);
-            if (window == null)
-            {
-                Debug.LogWarning("HGL_WindowManager: no window named " + windowName + " to open");
-                return;
-            }
+            GameObject window = GetWindow(windowName);
+            if (window == null) return;
 
             if (onBeforeOpen != null) onBeforeOpen();
 
@@ -47,12 +43,8 @@ namespace HGL
         /// <param name="hint">Always false in the callers; no effect.</param>
         public void CloseWindow(Action onBeforeClose, Action onAfterClose, string windowName, bool fullScreen = true, bool hint = false)
         {
-            GameObject window = FindWindow(windowName);
-            if (window == null)
-            {
-                Debug.LogWarning("HGL_WindowManager: no window named " + windowName + " to close");
-                return;
-            }
+            GameObject window = GetWindow(windowName);
+            if (window == null) return;
 
             if (onBeforeClose != null) onBeforeClose();
 
@@ -67,20 +59,7 @@ namespace HGL
         /// </summary>
         public GameObject GetWindow(string windowName)
         {
-            GameObject window = FindWindow(windowName);
-            if (window == null)
-            {
-                Debug.LogWarning("HGL_WindowManager: no window named " + windowName);
-            }
-
-            return window;
-        }
-
-        /// <summary>
-        /// Looks through every object of the loaded scene, inactive ones included.
-        /// </summary>
-        private GameObject FindWindow(string windowName)
-        {
+            // Every object of the loaded scene, inactive ones included.
             foreach (Transform t in FindObjectsOfType<Transform>(true))
             {
                 if (t.name == windowName)
@@ -89,6 +68,7 @@ namespace HGL
                 }
             }
 
+            Debug.LogWarning("HGL_WindowManager: no window named " + windowName);
             return null;
         }
     }
