@@ -237,6 +237,8 @@ namespace GalnoVo.Tests
 
             Assert.True(App.Until(() => App.Shown("ForceUpdatePanel")));
             Assert.True(App.Shown("MainScreen"));
+            App.Click("UpdateButton");
+            Assert.Equal(1, App.Printed("[url] https://play.google.com/store/apps/details?id=com.galnovo.app"));
         }
     }
 }

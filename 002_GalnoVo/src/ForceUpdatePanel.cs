@@ -5,5 +5,6 @@ public class ForceUpdatePanel : MonoBehaviour
 {
     public void OnForceUpdate()
     {
+        Application.OpenURL("https://play.google.com/store/apps/details?id=" + Application.identifier);
     }
 }

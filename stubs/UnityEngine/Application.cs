@@ -15,6 +15,8 @@ namespace UnityEngine
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isMobilePlatform => true;
         public static bool isPlaying => true;
+        /// <summary>The app's package name, as the Android build would set it.</summary>
+        public static string identifier => "com.galnovo.app";
 
         public static void OpenURL(string url) { Host.Print("[url] " + url); }
 
