@@ -61,12 +61,39 @@ public static class Program
             case "key" when parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key):
                 Host.Key(key);
                 break;
+            case "tilt" when parts.Length > 2 && TryNumbers(parts[1] + " " + parts[2], out var tilt):
+                Host.Tilt(tilt[0], tilt[1]);
+                break;
+            case "drag" when TryDrag(line, out var dragName, out var to):
+                if (!Host.Drag(dragName, to[0], to[1])) Host.Print("[host] no active object " + dragName);
+                break;
             default:
                 Host.Print("[host] unknown command: " + line);
                 break;
         }
         // Each command is followed by a frame, so what it started is seen by the next command.
         Host.Step();
+        return true;
+    }
+
+    /// <summary>Two numbers separated by a space (invariant culture).</summary>
+    private static bool TryNumbers(string text, out float[] numbers)
+    {
+        var parts = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        numbers = new float[2];
+        return parts.Length == 2
+            && float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[0])
+            && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[1]);
+    }
+
+    /// <summary>`drag NAME X Y`: the name is everything between the command and the last two words.</summary>
+    private static bool TryDrag(string line, out string name, out float[] point)
+    {
+        name = null;
+        point = null;
+        var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length < 4 || !TryNumbers(words[words.Length - 2] + " " + words[words.Length - 1], out point)) return false;
+        name = string.Join(" ", words, 1, words.Length - 3);
         return true;
     }
 }

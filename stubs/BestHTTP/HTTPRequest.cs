@@ -1,5 +1,6 @@
-// Stand-in for BestHTTP's HTTPRequest (plain, not the real library): a real HTTP request over one shared
-// HttpClient, its callback delivered on the main thread through UnityEngine.Host.Post.
+// Stand-in for BestHTTP's HTTPRequest (plain, not the real library): a real HTTP request over the HttpClient shared
+// with the WWW stand-in (UnityEngine.StubHttp, which also sends it to STUB_SERVER_URL when set), its callback
+// delivered on the main thread through UnityEngine.Host.Post.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -10,8 +11,6 @@ namespace BestHTTP
 {
     public class HTTPRequest
     {
-        private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
-
         private readonly List<KeyValuePair<string, string>> formFields = new List<KeyValuePair<string, string>>();
 
         public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback)
@@ -53,7 +52,7 @@ namespace BestHTTP
             State = HTTPRequestStates.Processing;
             int resets = Host.Resets;
 
-            var message = new HttpRequestMessage(MethodType == HTTPMethods.Post ? HttpMethod.Post : HttpMethod.Get, TargetUri());
+            var message = new HttpRequestMessage(MethodType == HTTPMethods.Post ? HttpMethod.Post : HttpMethod.Get, StubHttp.Target(Uri));
             if (formFields.Count > 0)
                 message.Content = new FormUrlEncodedContent(formFields);
 
@@ -63,7 +62,7 @@ namespace BestHTTP
                 HTTPRequestStates state;
                 try
                 {
-                    using (HttpResponseMessage answer = await Client.SendAsync(message))
+                    using (HttpResponseMessage answer = await StubHttp.Client.SendAsync(message))
                     {
                         byte[] data = await answer.Content.ReadAsByteArrayAsync();
                         response = new HTTPResponse((int)answer.StatusCode, data);
@@ -94,20 +93,6 @@ namespace BestHTTP
             });
 
             return this;
-        }
-
-        /// <summary>
-        /// Where the request goes: with STUB_SERVER_URL set, an http(s) request goes there with its own path and
-        /// query (PathAndQuery keeps the query as the code built it; only escapes of plain letters and digits
-        /// come out decoded, which means the same).
-        /// </summary>
-        private Uri TargetUri()
-        {
-            string server = Environment.GetEnvironmentVariable("STUB_SERVER_URL");
-            if (string.IsNullOrEmpty(server) || (Uri.Scheme != "http" && Uri.Scheme != "https"))
-                return Uri;
-
-            return new Uri(server.TrimEnd('/') + Uri.PathAndQuery);
         }
     }
 }

@@ -91,25 +91,88 @@ namespace UnityEngine
             lock (output) output.Clear();
         }
 
-        /// <summary>Active scene roots, then DontDestroyOnLoad roots, in creation order (no assets, nothing destroyed).</summary>
+        /// <summary>Active scene roots, then DontDestroyOnLoad roots, in creation order (no assets, nothing destroyed, none hidden from the hierarchy).</summary>
         internal static IEnumerable<GameObject> SceneRoots()
         {
-            var roots = Engine.SceneObjects().Where(o => o.transform.parentValue == null).ToList();
+            var roots = Engine.SceneObjects().Where(o => o.transform.parentValue == null && (o.hideFlags & HideFlags.HideInHierarchy) == 0).ToList();
             return roots.Where(o => !o.dontDestroyOnLoad).Concat(roots.Where(o => o.dontDestroyOnLoad));
         }
 
         /// <summary>Presses (next frame) and releases (the frame after) the pointer on an active object of that name.</summary>
         public static bool Touch(string objectName)
         {
-            var go = Engine.SceneObjects().FirstOrDefault(o => o.m_name == objectName && o.activeInHierarchy);
+            var go = PointerTarget(objectName, out var point);
             if (go == null) return false;
-            var cam = Camera.main;
-            Vector3 point = go.transform is RectTransform || cam == null ? go.transform.position : cam.WorldToScreenPoint(go.transform.position);
             var data = new PointerEventData(EventSystem.current) { position = point, pressPosition = point, button = PointerEventData.InputButton.Left };
             Input.Press(KeyCode.Mouse0,
                 () => { Input.mousePosition = new Vector3(point.x, point.y, 0f); ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler); },
                 () => ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler));
             return true;
+        }
+
+        /// <summary>Frames over which Drag moves the pointer.</summary>
+        private const int DragSteps = 5;
+
+        /// <summary>
+        /// Presses the pointer on an active object of that name (next frame), moves it in DragSteps equal steps over
+        /// the following frames to the screen point, sending the object OnBeginDrag (with the first step) and OnDrag
+        /// (each step, with position and delta), and releases it in the frame after that: OnPointerUp, then
+        /// OnEndDrag, as Unity's input module orders them. Input.mousePosition follows the pointer.
+        /// </summary>
+        public static bool Drag(string objectName, float screenX, float screenY)
+        {
+            var go = PointerTarget(objectName, out var start);
+            if (go == null) return false;
+            var end = new Vector2(screenX, screenY);
+            var data = new PointerEventData(EventSystem.current) { position = start, pressPosition = start, button = PointerEventData.InputButton.Left };
+            int first = Time.frameCount + 1;
+            Input.Schedule(first, () =>
+            {
+                Input.KeyDown(KeyCode.Mouse0);
+                Input.mousePosition = start;
+                ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
+            });
+            for (int step = 1; step <= DragSteps; step++)
+            {
+                var at = start + (end - start) * ((float)step / DragSteps);
+                bool begin = step == 1;
+                Input.Schedule(first + step, () =>
+                {
+                    data.delta = at - data.position;
+                    data.position = at;
+                    Input.mousePosition = at;
+                    if (begin) ExecuteEvents.Execute(go, data, ExecuteEvents.beginDragHandler);
+                    ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
+                });
+            }
+            Input.Schedule(first + DragSteps + 1, () =>
+            {
+                Input.KeyUp(KeyCode.Mouse0);
+                data.delta = Vector2.zero;
+                ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
+                ExecuteEvents.Execute(go, data, ExecuteEvents.endDragHandler);
+            });
+            return true;
+        }
+
+        /// <summary>An active object of that name and its screen point (UI objects: their position; others: through the main camera).</summary>
+        private static GameObject PointerTarget(string objectName, out Vector2 point)
+        {
+            var go = Engine.SceneObjects().FirstOrDefault(o => o.m_name == objectName && o.activeInHierarchy);
+            point = Vector2.zero;
+            if (go == null) return null;
+            var cam = Camera.main;
+            point = go.transform is RectTransform || cam == null ? go.transform.position : cam.WorldToScreenPoint(go.transform.position);
+            return go;
+        }
+
+        /// <summary>
+        /// Tilts the device so that gravity, in g along its x and y axes, is (x, y); z is what is left of 1 g, facing up
+        /// (Tilt(0, 0) is the device lying face up). Input.acceleration has it from now on.
+        /// </summary>
+        public static void Tilt(float x, float y)
+        {
+            Input.acceleration = new Vector3(x, y, -Mathf.Sqrt(Mathf.Max(0f, 1f - x * x - y * y)));
         }
 
         /// <summary>The key is down for the next frame and up the frame after.</summary>

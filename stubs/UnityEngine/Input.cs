@@ -58,7 +58,8 @@ namespace UnityEngine
         internal static readonly HashSet<string> buttons = new HashSet<string>();
 
         public static Vector3 mousePosition { get; internal set; }
-        public static Vector3 acceleration { get; internal set; }
+        /// <summary>Gravity in the device's axes, in g; lying face up it is (0, 0, -1). Set by Host.Tilt.</summary>
+        public static Vector3 acceleration { get; internal set; } = new Vector3(0f, 0f, -1f);
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
@@ -80,9 +81,15 @@ namespace UnityEngine
         internal static void Press(KeyCode key, System.Action onDown = null, System.Action onUp = null)
         {
             int next = Time.frameCount + 1;
-            Schedule(next, () => { down.Add(key); held.Add(key); onDown?.Invoke(); });
-            Schedule(next + 1, () => { held.Remove(key); up.Add(key); onUp?.Invoke(); });
+            Schedule(next, () => { KeyDown(key); onDown?.Invoke(); });
+            Schedule(next + 1, () => { KeyUp(key); onUp?.Invoke(); });
         }
+
+        /// <summary>Goes down now (for scheduled changes): held, and down for this frame.</summary>
+        internal static void KeyDown(KeyCode key) { down.Add(key); held.Add(key); }
+
+        /// <summary>Goes up now (for scheduled changes): released, and up for this frame.</summary>
+        internal static void KeyUp(KeyCode key) { held.Remove(key); up.Add(key); }
 
         internal static void BeginFrame()
         {
@@ -101,7 +108,7 @@ namespace UnityEngine
         {
             held.Clear(); down.Clear(); up.Clear(); scheduled.Clear(); axes.Clear(); buttons.Clear();
             mousePosition = Vector3.zero;
-            acceleration = Vector3.zero;
+            acceleration = new Vector3(0f, 0f, -1f);
         }
     }
 }

@@ -1,5 +1,7 @@
-// Stand-in for Unity's UnityEngine.AudioSource and AudioClip (plain, headless): no sound; a play clock on unscaled time so isPlaying ends, and a line on standard output when a clip starts.
+// Stand-in for Unity's UnityEngine.AudioSource and AudioClip (plain, headless): no sound; a play clock on unscaled time so isPlaying ends, and a line on standard output when a clip starts; a clip's length read from WAV and Ogg Vorbis files.
 using System;
+using System.IO;
+using System.Text;
 
 namespace UnityEngine
 {
@@ -35,6 +37,70 @@ namespace UnityEngine
             clip.channels = channels;
             clip.frequency = frequency;
             return clip;
+        }
+
+        /// <summary>
+        /// A clip with the length, channels and rate of a WAV file (from its header: data bytes / byte rate) or an
+        /// Ogg Vorbis file (read with NVorbis); its samples stay silent. Other bytes give a zero-length clip and an error line.
+        /// </summary>
+        internal static AudioClip FromFile(string name, byte[] data)
+        {
+            var clip = new AudioClip { name = name };
+            if (!ReadWav(data, clip) && !ReadOgg(data, clip))
+            {
+                Debug.LogError("Could not read the audio data of " + name + ": it is neither WAV nor Ogg Vorbis");
+                clip.samples = 0;
+            }
+            return clip;
+        }
+
+        private static bool ReadWav(byte[] data, AudioClip clip)
+        {
+            if (data.Length < 12 || Encoding.ASCII.GetString(data, 0, 4) != "RIFF" || Encoding.ASCII.GetString(data, 8, 4) != "WAVE")
+                return false;
+            int channels = 0, rate = 0, blockAlign = 0;
+            for (int at = 12; at + 8 <= data.Length;)
+            {
+                string id = Encoding.ASCII.GetString(data, at, 4);
+                long size = BitConverter.ToUInt32(data, at + 4);
+                at += 8;
+                if (id == "fmt " && at + 16 <= data.Length)
+                {
+                    channels = BitConverter.ToUInt16(data, at + 2);
+                    rate = BitConverter.ToInt32(data, at + 4);
+                    blockAlign = BitConverter.ToUInt16(data, at + 12);
+                }
+                else if (id == "data")
+                {
+                    if (channels <= 0 || rate <= 0 || blockAlign <= 0) return false;
+                    long bytes = Math.Min(size, data.Length - at);
+                    clip.channels = channels;
+                    clip.frequency = rate;
+                    clip.samples = (int)(bytes / blockAlign);
+                    return true;
+                }
+                at += (int)Math.Min(size + (size & 1), int.MaxValue - at);
+            }
+            return false;
+        }
+
+        private static bool ReadOgg(byte[] data, AudioClip clip)
+        {
+            if (data.Length < 4 || Encoding.ASCII.GetString(data, 0, 4) != "OggS") return false;
+            try
+            {
+                using (var reader = new NVorbis.VorbisReader(new MemoryStream(data), true))
+                {
+                    clip.channels = reader.Channels;
+                    clip.frequency = reader.SampleRate;
+                    clip.samples = (int)reader.TotalSamples;
+                }
+                return clip.channels > 0 && clip.frequency > 0;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>Interleaved samples, starting at frame offsetSamples.</summary>
