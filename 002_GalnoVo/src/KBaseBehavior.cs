@@ -588,11 +588,11 @@ public class KBaseBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler, 
                 string gname = (string)(GetProperty("Group").value);
                 if (oldGroup != null && oldGroup != gname)
                 {
-                    KBaseEnviromentManager.GetInstance().RemoveFromObjectClass(oldGroup, ThisObject);
+                    KBaseEnviromentManager.GetInstance().RemoveFromObjectClass(oldGroup, ThisSceneObject);
                 }
 
                 // This call also runs when gname is null. Only the sync below is guarded.
-                KBaseEnviromentManager.GetInstance().AddToObjectClass(gname, ThisObject);
+                KBaseEnviromentManager.GetInstance().AddToObjectClass(gname, ThisSceneObject);
 
                 // Behaviour sync happens in both directions. First, every non-base behaviour this
                 // object has is added to each class member that lacks it. Then this object gains

@@ -21,7 +21,14 @@ public abstract class KBehavior : MonoBehaviour {
         Effects = 16,
         Sounds = AdditionalFunctionality | Effects,
         Unserializable = 32,
-        Hidden = 256
+        Movement = 64,
+        Colliders = 128,
+        Hidden = 256,
+        Logic = 512,
+        Visible = 1024,
+        ObjectMobile = 2048,
+        ObjectStationary = 4096,
+        ObjectFixed = 8192
     }
     
     private KObject thisObject;
@@ -358,6 +365,7 @@ public abstract class KBehavior : MonoBehaviour {
         }
     }
 
+    public void ObjectAddedToScene() { ObjectAddedToScene((Dictionary<string, object>)null); }
     virtual public void ObjectAddedToScene(Dictionary<string, object> object_def) {}
     virtual public void ObjectAddedToScene(string asset_uuid, string name) {}
 

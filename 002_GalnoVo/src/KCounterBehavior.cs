@@ -17,7 +17,7 @@ public class KCounterBehavior : KBehavior
 
     protected override void BehaviorSetup()
     {
-        attributeMask = BehaviorAttribute.CanHaveMultipleInstances;
+        attributeMask = BehaviorAttribute.MultipleAllowed;
         behaviorName = "Counter";
         behaviorClassName = "KCounterBehavior";
         version = new int[3] { 2, 0, 0 };

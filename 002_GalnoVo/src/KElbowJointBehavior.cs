@@ -18,7 +18,7 @@ public class KElbowJointBehavior : KBehavior
 
     protected override void BehaviorSetup()
     {
-        attributeMask = BehaviorAttribute.CanHaveMultipleInstances;
+        attributeMask = BehaviorAttribute.MultipleAllowed;
 
 
         // The "Joint N" name is set only in the maker. N counts the joint behaviours already on

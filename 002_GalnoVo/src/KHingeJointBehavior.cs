@@ -15,7 +15,7 @@ public class KHingeJointBehavior : KBehavior
 
     protected override void BehaviorSetup()
     {
-        attributeMask = BehaviorAttribute.Simulated | BehaviorAttribute.ObjectBase;
+        attributeMask = BehaviorAttribute.Physics | BehaviorAttribute.ObjectBase;
         if (environmentManager.IsMaker())
         {
             // Counts itself, so the first hinge added in the maker is "Hinge 1", the second "Hinge

@@ -11,7 +11,7 @@ public class KJoinBehavior : KBehavior
 
     protected override void BehaviorSetup()
     {
-        attributeMask = BehaviorAttribute.Simulated | BehaviorAttribute.ObjectBase;
+        attributeMask = BehaviorAttribute.Physics | BehaviorAttribute.ObjectBase;
         behaviorName = "Join";
         behaviorClassName = "KJoinBehavior";
         version = new int[] { 2, 0, 0 };

@@ -28,7 +28,8 @@ public class KProperty
 		Rect,
 		TwoSliders,
 		TwoAngles,
-		None
+		None,
+		Integer
 	}
 
 	public enum BorderType{

@@ -13,7 +13,7 @@ public class KRubberbandJointBehavior : KBehavior {
 
 	protected override void BehaviorSetup() {
 	  // Marks this as a physics behaviour attached to an object.
-	  attributeMask = BehaviorAttribute.ObjectBase | BehaviorAttribute.PhysicsObject;
+	  attributeMask = BehaviorAttribute.ObjectBase | BehaviorAttribute.Physics;
 	  
 	  if (environmentManager.IsMaker()) {
   	  // Numbers the name by how many of these behaviours the object already has, so a second one

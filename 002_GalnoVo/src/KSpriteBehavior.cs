@@ -67,7 +67,7 @@ public class KSpriteBehavior : KBehavior
             rotationGameObject.layer = gameObject.layer;
 
             KSprite rotationSprite = rotationGameObject.AddComponent<KSprite>();
-            rotationSprite.SetCallback(ref ThisObject.baseBehavior.cameraViewDelegate);
+            rotationSprite.SetCallback(ref ThisSceneObject.baseBehavior.cameraViewDelegate);
 
             // Only the root is checked here, not children; a renderer found on the root is used as
             // is and gets no material or sorting layer from this method.
@@ -83,7 +83,7 @@ public class KSpriteBehavior : KBehavior
         {
             sprite = gameObject.GetComponentInChildren<SpriteRenderer>();
             KSprite rotationSprite = gameObject.GetComponentInChildren<KSprite>();
-            rotationSprite.SetCallback(ref ThisObject.baseBehavior.cameraViewDelegate);
+            rotationSprite.SetCallback(ref ThisSceneObject.baseBehavior.cameraViewDelegate);
             // The existing hierarchy must use the exact names "Sprite" and "Rotation", or Find
             // returns null and the .gameObject access throws.
             spriteGameObject = transform.Find("Sprite").gameObject;

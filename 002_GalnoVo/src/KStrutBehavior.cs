@@ -22,7 +22,7 @@ public class KStrutBehavior : KBehavior
 
 	protected override void BehaviorSetup()  
 	{ 
-		attributeMask = KBehavior.BehaviorAttribute.Multiple | BehaviorAttribute.Visible; 
+		attributeMask = KBehavior.BehaviorAttribute.MultipleAllowed | BehaviorAttribute.Visible; 
  
 		//if I can get the number of scripts here, then add that number to the end of behavior 
 		if (environmentManager.IsMaker ()) {

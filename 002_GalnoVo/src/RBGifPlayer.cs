@@ -178,7 +178,7 @@ public class RBGifPlayer : MonoBehaviour
         Init();
 
         var error = GifDecoder.ReadGif(new System.IO.MemoryStream(bytes));
-        if (error == GalnoVo.RBGifDecoder.RBGifErrors.NoErrors)
+        if (error == GalnoVo.RBGifDecoder.Status.Ok)
         {
             State = RBPlayingGifState.PreProcessing;
             CreateTexture();

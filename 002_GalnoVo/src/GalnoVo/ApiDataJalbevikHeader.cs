@@ -92,6 +92,11 @@ namespace GalnoVo
             return data;
         }
 
+        public static explicit operator ApiDataJalbevikHeader (JSON jsonData)
+        {
+            return Create(jsonData);
+        }
+
         public static List<ApiDataJalbevikHeader> Create (string jsonString)
         {
             List<ApiDataJalbevikHeader> list = new List<ApiDataJalbevikHeader>();

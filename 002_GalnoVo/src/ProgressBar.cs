@@ -1,0 +1,19 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The fill of a score bar.
+/// </summary>
+public class ProgressBar : MonoBehaviour
+{
+    [SerializeField]
+    private Image fill;
+
+    /// <summary>
+    /// Fills the bar to value over max.
+    /// </summary>
+    public void RefreshUI(float value, float max)
+    {
+        fill.fillAmount = max == 0f ? 0f : value / max;
+    }
+}

@@ -1,0 +1,105 @@
+using GalnoVo;
+using HGL;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The Game scene, where the competition's game runs on the K* engine, and the prefabs the engine's
+/// behaviours load. Scene objects are made under the "Root" object, scaled ×10 as the engine's world
+/// scale expects, and seen by the main camera ("_Scene UI Root (2D)/Scene Camera"); objects on the User
+/// Interface layer go under "UIRoot", whose parent is the UI camera.
+/// </summary>
+public static partial class SceneLayouts
+{
+    static void BuildGame()
+    {
+        // Registries the behaviours read while they are set up.
+        var registries = new GameObject("Registries");
+        var fonts = registries.AddComponent<FontManager>();
+        fonts.newfonts = new[] { Resources.Load<TMP_FontAsset>("Fonts/Default") };
+        fonts.newfontsNames = new[] { "Default" };
+        fonts.defaultButton = Resources.Load<Sprite>("UI/button");
+        registries.AddComponent<MaterialManager>();
+        registries.AddComponent<WindowResizeListener>();
+        registries.AddComponent<AudioManager>();
+
+        // The scene camera carries the engine's "Camera" object.
+        var cameraRoot = new GameObject("_Scene UI Root (2D)");
+        var camera = new GameObject("Scene Camera");
+        camera.transform.SetParent(cameraRoot.transform, false);
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>().orthographic = true;
+        camera.AddComponent<KObject>();
+        camera.AddComponent<KCameraBehavior>();
+
+        var uiCamera = new GameObject("Runtime Scene UI Camera");
+        uiCamera.AddComponent<Camera>().orthographic = true;
+        var uiRoot = new GameObject("UIRoot");
+        uiRoot.tag = "UIRoot";
+        uiRoot.transform.SetParent(uiCamera.transform, false);
+
+        var root = new GameObject("Root");
+        root.tag = "Root";
+        root.transform.localScale = new Vector3(10f, 10f, 10f);
+
+        var background = new GameObject("Background");
+        background.tag = "Background";
+        background.AddComponent<SpriteRenderer>();
+
+        var canvas = AddCanvas();
+        foreach (var cover in new[] { "LeftCover", "RightCover", "TopCover", "BottomCover" })
+        {
+            var image = AddImage(cover, canvas, null);
+            image.enabled = false;
+        }
+
+        // The in-game screen with its pause button, always shown.
+        var game = AddUI("GameScreen", canvas).AddComponent<GameScreen>();
+        AddButton("PauseButton", game.transform, game.OnButtonPauseClicked);
+
+        // Windows, inactive at load: the play manager opens the practice or official one.
+        var practice = AddWindow("PlayPracticeScreen", canvas).AddComponent<PlayPracticeScreen>();
+        var t = practice.transform;
+        Set(practice, "background", AddImage("PracticeBackground", t, null));
+        Set(practice, "spinner", AddImage("Spinner", t, "UI/spinner").gameObject);
+        Set(practice, "playButton", AddButton("PlayButton", t, practice.OnButtonPlayClicked));
+        Set(practice, "replayButton", AddButton("ReplayButton", t, practice.OnButtonReplayClicked));
+        AddButton("ExitButton", t, practice.OnButtonExitClicked);
+
+        var official = AddWindow("PlayOfficialScreen", canvas).AddComponent<PlayOfficialScreen>();
+        t = official.transform;
+        Set(official, "background", AddImage("OfficialBackground", t, null));
+        Set(official, "spinner", AddImage("Spinner", t, "UI/spinner").gameObject);
+        Set(official, "playButton", AddButton("PlayButton", t, official.OnButtonPlayClicked));
+        AddButton("ExitButton", t, official.OnButtonExitClicked);
+
+        var exit = AddWindow("ExitPlayConfirmationScreen", canvas).AddComponent<ExitPlayConfirmationScreen>();
+        t = exit.transform;
+        Set(exit, "background", AddImage("ExitBackground", t, null));
+        AddText("exitText", t, "Leave the official run? It will not count.");
+        AddButton("CancelButton", t, exit.OnButtonCancelClicked);
+        AddButton("ExitAnywayButton", t, exit.OnButtonExitAnywayClicked);
+
+        var score = AddWindow("GameScoreScreen", canvas).AddComponent<GameScoreScreen>();
+        Set(score, "scoreText", AddText("scoreText", score.transform));
+        AddButton("ScoreExitButton", score.transform, score.OnButtonExitClicked);
+
+        // The engine's managers, after the objects they find in Awake; the global parameters and the
+        // leaderboard add their objects to the environment's, so they come after it.
+        var engine = new GameObject("Engine");
+        engine.AddComponent<KEventManager>();
+        engine.AddComponent<KSavedStateManager>();
+        engine.AddComponent<KEnvironmentManager>();
+        engine.AddComponent<KGlobalParametersManager>();
+        engine.AddComponent<KLeaderboardManager>();
+
+        new GameObject("WindowManager").AddComponent<HGL_WindowManager>();
+        var play = new GameObject("PlayManager");
+        Set(play.AddComponent<PlayManager>(), "screenModeSwitcher", play.AddComponent<ScreenModeSwitcher>());
+    }
+
+    static void RegisterGamePrefabs()
+    {
+    }
+}
