@@ -312,7 +312,7 @@ namespace UnityEngine
                         Time.fixedAccumulator -= Time.fixedDeltaTime;
                         Time.fixedTimeDouble += Time.fixedDeltaTime;
                         Time.inFixed = true;
-                        try { ForEachLive("FixedUpdate"); }
+                        try { ForEachLive("FixedUpdate"); Physics2D.Step(Time.fixedDeltaTime); }
                         finally { Time.inFixed = false; }
                         fixedSteps++;
                         RunCoroutines(c => c.wait == Coroutine.Wait.Fixed && c.fixedAfter < fixedSteps);
@@ -370,6 +370,7 @@ namespace UnityEngine
             loading = false;
             assetDepth = 0;
             fixedSteps = 0;
+            Physics2D.Clear();
         }
 
         // ---- Instantiate ----
