@@ -331,6 +331,7 @@ namespace UnityEngine
                     else Send(inv.owner, inv.method);
                 }
 
+                Rendering.Frame();      // trails, OnBecameVisible/OnBecameInvisible
                 ForEachLive("LateUpdate");
 
                 inEndOfFrame = true;

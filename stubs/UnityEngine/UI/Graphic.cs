@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.UI Graphic, MaskableGraphic, Image and RawImage (plain, headless): what a UI element draws, kept as data.
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : MonoBehaviour
     {
         public virtual Color color { get; set; } = Color.white;

@@ -76,7 +76,8 @@ namespace UnityEngine
 
         /// <summary>
         /// The screen as text: "scene: NAME", then the active objects that show something (texts,
-        /// buttons, fields, images; game objects with their position), indented two spaces per level.
+        /// buttons, fields, images; game objects with an enabled renderer with their position, a
+        /// sprite's texture size and a 3D label's text), indented two spaces per level.
         /// </summary>
         public static string ScreenText()
         {
@@ -166,6 +167,7 @@ namespace UnityEngine
             {
                 var image = go.GetComponent<Image>();
                 var raw = go.GetComponent<RawImage>();
+                var sprite = go.GetComponent<SpriteRenderer>();
                 if (image != null && image.enabled && image.sprite != null)
                 {
                     sb.Append(" [image" + NameOf(image.sprite, image.sprite.texture) + "]");
@@ -174,16 +176,24 @@ namespace UnityEngine
                 {
                     sb.Append(" [image" + NameOf(raw.texture, null) + "]");
                 }
+                else if (sprite != null && sprite.enabled && sprite.sprite != null && sprite.sprite.texture != null)
+                {
+                    var texture = sprite.sprite.texture;
+                    sb.Append(" [sprite " + texture.width + "x" + texture.height + "]");
+                }
             }
 
+            // World objects show where they are when a renderer of theirs is enabled; a 3D label's
+            // text shows only then too.
             bool worldText = text is TextMeshPro;
-            if ((!(go.transform is RectTransform) || worldText) && (worldText || HasRenderer(go)))
+            bool drawn = Array.Exists(go.GetComponents<Renderer>(), r => r.enabled);
+            if ((!(go.transform is RectTransform) || worldText) && drawn)
             {
                 var p = go.transform.position;
                 sb.Append(string.Format(CultureInfo.InvariantCulture, " @({0:0.00}, {1:0.00})", p.x, p.y));
             }
 
-            if (text != null && text.enabled && field == null)
+            if (text != null && text.enabled && field == null && (drawn || !worldText))
             {
                 var visible = text.VisibleText;
                 if (visible.Length > 0) sb.Append(": " + Quote(visible));
@@ -202,20 +212,6 @@ namespace UnityEngine
         private static string Quote(string s)
         {
             return "\"" + (s ?? "").Replace("\r\n", "\\n").Replace("\n", "\\n") + "\"";
-        }
-
-        /// <summary>Renderers are the game issue's; found by type name so this file does not depend on them.</summary>
-        private static bool HasRenderer(GameObject go)
-        {
-            foreach (var c in go.GetComponents<Component>())
-            {
-                if (c == null) continue;
-                for (var type = c.GetType(); type != null; type = type.BaseType)
-                {
-                    if (type.FullName == "UnityEngine.Renderer") return true;
-                }
-            }
-            return false;
         }
     }
 }

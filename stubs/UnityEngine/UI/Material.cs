@@ -21,6 +21,9 @@ namespace UnityEngine
         private Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
         private Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
 
+        /// <summary>The renderer whose own copy this is (Renderer.material), if any.</summary>
+        internal Renderer owner;
+
         public Shader shader { get; set; }
 
         public Texture mainTexture { get; set; }
