@@ -48,6 +48,14 @@ namespace UnityEngine
             return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
         }
 
+        /// <summary>Grows the box to hold the other one too.</summary>
+        public void Encapsulate(Bounds other)
+        {
+            Vector3 lo = Vector3.Min(min, other.min), hi = Vector3.Max(max, other.max);
+            center = (lo + hi) * 0.5f;
+            extents = (hi - lo) * 0.5f;
+        }
+
         public bool Equals(Bounds o) { return center.Equals(o.center) && extents.Equals(o.extents); }
         public override bool Equals(object other) { return other is Bounds b && Equals(b); }
         public override int GetHashCode() { return center.GetHashCode() ^ (extents.GetHashCode() << 2); }

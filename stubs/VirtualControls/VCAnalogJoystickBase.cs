@@ -29,7 +29,7 @@ public abstract class VCAnalogJoystickBase : MonoBehaviour
     protected bool _visible;
     protected bool _movingPartVisible;
     /// <summary>The renderers SetVisible toggles, filled by the subclass (a list of its renderer type).</summary>
-    protected IEnumerable<Component> _visibleBehaviourComponents;
+    protected List<SpriteRenderer> _visibleBehaviourComponents;
 
     private readonly VCTouchWrapper pointer = new VCTouchWrapper();
 

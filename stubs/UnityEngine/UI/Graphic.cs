@@ -37,6 +37,10 @@ namespace UnityEngine.UI
 
         public Type type { get; set; } = Type.Simple;
 
+        /// <summary>How much of a filled image shows, 0..1.</summary>
+        public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
+        private float m_FillAmount = 1f;
+
         public override Texture mainTexture
         {
             get
