@@ -70,6 +70,26 @@ namespace GalnoVo.Tests
 
         public static bool Until(Func<bool> done, double seconds = 10) => Host.RunUntil(done, seconds);
 
+        /// <summary>Runs that much game time at 60 frames a second, as fast as it goes (for a running game, which waits on nothing outside).</summary>
+        public static void Play(double seconds)
+        {
+            for (int i = 0; i < seconds * 60; i++) Host.Step();
+        }
+
+        /// <summary>Presses and releases the pointer on a game object, a frame each.</summary>
+        public static void Touch(string name)
+        {
+            Assert.True(Host.Touch(name), "no object " + name + ":\n" + Host.ScreenText());
+            Play(3.0 / 60);
+        }
+
+        /// <summary>From the main screen's practice button to the loaded game with its play button.</summary>
+        public static void ToPracticeGame()
+        {
+            Click("PlayPracticeButton");
+            Assert.True(Until(() => Host.ActiveScene == "Game" && Shown("PlayButton")), Host.ScreenText());
+        }
+
         public static void Wait(double seconds) => Host.Run(seconds);
 
         /// <summary>The active object of that name, or null.</summary>

@@ -3,16 +3,18 @@ using UnityEngine;
 
 /// <summary>
 /// Watches the screen's size each frame and tells its listeners, with the new aspect (width over
-/// height), when it changes (the phone turned, or the game set another orientation).
+/// height), when it changes (the phone turned, or the game set another orientation). It makes itself
+/// on first use and lasts the whole session, so it is there for every listener from Awake to
+/// OnDestroy.
 /// </summary>
-public class WindowResizeListener : LocalSingletonBehaviour<WindowResizeListener>
+public class WindowResizeListener : GlobalSingletonBehaviour<WindowResizeListener>
 {
     public Action<float> onWindowResized;
 
     private int width;
     private int height;
 
-    public override void DoAwake()
+    private void Awake()
     {
         width = Screen.width;
         height = Screen.height;

@@ -33,7 +33,7 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
-        /// <summary>A registered prefab (or its component of that type); for other asset types a blank placeholder.</summary>
+        /// <summary>A registered prefab (or its component of that type); for other asset types a blank placeholder; null for an unregistered prefab.</summary>
         public static Object Load(string path, Type systemTypeInstance)
         {
             var prefab = Prefab(path);
@@ -42,7 +42,9 @@ namespace UnityEngine
                 if (systemTypeInstance.IsInstanceOfType(prefab)) return prefab;
                 return typeof(Component).IsAssignableFrom(systemTypeInstance) ? prefab.GetComponent(systemTypeInstance) : null;
             }
-            if (systemTypeInstance == typeof(Object) || typeof(GameObject).IsAssignableFrom(systemTypeInstance)
+            // Untyped, art that is not there is an image, which loads as a Texture2D.
+            if (systemTypeInstance == typeof(Object)) systemTypeInstance = typeof(Texture2D);
+            if (typeof(GameObject).IsAssignableFrom(systemTypeInstance)
                 || typeof(Component).IsAssignableFrom(systemTypeInstance) || systemTypeInstance.IsAbstract)
                 return null;
             if (!placeholders.TryGetValue((path, systemTypeInstance), out var asset) || !asset)

@@ -21,7 +21,6 @@ public static partial class SceneLayouts
         fonts.newfontsNames = new[] { "Default" };
         fonts.defaultButton = Resources.Load<Sprite>("UI/button");
         registries.AddComponent<MaterialManager>();
-        registries.AddComponent<WindowResizeListener>();
         registries.AddComponent<AudioManager>();
 
         // The scene camera carries the engine's "Camera" object.
