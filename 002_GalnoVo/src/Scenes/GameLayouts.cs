@@ -98,7 +98,61 @@ public static partial class SceneLayouts
         Set(play.AddComponent<PlayManager>(), "screenModeSwitcher", play.AddComponent<ScreenModeSwitcher>());
     }
 
+    static readonly string[] ParticlePrefabs =
+    {
+        "Particles_Effect", "Impact_Bang_1", "Impact_Poof_1", "Impact_Splat_1", "Impact_Zap_1", "Impact_Splash_1",
+        "Fire_1", "Smoke_1", "Steam_1", "Rocket_1", "Rain_Drops_Effect_1", "Snow_1", "Star_Trail_1", "Firework_Effect_Show_1"
+    };
+
+    // The prefabs the behaviours instantiate, each with the components its caller looks up.
     static void RegisterGamePrefabs()
     {
+        Host.RegisterPrefab("Editor Prefabs/Label", () => new GameObject("Label", typeof(TextMeshPro)));
+        Host.RegisterPrefab("Materials/Trail", () => new GameObject("Trail", typeof(TrailRenderer)));
+
+        // A score bar: child 0 is the bar (its background), whose child 0 is the fill.
+        Host.RegisterPrefab("Objects/2d Scene/ProgressBar", () =>
+        {
+            var root = new GameObject("ProgressBar", typeof(Canvas));
+            var bar = AddUI("Bar", root.transform);
+            bar.AddComponent<Image>();
+            bar.AddComponent<CanvasGroup>();
+            var fill = AddImage("Fill", bar.transform, null);
+            fill.type = Image.Type.Filled;
+            Set(bar.AddComponent<ProgressBar>(), "fill", fill);
+            return root;
+        });
+
+        Host.RegisterPrefab("Objects/2d Scene/InpuField", () =>
+        {
+            var root = new GameObject("InpuField", typeof(Canvas), typeof(GraphicRaycaster));
+            AddUI("InputField", root.transform).AddComponent<TMP_InputField>();
+            return root;
+        });
+
+        // The on-screen joystick: child 0 is the background, whose child 0 is the handle; "Text" names its keys.
+        Host.RegisterPrefab("Editor Prefabs/VirtualJoystick", () =>
+        {
+            var root = new GameObject("VirtualJoystick", typeof(Canvas));
+            var background = AddImage("Background", root.transform, "UI/joystick-background");
+            AddImage("Handle", background.transform, "UI/joystick-handle");
+            AddText("Text", root.transform);
+            root.AddComponent<KVirtualJoystick>();
+            return root;
+        });
+
+        foreach (var name in ParticlePrefabs)
+        {
+            string effect = name;
+            Host.RegisterPrefab("Particles/Prefabs/" + effect, () =>
+            {
+                var root = new GameObject(effect, typeof(ParticleSystem));
+                if (effect == "Firework_Effect_Show_1")
+                {
+                    new GameObject("Firework_Show_Looper_1", typeof(ParticleSystem)).transform.SetParent(root.transform, false);
+                }
+                return root;
+            });
+        }
     }
 }
