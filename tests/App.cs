@@ -28,6 +28,16 @@ namespace GalnoVo.Tests
             return server;
         }
 
+        /// <summary>A server whose game is the served game.json changed by edit.</summary>
+        public static ApiServer ServerWithGame(Func<string, string> edit)
+        {
+            string game = Path.Combine(NewData(), "game.json");
+            File.WriteAllText(game, edit(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "game.json"))));
+            var server = new ApiServer(new ServerOptions { GamePath = game });
+            server.Start();
+            return server;
+        }
+
         /// <summary>A loopback URL where nothing listens.</summary>
         public static string DeadUrl()
         {

@@ -1,7 +1,4 @@
-using System;
-using System.IO;
 using System.Linq;
-using GalnoVo.StubServer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -135,10 +132,7 @@ namespace GalnoVo.Tests
         [Fact]
         public void AGameWhoseStartingSceneIsMissingKeepsTheSpinner()
         {
-            string game = Path.Combine(App.NewData(), "game.json");
-            File.WriteAllText(game, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "game.json")).Replace("\"Starting Scene\": \"Main\"", "\"Starting Scene\": \"Nowhere\""));
-            using var server = new ApiServer(new ServerOptions { GamePath = game });
-            server.Start();
+            using var server = App.ServerWithGame(game => game.Replace("\"Starting Scene\": \"Main\"", "\"Starting Scene\": \"Nowhere\""));
             App.StartToMain(server.Url);
 
             App.Click("PlayPracticeButton");

@@ -186,7 +186,7 @@ public class KSavedStateManager : MonoBehaviour {
             AssetsManager.I.GetAssetsData(assets_data, (ad) =>
             {
                 assetsCount++;
-                if (assetsCount >= assets_data.Count - 1 && deserialized_callback != null)
+                if (assetsCount >= assets_data.Count && deserialized_callback != null)
                 {
                     deserialized_callback(null);
 

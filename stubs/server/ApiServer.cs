@@ -379,7 +379,8 @@ namespace GalnoVo.StubServer
                     ["payload"] = payload.ToJsonString(Json.Options), // a JSON string, as the app parses it again
                 });
             }
-            return Ok(Objects(found));
+            // An asset it does not have is not found, as a request for it by url is.
+            return found.Count == 0 ? Error(404, "Not found") : Ok(Objects(found));
         }
 
         static string Value(Dictionary<string, string> pairs, string key)

@@ -98,6 +98,14 @@ public static partial class SceneLayouts
         Set(play.AddComponent<PlayManager>(), "screenModeSwitcher", play.AddComponent<ScreenModeSwitcher>());
     }
 
+    // The frame a GIF player shows (it counts one ahead once it plays), for the screen text.
+    static string GifFrame(GameObject go)
+    {
+        var gif = go.GetComponent<RBGifPlayer>();
+        if (gif == null || !gif.Loaded) return null;
+        return " [gif frame " + Mathf.Max(0, gif.CurrentFrameNumber - 1) + "/" + gif.GetNumberOfFrames() + "]";
+    }
+
     static readonly string[] ParticlePrefabs =
     {
         "Particles_Effect", "Impact_Bang_1", "Impact_Poof_1", "Impact_Splat_1", "Impact_Zap_1", "Impact_Splash_1",

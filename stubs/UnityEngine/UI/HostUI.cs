@@ -146,6 +146,11 @@ namespace UnityEngine
             lines.Insert(at, new string(' ', depth * 2) + go.name + (shown ?? ""));
         }
 
+        private static readonly List<Func<GameObject, string>> notes = new List<Func<GameObject, string>>();
+
+        /// <summary>Adds what the note gives for an object (null for nothing) to its line of the screen text.</summary>
+        public static void RegisterScreenNote(Func<GameObject, string> note) { notes.Add(note); }
+
         /// <summary>What follows the name on the object's line, or null when it shows nothing.</summary>
         private static string WhatItShows(GameObject go)
         {
@@ -197,6 +202,11 @@ namespace UnityEngine
             {
                 var visible = text.VisibleText;
                 if (visible.Length > 0) sb.Append(": " + Quote(visible));
+            }
+
+            foreach (var note in notes)
+            {
+                sb.Append(note(go));
             }
 
             return sb.Length > 0 ? sb.ToString() : null;
