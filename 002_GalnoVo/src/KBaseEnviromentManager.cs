@@ -1093,6 +1093,10 @@ public class KBaseEnviromentManager : MonoBehaviour
 			kBehavior.ObjectAddedToScene();
 			
 			JSON[] properties = behaviorJS.ToArray<JSON>("Behavior Properties");
+			// Local variables are registered by name before their values are set.
+			if (kBehavior is KLocalVariableBehavior)
+				foreach (JSON property in properties)
+					((KLocalVariableBehavior)kBehavior).AddVariable(property.ToString("Property Name"), null);
 			string behaviorVersion = behaviorJS.ToString("Version");
 			string[] vNumbers = behaviorVersion.Split('.');
 			int[] version = new int[vNumbers.Length];

@@ -32,7 +32,7 @@ public class KObject : MonoBehaviour
 	
 	/// <summary>
 	///     Adds a behavior (script) with the supplied argument names it.
-	///		The name is only used in the case of Global Number and Global Time
+	///		The name is only used in the case of Global Number, Global Time and Global Percent
 	/// </summary>
 	/// <param name="behaviorStr">Behavior string.</param>
 	/// <param name="name">Name.</param>
@@ -99,10 +99,11 @@ public class KObject : MonoBehaviour
 		        (behavior as KSoundBehavior).SetProperty("SoundName", name);
 		        break;
 	        
-	        // Global number and time behaviors are renamed only when a non-empty name is given.
+	        // Global number, time and percent behaviors are renamed only when a non-empty name is given.
 	        // Otherwise they keep their default BehaviorName.
 	        case "KGlobalNumberBehavior":
 	        case "KGlobalTimeBehavior":
+	        case "KGlobalPercentBehavior":
 		        if (!string.IsNullOrEmpty(name))
 		        {
 			        behavior.BehaviorName = name;

@@ -21,6 +21,9 @@ namespace UnityEngine
         /// <summary>A prefab for Resources.Load(path); built once, in asset mode, on first load.</summary>
         public static void RegisterPrefab(string path, Func<GameObject> build) { Resources.prefabs[path] = build; }
 
+        /// <summary>Art at that path that Resources.LoadAll lists: a blank placeholder of the type asked for.</summary>
+        public static void RegisterAsset(string path) { Resources.prefabs[path] = () => null; }
+
         public static string ActiveScene => SceneManager.active;
 
         /// <summary>Every printed line.</summary>

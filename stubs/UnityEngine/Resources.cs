@@ -56,7 +56,7 @@ namespace UnityEngine
             return asset;
         }
 
-        /// <summary>The registered prefabs under that folder.</summary>
+        /// <summary>The registered prefabs and assets under that folder.</summary>
         public static T[] LoadAll<T>(string path) where T : Object
         {
             string prefix = path.TrimEnd('/') + "/";

@@ -106,6 +106,13 @@ public static partial class SceneLayouts
         return " [gif frame " + Mathf.Max(0, gif.CurrentFrameNumber - 1) + "/" + gif.GetNumberOfFrames() + "]";
     }
 
+    // What a score bar shows, on its object's line.
+    static string Bar(GameObject go)
+    {
+        var bar = go.GetComponent<KScoreBarBehavior>() ? go.GetComponentInChildren<ProgressBar>() : null;
+        return bar == null ? null : " [bar " + bar.Shown + "]";
+    }
+
     static readonly string[] ParticlePrefabs =
     {
         "Particles_Effect", "Impact_Bang_1", "Impact_Poof_1", "Impact_Splat_1", "Impact_Zap_1", "Impact_Splash_1",
@@ -117,6 +124,8 @@ public static partial class SceneLayouts
     {
         Host.RegisterPrefab("Editor Prefabs/Label", () => new GameObject("Label", typeof(TextMeshPro)));
         Host.RegisterPrefab("Materials/Trail", () => new GameObject("Trail", typeof(TrailRenderer)));
+        // The sounds the games play by name (AudioManager loads Resources/Sfx).
+        foreach (var sfx in new[] { "Click", "Pop" }) Host.RegisterAsset("Sfx/" + sfx);
 
         // A score bar: child 0 is the bar (its background), whose child 0 is the fill.
         Host.RegisterPrefab("Objects/2d Scene/ProgressBar", () =>
@@ -155,6 +164,8 @@ public static partial class SceneLayouts
             Host.RegisterPrefab("Particles/Prefabs/" + effect, () =>
             {
                 var root = new GameObject(effect, typeof(ParticleSystem));
+                var main = root.GetComponent<ParticleSystem>().main;
+                main.loop = !effect.StartsWith("Impact_"); // impacts are one-shot bursts
                 if (effect == "Firework_Effect_Show_1")
                 {
                     new GameObject("Firework_Show_Looper_1", typeof(ParticleSystem)).transform.SetParent(root.transform, false);

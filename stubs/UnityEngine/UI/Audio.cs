@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.AudioSource and AudioClip (plain, headless): no sound; a play clock on unscaled time so isPlaying ends, and a line on standard output when a clip starts; a clip's length read from WAV and Ogg Vorbis files.
+// Stand-in for Unity's UnityEngine.AudioSource and AudioClip (plain, headless): no sound; a play clock on unscaled time so isPlaying ends, and a line on standard output when a clip starts and when a playing one is stopped; a clip's length read from WAV and Ogg Vorbis files.
 using System;
 using System.IO;
 using System.Text;
@@ -142,7 +142,19 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
 
-        public bool loop { get; set; }
+        private bool m_Loop;
+
+        /// <summary>Turned off while it plays, the clip plays to the end of the round it is in.</summary>
+        public bool loop
+        {
+            get { return m_Loop; }
+            set
+            {
+                if (m_Loop && !value && m_Playing && !m_Paused && clip != null && clip.length > 0f)
+                    m_StartTime = Time.unscaledTime - (Time.unscaledTime - m_StartTime) % clip.length;
+                m_Loop = value;
+            }
+        }
 
         public float volume { get; set; } = 1f;
 
@@ -182,9 +194,9 @@ namespace UnityEngine
 
         public void Stop()
         {
-            if (loop && clip != null && (isPlaying || (m_Playing && m_Paused)))
+            if (clip != null && (isPlaying || (m_Playing && m_Paused)))
             {
-                Host.Print("[music] stop " + clip.name);
+                Host.Print((loop ? "[music] stop " : "[sound] stop ") + clip.name);
             }
             m_Playing = false;
             m_Paused = false;

@@ -46,7 +46,7 @@ namespace UnityEngine
             return false;
         }
 
-        /// <summary>Sets the text of the active input field of that name (onValueChanged fires).</summary>
+        /// <summary>Sets the text of the active input field of that name, or of the one below it (a game's text input); onValueChanged fires.</summary>
         public static bool Type(string name, string text)
         {
             var found = FindActive(name);
@@ -58,7 +58,7 @@ namespace UnityEngine
 
             foreach (var go in found)
             {
-                var field = go.GetComponent<TMP_InputField>();
+                var field = go.GetComponentInChildren<TMP_InputField>();
                 if (field == null) continue;
                 try
                 {
@@ -77,7 +77,8 @@ namespace UnityEngine
         /// <summary>
         /// The screen as text: "scene: NAME", then the active objects that show something (texts,
         /// buttons, fields, images; game objects with an enabled renderer with their position, a
-        /// sprite's texture size and a 3D label's text), indented two spaces per level.
+        /// sprite's texture size and offset, a 3D label's text, whether a particle system plays, a
+        /// trail's points), indented two spaces per level.
         /// </summary>
         public static string ScreenText()
         {
@@ -184,7 +185,9 @@ namespace UnityEngine
                 else if (sprite != null && sprite.enabled && sprite.sprite != null && sprite.sprite.texture != null)
                 {
                     var texture = sprite.sprite.texture;
-                    sb.Append(" [sprite " + texture.width + "x" + texture.height + "]");
+                    var offset = sprite.m_Material != null ? sprite.m_Material.GetVector("_Offset") : new Vector4();
+                    sb.Append(" [sprite " + texture.width + "x" + texture.height + (offset.x == 0f && offset.y == 0f ? "" :
+                        string.Format(CultureInfo.InvariantCulture, ", offset ({0:0.00}, {1:0.00})", offset.x, offset.y)) + "]");
                 }
             }
 
@@ -203,6 +206,11 @@ namespace UnityEngine
                 var visible = text.VisibleText;
                 if (visible.Length > 0) sb.Append(": " + Quote(visible));
             }
+
+            var effect = go.GetComponent<ParticleSystem>();
+            if (effect != null) sb.Append(effect.isPlaying && effect.emission.enabled ? " [effect playing]" : " [effect stopped]");
+            var trail = go.GetComponent<TrailRenderer>();
+            if (trail != null && trail.positionCount > 0) sb.Append(" [trail " + trail.positionCount + " points]");
 
             foreach (var note in notes)
             {

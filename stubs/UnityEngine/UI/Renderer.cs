@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        private Material m_Material;
+        internal Material m_Material;
 
         public bool enabled { get; set; } = true;
 
