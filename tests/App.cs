@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using GalnoVo.StubServer;
 using TMPro;
 using UnityEngine;
@@ -56,6 +57,8 @@ namespace GalnoVo.Tests
             if (!registered) SceneLayouts.Register();
             registered = true;
             Host.Reset();
+            // A new start: the assets the last run held in memory are gone.
+            typeof(AssetsManager).GetField("_assetsManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(typeof(AssetsManager), true));
             Environment.SetEnvironmentVariable("STUB_SERVER_URL", serverUrl);
             Environment.SetEnvironmentVariable("GALNOVO_DATA", data ?? NewData());
             SceneManager.LoadScene("Splash");
