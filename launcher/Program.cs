@@ -59,7 +59,7 @@ public static class Program
                 Host.Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty);
                 break;
             case "key" when parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key):
-                Host.Key(key);
+                Host.Key(key, parts.Length > 2 ? float.Parse(parts[2], CultureInfo.InvariantCulture) : 0f);
                 break;
             case "tilt" when parts.Length > 2 && TryNumbers(parts[1] + " " + parts[2], out var tilt):
                 Host.Tilt(tilt[0], tilt[1]);

@@ -30,6 +30,7 @@ public class KJoinBehavior : KBehavior
 
     public override void PropertyUpdated(string propertyName)
     {
+        if (propertyName != "Join To") return;
         KObject JoinedToOBj = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
         GameObject cameraObj = GameObject.Find("Runtime Scene UI Camera");
 

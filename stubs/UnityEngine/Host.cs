@@ -175,7 +175,7 @@ namespace UnityEngine
             Input.acceleration = new Vector3(x, y, -Mathf.Sqrt(Mathf.Max(0f, 1f - x * x - y * y)));
         }
 
-        /// <summary>The key is down for the next frame and up the frame after.</summary>
-        public static void Key(KeyCode key) { Input.Press(key); }
+        /// <summary>The key goes down in the next frame and up in the frame after, or once held that many seconds.</summary>
+        public static void Key(KeyCode key, float seconds = 0f) { Input.Press(key, seconds: seconds); }
     }
 }

@@ -77,12 +77,23 @@ namespace UnityEngine
         /// <summary>Runs the action at the start of the given frame (before the Post queue).</summary>
         internal static void Schedule(int frame, System.Action change) { scheduled.Add((frame, change)); }
 
-        /// <summary>Press for one frame, release the next.</summary>
-        internal static void Press(KeyCode key, System.Action onDown = null, System.Action onUp = null)
+        /// <summary>Press in the next frame; release in the frame after, or in the first frame once it was held that many seconds (unscaled).</summary>
+        internal static void Press(KeyCode key, System.Action onDown = null, System.Action onUp = null, float seconds = 0f)
         {
-            int next = Time.frameCount + 1;
-            Schedule(next, () => { KeyDown(key); onDown?.Invoke(); });
-            Schedule(next + 1, () => { KeyUp(key); onUp?.Invoke(); });
+            float until = 0f;
+            System.Action release = null;
+            release = () =>
+            {
+                if (Time.unscaledTime < until) Schedule(Time.frameCount + 1, release);
+                else { KeyUp(key); onUp?.Invoke(); }
+            };
+            Schedule(Time.frameCount + 1, () =>
+            {
+                KeyDown(key);
+                onDown?.Invoke();
+                until = Time.unscaledTime + seconds - 0.001f;
+                Schedule(Time.frameCount + 1, release);
+            });
         }
 
         /// <summary>Goes down now (for scheduled changes): held, and down for this frame.</summary>

@@ -6,7 +6,7 @@ namespace GalnoVo.StubServer
         /// <summary>Loopback port; 0 picks a free one.</summary>
         public int Port = 0;
 
-        /// <summary>The game document served as the competition's app_data; null = DataDir/game.json.</summary>
+        /// <summary>The game document served as the competition's app_data: a path, or a file name in DataDir; null = DataDir/game.json.</summary>
         public string GamePath = null;
 
         /// <summary>Answer of GET client_version; read on every request, so a test may change it while running.

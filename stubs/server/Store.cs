@@ -55,7 +55,7 @@ namespace GalnoVo.StubServer
             Competition["competition_end_on"] = End.ToString(DateFormat, CultureInfo.InvariantCulture);
             Competition["updated_at"] = Start.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
 
-            string gamePath = options.GamePath ?? Path.Combine(dataDir, "game.json");
+            string gamePath = File.Exists(options.GamePath ?? "") ? options.GamePath : Path.Combine(dataDir, options.GamePath ?? "game.json");
             GameJson = JsonNode.Parse(File.ReadAllText(gamePath)).ToJsonString(Json.Options);
 
             string assetsPath = Path.Combine(dataDir, "assets.json");

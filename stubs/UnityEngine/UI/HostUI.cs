@@ -76,8 +76,8 @@ namespace UnityEngine
 
         /// <summary>
         /// The screen as text: "scene: NAME", then the active objects that show something (texts,
-        /// buttons, fields, images; game objects with an enabled renderer with their position, a
-        /// sprite's texture size and a 3D label's text), indented two spaces per level.
+        /// buttons, fields, images; game objects with a renderer with their position, rotation and
+        /// whether hidden, a sprite's texture size and a 3D label's text), indented two spaces per level.
         /// </summary>
         public static string ScreenText()
         {
@@ -188,14 +188,20 @@ namespace UnityEngine
                 }
             }
 
-            // World objects show where they are when a renderer of theirs is enabled; a 3D label's
-            // text shows only then too.
+            // World objects show where they are and their rotation (whole degrees, when not 0) when
+            // a renderer of theirs is enabled, or with " [hidden]" when all are disabled (lines
+            // aside); a 3D label's text shows only when drawn.
             bool worldText = text is TextMeshPro;
-            bool drawn = Array.Exists(go.GetComponents<Renderer>(), r => r.enabled);
-            if ((!(go.transform is RectTransform) || worldText) && drawn)
+            var renderers = go.GetComponents<Renderer>();
+            bool drawn = Array.Exists(renderers, r => r.enabled);
+            bool hidden = !drawn && Array.Exists(renderers, r => !(r is LineRenderer));
+            if ((!(go.transform is RectTransform) || worldText) && (drawn || hidden))
             {
                 var p = go.transform.position;
                 sb.Append(string.Format(CultureInfo.InvariantCulture, " @({0:0.00}, {1:0.00})", p.x, p.y));
+                int rot = (int)Math.Round(go.transform.eulerAngles.z) % 360;
+                if (rot != 0) sb.Append(" rot " + rot);
+                if (hidden) sb.Append(" [hidden]");
             }
 
             if (text != null && text.enabled && field == null && (drawn || !worldText))
