@@ -96,6 +96,17 @@ namespace GalnoVo.Tests
             Play(3.0 / 60);
         }
 
+        /// <summary>From the main screen's practice button into a game that never loads: the spinner stays, nothing fails.</summary>
+        public static void PracticeGameNeverLoads()
+        {
+            Click("PlayPracticeButton");
+            Assert.True(Until(() => Host.ActiveScene == "Game"));
+            Wait(3);
+            Assert.True(Shown("Spinner"));
+            Assert.False(Shown("PlayButton"));
+            Assert.DoesNotContain(Host.Output, l => l.StartsWith("[error]"));
+        }
+
         /// <summary>From the main screen's practice button to the loaded game with its play button.</summary>
         public static void ToPracticeGame()
         {

@@ -53,14 +53,9 @@ namespace GalnoVo.Tests
             using var server = App.ServerWithGame(game => game.Replace("-000000000003", "-000000000099"));
             App.StartToMain(server.Url);
 
-            App.Click("PlayPracticeButton");
-            Assert.True(App.Until(() => Host.ActiveScene == "Game"));
-            App.Wait(3);
+            App.PracticeGameNeverLoads();
             Assert.Contains(server.Log, l => l.StartsWith("GET /files/star.png"));
             Assert.Contains(server.Log, l => l.Contains("/assets/00000000-0000-4000-8000-000000000099") && l.EndsWith("404"));
-            Assert.True(App.Shown("Spinner"));
-            Assert.False(App.Shown("PlayButton"));
-            Assert.DoesNotContain(Host.Output, l => l.StartsWith("[error]"));
         }
     }
 }

@@ -135,12 +135,7 @@ namespace GalnoVo.Tests
             using var server = App.ServerWithGame(game => game.Replace("\"Starting Scene\": \"Main\"", "\"Starting Scene\": \"Nowhere\""));
             App.StartToMain(server.Url);
 
-            App.Click("PlayPracticeButton");
-            Assert.True(App.Until(() => Host.ActiveScene == "Game"));
-            App.Wait(3);
-            Assert.True(App.Shown("Spinner"));
-            Assert.False(App.Shown("PlayButton"));
-            Assert.DoesNotContain(Host.Output, l => l.StartsWith("[error]"));
+            App.PracticeGameNeverLoads();
         }
     }
 }
