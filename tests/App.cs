@@ -22,9 +22,10 @@ namespace GalnoVo.Tests
     {
         private static bool registered;
 
-        public static ApiServer Server(int clientVersion = 14, double competitionSeconds = 7 * 24 * 3600, bool scores = true)
+        /// <summary>A server stand-in; game is a path or a file of its data folder (null: game.json).</summary>
+        public static ApiServer Server(int clientVersion = 14, double competitionSeconds = 7 * 24 * 3600, bool scores = true, string game = null)
         {
-            var server = new ApiServer(new ServerOptions { ClientVersion = clientVersion, CompetitionSeconds = competitionSeconds, NoScores = !scores });
+            var server = new ApiServer(new ServerOptions { ClientVersion = clientVersion, CompetitionSeconds = competitionSeconds, NoScores = !scores, GamePath = game });
             server.Start();
             return server;
         }
@@ -34,8 +35,16 @@ namespace GalnoVo.Tests
         {
             string game = Path.Combine(NewData(), "game.json");
             File.WriteAllText(game, edit(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "game.json"))));
-            var server = new ApiServer(new ServerOptions { GamePath = game });
-            server.Start();
+            return Server(game: game);
+        }
+
+        /// <summary>A server serving that game (a file of its data folder), the app started on it and the game played in practice.</summary>
+        public static ApiServer PlayGame(string game)
+        {
+            var server = Server(game: game);
+            StartToMain(server.Url);
+            ToPracticeGame();
+            Click("PlayButton");
             return server;
         }
 

@@ -7,16 +7,7 @@ namespace GalnoVo.Tests
     /// <summary>The movement, physics and joint behaviours in the served second game (physics.json), in practice play.</summary>
     public class BehaviourTests
     {
-        /// <summary>A server serving physics.json (found in its data folder by name), its game loaded and started.</summary>
-        static ApiServer PlayPhysicsGame()
-        {
-            var server = new ApiServer(new ServerOptions { GamePath = "physics.json" });
-            server.Start();
-            App.StartToMain(server.Url);
-            App.ToPracticeGame();
-            App.Click("PlayButton");
-            return server;
-        }
+        static ApiServer PlayPhysicsGame() => App.PlayGame("physics.json");
 
         static Vector3 At(string name) => App.Find(name).transform.position;
 

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using GalnoVo.StubServer;
 using UnityEngine;
@@ -12,11 +10,7 @@ namespace GalnoVo.Tests
     {
         static ApiServer Play()
         {
-            var server = new ApiServer(new ServerOptions { GamePath = Path.Combine(AppContext.BaseDirectory, "data", "effects.json") });
-            server.Start();
-            App.StartToMain(server.Url);
-            App.ToPracticeGame();
-            App.Click("PlayButton");
+            var server = App.PlayGame("effects.json");
             App.Play(0.1);
             return server;
         }

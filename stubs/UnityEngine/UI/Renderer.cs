@@ -62,8 +62,8 @@ namespace UnityEngine
             Vector3 lo = points[0], hi = points[0];
             foreach (var p in points)
             {
-                lo = new Vector3(Mathf.Min(lo.x, p.x), Mathf.Min(lo.y, p.y), Mathf.Min(lo.z, p.z));
-                hi = new Vector3(Mathf.Max(hi.x, p.x), Mathf.Max(hi.y, p.y), Mathf.Max(hi.z, p.z));
+                lo = Vector3.Min(lo, p);
+                hi = Vector3.Max(hi, p);
             }
             var grow = new Vector3(margin, margin, margin);
             lo -= grow;
