@@ -22,7 +22,7 @@ namespace GalnoVo.Tests
             App.Click("PlayButton");
             string frame = GifNote();
             Assert.True(App.Until(() => GifNote() != frame, 2), GifNote());
-            Assert.EndsWith("/4]", GifNote());
+            Assert.True(App.Until(() => GifNote().EndsWith("3/4]"), 2), GifNote());
 
             Assert.DoesNotContain("[sound] chime", Host.Output);
             App.Touch("Star");

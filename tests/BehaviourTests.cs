@@ -49,14 +49,15 @@ namespace GalnoVo.Tests
             Assert.Equal(14f, At("Carrier").x, 0);
 
             Host.Key(KeyCode.Space);
+            Host.Key(KeyCode.K);
             App.Play(0.1);
-            Assert.Equal("10", App.Text("Score"));
+            Assert.Equal("1010", App.Text("Score"));
             Assert.True(Host.Drag("Dragger", 1500, 300));
             App.Play(0.2);
             var dragged = Camera.main.WorldToScreenPoint(At("Dragger"));
             Assert.Equal(1500f, dragged.x, 0);
             Assert.Equal(300f, dragged.y, 0);
-            Assert.Equal("110", App.Text("Score"));
+            Assert.Equal("1110", App.Text("Score"));
         }
 
         [Fact]
@@ -79,6 +80,14 @@ namespace GalnoVo.Tests
                 Assert.True(Vector2.Distance(drawn.GetPosition(0), carrier) < 0.5f, line);
                 Assert.True(Vector2.Distance(drawn.GetPosition(1), At(joined)) < 0.5f, line);
             }
+
+            // At strength 5 the elbow has turned to its new angle within 0.15 s; at 1 it is still turning.
+            Host.Key(KeyCode.M);
+            App.Play(0.15);
+            Assert.Equal(268f, App.Find("ElbowD").transform.eulerAngles.z, 0);
+            Host.Key(KeyCode.J);
+            App.Play(0.1);
+            Assert.Equal(App.Find("Carrier").transform, App.Find("Ghost").transform.parent);
         }
     }
 }

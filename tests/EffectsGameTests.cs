@@ -102,6 +102,9 @@ namespace GalnoVo.Tests
             Key(KeyCode.S);
             Assert.Contains("[sound] stop chime", Host.Output);
 
+            Key(KeyCode.D);
+            Assert.Contains(Effects(), l => l.Contains("Fire Particle Effect") && l.Contains("[order 6]"));
+
             var trail = App.Find("Red").GetComponentInChildren<TrailRenderer>();
             App.Touch("Go");
             App.Touch("Go");

@@ -392,6 +392,10 @@ public class KElbowJointBehavior : KBehavior
     {
         SetProperty("MotorToAngle", val);
     }
+    public void SetMotorAnglePower(float val)
+    {
+        SetProperty("MotorToAngleStrength", val);
+    }
     public void SetCollideConnected(bool val)
     {
         SetProperty("CollideConnected", val);

@@ -129,8 +129,7 @@ public class KJoinBehavior : KBehavior
 
     public void JoinTo(KSceneObject obj)
     {
-        // This stores the object itself, while PropertyUpdated casts the value to a string name.
-        SetProperty("Join To", obj);
+        SetProperty("Join To", obj.name);
     }
 
     public void UnJoin()

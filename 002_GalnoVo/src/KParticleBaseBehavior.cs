@@ -84,6 +84,11 @@ using UnityEngine;
 			}
 		}
         
+        public void SetDepthIndex(string s)
+        {
+            SetProperty("Depth Index", s);
+        }
+
         /// <summary>
         /// Pushes one changed value to every member particle behavior, including ones the member
         /// added itself, but only while the owner has "Apply To Members" on.

@@ -266,13 +266,6 @@ public class KStayInFrameBehavior : KBehavior
 		return ((bool)GetProperty("Active").value == b);
 	}
 
-    public bool IsActive()
-    {
-        bool b = true;
-        bool value = (bool)GetProperty("Active").value;
-        return (value == b);
-    }
-
     public bool IsReaction(string s)
     {
         bool b = true;

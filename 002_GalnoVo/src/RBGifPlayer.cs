@@ -473,8 +473,8 @@ public class RBGifPlayer : MonoBehaviour
     }
     private void UpdateFrame()
     {
-        //if this is final frame in rendered frames
-        if (CurrentFrameNumber + 1 > GifDecoder.GetAmountFrames() - 1)
+        //if the last rendered frame has been shown
+        if (CurrentFrameNumber > GifDecoder.GetAmountFrames() - 1)
         {
             //Only playone cycle
             if (!Loop)
