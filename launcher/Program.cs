@@ -64,7 +64,16 @@ public static class Program
             case "tilt" when parts.Length > 2 && TryNumbers(parts[1] + " " + parts[2], out var tilt):
                 Host.Tilt(tilt[0], tilt[1]);
                 break;
-            case "drag" when TryDrag(line, out var dragName, out var to):
+            case "axis" when TryNamed(line, 1, out var axisName, out var axisValue):
+                Host.Axis(axisName, axisValue[0]);
+                break;
+            case "button" when parts.Length > 1:
+                Host.Button(parts[1], parts.Length > 2 ? float.Parse(parts[2], CultureInfo.InvariantCulture) : 0f);
+                break;
+            case "controller" when parts.Length > 1:
+                Host.Controller(line.Substring(line.IndexOf(' ') + 1));
+                break;
+            case "drag" when TryNamed(line, 2, out var dragName, out var to):
                 if (!Host.Drag(dragName, to[0], to[1])) Host.Print("[host] no active object " + dragName);
                 break;
             default:
@@ -86,14 +95,18 @@ public static class Program
             && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[1]);
     }
 
-    /// <summary>`drag NAME X Y`: the name is everything between the command and the last two words.</summary>
-    private static bool TryDrag(string line, out string name, out float[] point)
+    /// <summary>`drag NAME X Y`, `axis NAME VALUE`: the name is everything between the command and the last count words.</summary>
+    private static bool TryNamed(string line, int count, out string name, out float[] numbers)
     {
         name = null;
-        point = null;
+        numbers = new float[count];
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (words.Length < 4 || !TryNumbers(words[words.Length - 2] + " " + words[words.Length - 1], out point)) return false;
-        name = string.Join(" ", words, 1, words.Length - 3);
+        if (words.Length < count + 2) return false;
+        for (int i = 0; i < count; i++)
+        {
+            if (!float.TryParse(words[words.Length - count + i], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[i])) return false;
+        }
+        name = string.Join(" ", words, 1, words.Length - count - 1);
         return true;
     }
 }

@@ -34,6 +34,8 @@ namespace GalnoVo.Tests
 
             App.Play(1);
             Assert.Equal(2.5f, Apart("Chaser", "Ghost"), 0);
+            // Its rubber bounced it off the floor, where the Ball lies.
+            Assert.InRange(At("Bouncer").y, -5f, 5f);
         }
 
         [Fact]
@@ -58,6 +60,30 @@ namespace GalnoVo.Tests
             Assert.Equal(1500f, dragged.x, 0);
             Assert.Equal(300f, dragged.y, 0);
             Assert.Equal("1110", App.Text("Score"));
+        }
+
+        [Fact]
+        public void TheScrollWheelAndTheControllerMoveAndTurnTheKnob()
+        {
+            using var server = App.Server(game: "physics.json");
+            App.StartToMain(server.Url);
+            App.ToPracticeGame();
+            Host.Controller("Xbox One Controller");
+            App.Click("PlayButton");
+            var start = At("Knob");
+
+            Host.Axis("Mouse ScrollWheel", 0.5f);
+            App.Play(0.5);
+            Host.Axis("Mouse ScrollWheel", -0.5f);
+            App.Play(0.2);
+            Host.Axis("Mouse ScrollWheel", 0f);
+            Host.Axis("HorizontalAxis", 1f);
+            App.Play(0.5);
+            Host.Axis("HorizontalAxis", 0f);
+            Host.Button("AXboxOne", 0.5f);
+            App.Play(1);
+            Assert.True(Vector2.Distance(At("Knob") - start, new Vector2(5f, 3f)) < 0.3f, At("Knob").ToString());
+            Assert.Equal(315f, App.Find("Knob").transform.eulerAngles.z, 0);
         }
 
         [Fact]

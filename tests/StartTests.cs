@@ -33,9 +33,10 @@ namespace GalnoVo.Tests
             Assert.True(App.Until(() => Host.ActiveScene == "Main"), Host.ScreenText());
             Assert.Equal("/kandus/k1", CompetitonKandus.I.CurrentJalbevik.header.url);
             Assert.Contains("Starting Scene", CompetitonKandus.I.CurrentJalbevik.data);
-            Assert.Contains("alice", CompetitonKandus.I.LeaderboardJson);
             Assert.Contains(server.Log, l => l.StartsWith("GET /kandus?url$in=/kandus/k1") && l.EndsWith("200"));
-            Assert.Contains(server.Log, l => l.StartsWith("GET /scores?jalbevik.href=/kandus/k1&_sort=-value"));
+            // The leaderboard loads alongside and is not awaited.
+            Assert.True(App.Until(() => server.Log.Any(l => l.StartsWith("GET /scores?jalbevik.href=/kandus/k1&_sort=-value"))));
+            Assert.True(App.Until(() => CompetitonKandus.I.LeaderboardJson?.Contains("alice") == true));
             Assert.Contains("[analytics] App Session userId=userID, jalbevikUrl=/kandus/k1, sessionId=sessionID", Host.Output);
         }
 

@@ -180,5 +180,14 @@ namespace UnityEngine
 
         /// <summary>The key goes down in the next frame and up in the frame after, or once held that many seconds.</summary>
         public static void Key(KeyCode key, float seconds = 0f) { Input.Press(key, seconds: seconds); }
+
+        /// <summary>Input.GetAxis(name) gives the value from now on (e.g. "Mouse ScrollWheel", "HorizontalAxis").</summary>
+        public static void Axis(string name, float value) { Input.axes[name] = value; }
+
+        /// <summary>The named button (Input.GetButton*) goes down in the next frame and up as a key does.</summary>
+        public static void Button(string name, float seconds = 0f) { Input.PressButton(name, seconds); }
+
+        /// <summary>Connects a game controller: Input.GetJoystickNames() reports its name from now on.</summary>
+        public static void Controller(string name) { Input.joysticks.Add(name); }
     }
 }

@@ -49,13 +49,17 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Keys and mouse buttons: held, went down this frame, went up this frame. Host schedules changes.</summary>
+    /// <summary>
+    /// Keys and mouse buttons, and named controller buttons: held, went down this frame, went up this frame; axes and the
+    /// connected controllers as set. Host schedules changes.
+    /// </summary>
     public static class Input
     {
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
         private static readonly List<(int frame, System.Action change)> scheduled = new List<(int, System.Action)>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        internal static readonly HashSet<string> buttons = new HashSet<string>();
+        internal static readonly HashSet<string> buttons = new HashSet<string>(), buttonsDown = new HashSet<string>(), buttonsUp = new HashSet<string>();
+        internal static readonly List<string> joysticks = new List<string>();
 
         public static Vector3 mousePosition { get; internal set; }
         /// <summary>Gravity in the device's axes, in g; lying face up it is (0, 0, -1). Set by Host.Tilt.</summary>
@@ -70,9 +74,9 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out var v) ? v : 0f; }
         public static bool GetButton(string buttonName) { return buttons.Contains(buttonName); }
-        public static bool GetButtonDown(string buttonName) { return false; }
-        public static bool GetButtonUp(string buttonName) { return false; }
-        public static string[] GetJoystickNames() { return new string[0]; }
+        public static bool GetButtonDown(string buttonName) { return buttonsDown.Contains(buttonName); }
+        public static bool GetButtonUp(string buttonName) { return buttonsUp.Contains(buttonName); }
+        public static string[] GetJoystickNames() { return joysticks.ToArray(); }
 
         /// <summary>Runs the action at the start of the given frame (before the Post queue).</summary>
         internal static void Schedule(int frame, System.Action change) { scheduled.Add((frame, change)); }
@@ -80,17 +84,27 @@ namespace UnityEngine
         /// <summary>Press in the next frame; release in the frame after, or in the first frame once it was held that many seconds (unscaled).</summary>
         internal static void Press(KeyCode key, System.Action onDown = null, System.Action onUp = null, float seconds = 0f)
         {
+            Hold(() => { KeyDown(key); onDown?.Invoke(); }, () => { KeyUp(key); onUp?.Invoke(); }, seconds);
+        }
+
+        /// <summary>As Press, for a named (controller) button.</summary>
+        internal static void PressButton(string buttonName, float seconds)
+        {
+            Hold(() => { buttons.Add(buttonName); buttonsDown.Add(buttonName); }, () => { buttons.Remove(buttonName); buttonsUp.Add(buttonName); }, seconds);
+        }
+
+        private static void Hold(System.Action goDown, System.Action goUp, float seconds)
+        {
             float until = 0f;
             System.Action release = null;
             release = () =>
             {
                 if (Time.unscaledTime < until) Schedule(Time.frameCount + 1, release);
-                else { KeyUp(key); onUp?.Invoke(); }
+                else goUp();
             };
             Schedule(Time.frameCount + 1, () =>
             {
-                KeyDown(key);
-                onDown?.Invoke();
+                goDown();
                 until = Time.unscaledTime + seconds - 0.001f;
                 Schedule(Time.frameCount + 1, release);
             });
@@ -106,6 +120,8 @@ namespace UnityEngine
         {
             down.Clear();
             up.Clear();
+            buttonsDown.Clear();
+            buttonsUp.Clear();
             var due = scheduled.Where(s => s.frame <= Time.frameCount).ToList();
             scheduled.RemoveAll(s => s.frame <= Time.frameCount);
             foreach (var s in due)
@@ -117,7 +133,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            held.Clear(); down.Clear(); up.Clear(); scheduled.Clear(); axes.Clear(); buttons.Clear();
+            held.Clear(); down.Clear(); up.Clear(); scheduled.Clear(); axes.Clear(); buttons.Clear(); buttonsDown.Clear(); buttonsUp.Clear(); joysticks.Clear();
             mousePosition = Vector3.zero;
             acceleration = new Vector3(0f, 0f, -1f);
         }

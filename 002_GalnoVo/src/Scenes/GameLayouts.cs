@@ -20,7 +20,7 @@ public static partial class SceneLayouts
         fonts.newfonts = new[] { Resources.Load<TMP_FontAsset>("Fonts/Default") };
         fonts.newfontsNames = new[] { "Default" };
         fonts.defaultButton = Resources.Load<Sprite>("UI/button");
-        registries.AddComponent<MaterialManager>();
+        Set(registries.AddComponent<MaterialManager>(), "materials", new[] { new PhysicsMaterial2D("Rubber") { bounciness = 0.8f } });
         registries.AddComponent<AudioManager>();
 
         // The scene camera carries the engine's "Camera" object.
