@@ -61,7 +61,7 @@ public static class Program
             case "key" when parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key):
                 Host.Key(key, parts.Length > 2 ? float.Parse(parts[2], CultureInfo.InvariantCulture) : 0f);
                 break;
-            case "tilt" when parts.Length > 2 && TryNumbers(parts[1] + " " + parts[2], out var tilt):
+            case "tilt" when parts.Length > 2 && TryNumbers(parts[1] + " " + parts[2], 2, out var tilt):
                 Host.Tilt(tilt[0], tilt[1]);
                 break;
             case "axis" when TryNamed(line, 1, out var axisName, out var axisValue):
@@ -85,27 +85,26 @@ public static class Program
         return true;
     }
 
-    /// <summary>Two numbers separated by a space (invariant culture).</summary>
-    private static bool TryNumbers(string text, out float[] numbers)
+    /// <summary>That many numbers separated by spaces (invariant culture).</summary>
+    private static bool TryNumbers(string text, int count, out float[] numbers)
     {
         var parts = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        numbers = new float[2];
-        return parts.Length == 2
-            && float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[0])
-            && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[1]);
+        numbers = new float[count];
+        if (parts.Length != count) return false;
+        for (int i = 0; i < count; i++)
+        {
+            if (!float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[i])) return false;
+        }
+        return true;
     }
 
     /// <summary>`drag NAME X Y`, `axis NAME VALUE`: the name is everything between the command and the last count words.</summary>
     private static bool TryNamed(string line, int count, out string name, out float[] numbers)
     {
         name = null;
-        numbers = new float[count];
+        numbers = null;
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (words.Length < count + 2) return false;
-        for (int i = 0; i < count; i++)
-        {
-            if (!float.TryParse(words[words.Length - count + i], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[i])) return false;
-        }
+        if (words.Length < count + 2 || !TryNumbers(string.Join(" ", words, words.Length - count, count), count, out numbers)) return false;
         name = string.Join(" ", words, 1, words.Length - count - 1);
         return true;
     }

@@ -214,9 +214,12 @@ namespace UnityEngine
             }
 
             var effect = go.GetComponent<ParticleSystem>();
-            int order = effect != null ? effect.GetComponent<Renderer>().sortingOrder : 0;
-            if (order != 0) sb.Append(" [order " + order + "]");
-            if (effect != null) sb.Append(effect.isPlaying && effect.emission.enabled ? " [effect playing]" : " [effect stopped]");
+            if (effect != null)
+            {
+                int order = effect.GetComponent<Renderer>().sortingOrder;
+                if (order != 0) sb.Append(" [order " + order + "]");
+                sb.Append(effect.isPlaying && effect.emission.enabled ? " [effect playing]" : " [effect stopped]");
+            }
             var trail = go.GetComponent<TrailRenderer>();
             if (trail != null && trail.positionCount > 0) sb.Append(" [trail " + trail.positionCount + " points]");
 
