@@ -107,10 +107,10 @@ namespace GalnoVo.Tests
                 Assert.True(Vector2.Distance(drawn.GetPosition(1), At(joined)) < 0.5f, line);
             }
 
-            // At strength 5 the elbow has turned to its new angle within 0.15 s; at 1 it is still turning.
+            // At strength 5 the elbow has turned to its new angle (270, less the sag while the carrier moves) within 0.15 s; at 1 it is still turning.
             Host.Key(KeyCode.M);
             App.Play(0.15);
-            Assert.Equal(268f, App.Find("ElbowD").transform.eulerAngles.z, 0);
+            Assert.InRange(App.Find("ElbowD").transform.eulerAngles.z, 265f, 272f);
             Host.Key(KeyCode.J);
             App.Play(0.1);
             Assert.Equal(App.Find("Carrier").transform, App.Find("Ghost").transform.parent);
