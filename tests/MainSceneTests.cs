@@ -58,6 +58,22 @@ namespace GalnoVo.Tests
         }
 
         [Fact]
+        public void WithoutTheCoverTheMainScreenStillShowsTheCompetition()
+        {
+            using var server = App.Server();
+            App.Start(server.Url);
+            Assert.True(App.Until(() => App.Shown("HowItWorksScreen")), Host.ScreenText());
+            server.Stop();
+            App.Click("ContinueButton");
+            App.Click("ContinueButton");
+            App.Click("HowItWorksCloseButton");
+
+            Assert.True(App.Until(() => !App.Shown("Loader")), Host.ScreenText());
+            Assert.Equal("Space Run", App.Text("titleText"));
+            Assert.True(App.Find("PlayOfficialButton").GetComponent<Button>().interactable);
+        }
+
+        [Fact]
         public void OfficialButtonIsGreyedWhenAScoreIsStoredForThisCompetition()
         {
             using var server = App.Server();

@@ -108,15 +108,19 @@ public class MainScreen : MonoBehaviour
         HTTPRequest request = new HTTPRequest(new Uri(imageUrl), (originalRequest, response) =>
         {
             // The image callback also fills in the title and text and hides the loader (through
-            // CheckUserTry), so the loader stays up until the cover arrives.
-            background.sprite = Sprite.Create(response.DataAsTexture2D, new Rect(0, 0, response.DataAsTexture2D.width, response.DataAsTexture2D.height), new Vector2(0.5f, 0.5f));
-            background.color = Color.white;
+            // CheckUserTry), so the loader stays up until the cover request ends; a failed one
+            // leaves the cover out.
+            if (response != null && response.IsSuccess)
+            {
+                background.sprite = Sprite.Create(response.DataAsTexture2D, new Rect(0, 0, response.DataAsTexture2D.width, response.DataAsTexture2D.height), new Vector2(0.5f, 0.5f));
+                background.color = Color.white;
 
-            // Saved so the confirmation and play screens can reuse the cover without downloading
-            // it again.
-            UserData.I.LastGameCover = background.sprite;
+                // Saved so the confirmation and play screens can reuse the cover without downloading
+                // it again.
+                UserData.I.LastGameCover = background.sprite;
 
-            ResizeBackground(response.DataAsTexture2D.width, response.DataAsTexture2D.height);
+                ResizeBackground(response.DataAsTexture2D.width, response.DataAsTexture2D.height);
+            }
 
             titleText.text = jalbevik.header.name;
             descText.text = jalbevik.header.description;
