@@ -216,7 +216,7 @@ namespace GalnoVo.Tests
             Assert.Equal(Localization.GetString("dsc_signup_short_username"), App.Text("messageText"));
             App.Click("OkButton");
             App.Type("UserNameField", "player1");
-            App.Type("PaymentEmailField", "pay@mail.example.org");
+            App.Type("PaymentEmailField", "pay@mail");
             App.Click("SettingsSaveButton");
             Assert.Equal(Localization.GetString("dsc_signup_email_error"), App.Text("messageText"));
             App.Click("OkButton");
@@ -231,11 +231,11 @@ namespace GalnoVo.Tests
             App.Click("OkButton");
 
             App.Type("UserNameField", "Star_Pilot");
-            App.Type("PaymentEmailField", "pay@mail.com");
+            App.Type("PaymentEmailField", "pay@mail.example.info");
             App.Click("SettingsSaveButton");
             Assert.True(App.Until(() => App.Shown("MenuScreen")), Host.ScreenText());
             Assert.Equal("star_pilot", App.Text("userNameText"));
-            Assert.True(App.Until(() => UserData.I.CurrentUser.payment_email == "pay@mail.com"));
+            Assert.True(App.Until(() => UserData.I.CurrentUser.payment_email == "pay@mail.example.info"));
 
             App.Click("EditButton");
             App.Click("SettingsCancelButton");

@@ -26,7 +26,7 @@ public class SettingsScreen : MonoBehaviour
 	/// through, and a successful save stores the name lowercased.
 	/// </summary>
 	private Regex validName = new Regex(@"^[a-z0-9_\-\.]{3,30}$", RegexOptions.IgnoreCase);
-	private Regex validEmail = new Regex(@"^\w+[\w-\.]*\@\w+((-\w+)|(\w*))\.[a-z]{2,3}$", RegexOptions.IgnoreCase);
+	private Regex validEmail = new Regex(@"^\w+[\w-\.]*\@\w+([-\.]\w+)*\.[a-z]{2,}$", RegexOptions.IgnoreCase);
 
 	/// <summary>
 	/// Stored values are read again on every open, so edits left behind by Cancel or Close do not
