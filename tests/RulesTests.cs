@@ -61,6 +61,19 @@ namespace GalnoVo.Tests
         }
 
         [Fact]
+        public void ARequestWhoseCallbackFailsLeavesTheQueueAndIsLogged()
+        {
+            using var server = App.Server();
+            App.Start(server.Url);
+            var failing = new HTTPRequest(new Uri(ApiConsts.ApiUrl + "client_version"), (req, resp) => throw new InvalidOperationException("bad answer"));
+
+            RequestQueue.I.AddRequest(failing, false);
+            RequestQueue.I.Send();
+            Assert.True(App.Until(() => !RequestQueue.I.RequestsInProcessing.Contains(failing)));
+            Assert.Contains(Host.Output, l => l.StartsWith("[error] InvalidOperationException: bad answer"));
+        }
+
+        [Fact]
         public void TimeLeaderboardsShowMinutesAndSecondsAndOtherTypesTheNumber()
         {
             App.Start(App.DeadUrl());

@@ -93,9 +93,10 @@ namespace GalnoVo
                         requestsInProcessing.Remove(originalRequest);
                     }
                 }
-                catch
+                catch (System.Exception e)
                 {
-
+                    requestsInProcessing.Remove(originalRequest);
+                    Debug.LogException(e);
                 }
             }
         }
