@@ -141,12 +141,11 @@ public class LeaderboardScreen : MonoBehaviour
 
     private void Reset()
     {
-        // The items list is not cleared, so destroyed entries stay in it and are destroyed again
-        // on the next Reset.
         foreach (var item in items)
         {
             Destroy(item.gameObject);
         }
+        items.Clear();
         footerItem.gameObject.SetActive(false);
     }
 
