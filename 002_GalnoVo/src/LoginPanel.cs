@@ -40,10 +40,10 @@ public class LoginPanel : MonoBehaviour
     public void OnGoogleSignInClick()
     {
         // Disables every button and shows the spinner until a callback re-enables them; on
-        // platforms other than Android nothing re-enables them here.
-        EnableButtons(false);
+        // platforms other than Android no sign-in starts, so the panel stays as it is.
         if (Application.platform == RuntimePlatform.Android)
         {
+            EnableButtons(false);
             // The Android plugin reports back by object name, so this GameObject's name has to
             // stay unique and match the one the plugin calls (GoogleSignIn).
             GoogleSignInAndroid.Init(gameObject.name);
