@@ -70,7 +70,7 @@ namespace GalnoVo
         public void Open(Dictionary<string, string> triggers)
         {
             // Waits for the panels in the background while the loop below starts showing them.
-            RB_WindowManager.I.StartCoroutine(WaitAllShowing(triggers.Count()));
+            RB_WindowManager.I.StartCoroutine(WaitAllShowing(triggers.Count(x => Panels.Any(y => y.name == x.Key))));
 
             foreach (var l_trigger in triggers)
             {
@@ -104,7 +104,7 @@ namespace GalnoVo
         public void ForceOpen(Dictionary<string, string> triggers)
         {
             // Same as Open, but uses ForceShow for panels that are not showing yet.
-            RB_WindowManager.I.StartCoroutine(WaitAllShowing(triggers.Count()));
+            RB_WindowManager.I.StartCoroutine(WaitAllShowing(triggers.Count(x => Panels.Any(y => y.name == x.Key))));
 
             foreach (var l_trigger in triggers)
             {
@@ -137,14 +137,14 @@ namespace GalnoVo
         {
             // Counts only panels that will really be hidden. Panels recorded in m_panelsNameList
             // keep showing and only get their input state restored.
-            RB_WindowManager.I.StartCoroutine(WaitAllUnshowing(triggers.Count(x => m_panelsNameList.FirstOrDefault(y => y == x.Key) == null)));
+            RB_WindowManager.I.StartCoroutine(WaitAllUnshowing(triggers.Count(x => m_panelsNameList.FirstOrDefault(y => y == x.Key) == null && Panels.Any(y => y.name == x.Key))));
 
             foreach (var l_trigger in triggers)
             {
                 RB_Window l_panel = Panels
                     .FirstOrDefault(x => x.name == l_trigger.Key);
 
-                if (l_panel == null) return;
+                if (l_panel == null) continue;
 
                 // A panel that was already showing when the page opened is restored to its earlier
                 // state instead of being hidden, then removed from the record.
@@ -182,14 +182,14 @@ namespace GalnoVo
         public void ForceClose(Dictionary<string, string> triggers)
         {
             // Same count as Close: panels recorded in m_panelsNameList are left showing.
-            RB_WindowManager.I.StartCoroutine(WaitAllUnshowing(triggers.Count(x => m_panelsNameList.FirstOrDefault(y => y == x.Key) == null)));
+            RB_WindowManager.I.StartCoroutine(WaitAllUnshowing(triggers.Count(x => m_panelsNameList.FirstOrDefault(y => y == x.Key) == null && Panels.Any(y => y.name == x.Key))));
 
             foreach (var l_trigger in triggers)
             {
                 RB_Window l_panel = Panels
                     .FirstOrDefault(x => x.name == l_trigger.Key);
 
-                if (l_panel == null) return;
+                if (l_panel == null) continue;
 
                 if (m_panelsNameList.Contains(l_panel.name))
                 {
@@ -234,8 +234,8 @@ namespace GalnoVo
 
         private IEnumerator WaitAllShowing(int countPanels)
         {
-            // Finishes only when the number of showing panels equals the number of triggers
-            // exactly. Other panels showing or hiding at the same time change this count.
+            // Finishes only when the number of showing panels equals the number of triggers that
+            // name a panel exactly. Other panels showing or hiding at the same time change this count.
             while (Panels.Count(x => x.IsShowed) != countPanels)
             {
                 yield return null;
