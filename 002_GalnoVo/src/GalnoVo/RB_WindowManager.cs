@@ -330,15 +330,14 @@ namespace GalnoVo
             {
                 // Open pages are matched by name, not by reference.
                 var checkPage = I.m_openPagesList.FirstOrDefault(x => x.Page.Name == page.Name);
+                I.DeleteFromOpens(page);
                 if (checkPage != null && checkPage.IsModal)
                 {
-                    // Restores raycasts on every page in the open list, including this one, before
-                    // it is removed. Pages beneath another modal that is still open are re-enabled
-                    // too.
+                    // Restores raycasts on the pages left open, once this one is removed. Pages
+                    // beneath another modal that is still open stay blocked.
                     I.SetInteractiveOpenedPages(true);
                 }
 
-                I.DeleteFromOpens(page);
                 page.Close(triggers);
 
                 // The callback runs after the page reports closed, when its close animations have
@@ -359,12 +358,12 @@ namespace GalnoVo
             {
                 // Same modal bookkeeping as ClosePage, with the page's forced close path.
                 var checkPage = I.m_openPagesList.FirstOrDefault(x => x.Page.Name == page.Name);
+                I.DeleteFromOpens(page);
                 if (checkPage != null && checkPage.IsModal)
                 {
                     I.SetInteractiveOpenedPages(true);
                 }
 
-                I.DeleteFromOpens(page);
                 page.ForceClose(triggers);
 
                 this.StartCoroutine(this.Wait(false, page, onBeforeClose));
@@ -438,8 +437,9 @@ namespace GalnoVo
         /// <param name="isActive">Interactivity.</param>
         private void SetInteractiveOpenedPages(bool isActive)
         {
-            // Applies to every panel of every open page, whatever its modal flag.
-            foreach (var page in this.m_openPagesList)
+            // Turning input off applies to every panel of every open page; turning it back on starts
+            // at the last modal page still open, so the pages beneath it stay blocked.
+            foreach (var page in this.m_openPagesList.Skip(isActive ? Math.Max(0, this.m_openPagesList.FindLastIndex(x => x.IsModal)) : 0))
             {
                 foreach (var panel in page.Page.Panels)
                 {
