@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using BestHTTP;
 using HGL;
 using TMPro;
@@ -71,6 +73,65 @@ namespace GalnoVo.Tests
             RequestQueue.I.Send();
             Assert.True(App.Until(() => !RequestQueue.I.RequestsInProcessing.Contains(failing)));
             Assert.Contains(Host.Output, l => l.StartsWith("[error] InvalidOperationException: bad answer"));
+        }
+
+        /// <summary>A window page of that name, added to the manager, with one window per panel name.</summary>
+        private static RB_WindowPage Page(RB_WindowManager manager, string name, params string[] panels)
+        {
+            var page = new RB_WindowPage { Name = name };
+            var infos = panels.Select(panel =>
+            {
+                var go = new GameObject(panel);
+                go.AddComponent<CanvasGroup>();
+                go.AddComponent<Animator>();
+                return new RB_WindowInfo { Window = go.AddComponent<RB_Window>() };
+            }).ToArray();
+            typeof(RB_WindowPage).GetField("m_panelsInfoList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, infos);
+            ((List<RB_WindowPage>)typeof(RB_WindowManager).GetField("m_pagesList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager)).Add(page);
+            return page;
+        }
+
+        [Fact]
+        public void AWindowPageOpensAndClosesPastATriggerThatNamesNoPanel()
+        {
+            Host.Reset();
+            var manager = new GameObject("WindowManager").AddComponent<RB_WindowManager>();
+            var panel = Page(manager, "Shop", "ShopPanel").Panels[0];
+            Dictionary<string, string> Triggers(string state) => new Dictionary<string, string> { ["Missing"] = state, ["ShopPanel"] = state };
+
+            RB_WindowManager.Open("Shop", Triggers(panel.OpenState));
+            Assert.True(App.Until(() => RB_WindowManager.IsOpen("Shop"), 2));
+            RB_WindowManager.Close("Shop", Triggers(panel.EntryPointState));
+            Assert.True(App.Until(() => !RB_WindowManager.IsOpen("Shop"), 2));
+            Assert.False(panel.IsShowed);
+
+            RB_WindowManager.ForceOpen("Shop", Triggers(panel.OpenState));
+            Assert.True(App.Until(() => RB_WindowManager.IsOpen("Shop"), 2));
+            RB_WindowManager.ForceClose("Shop", Triggers(panel.EntryPointState));
+            Assert.True(App.Until(() => !RB_WindowManager.IsOpen("Shop"), 2));
+            Assert.False(panel.IsShowed);
+        }
+
+        [Fact]
+        public void ClosingTheTopModalPageLeavesThePagesBeneathTheOtherModalBlocked()
+        {
+            Host.Reset();
+            var manager = new GameObject("WindowManager").AddComponent<RB_WindowManager>();
+            var basePanel = Page(manager, "Base", "BasePanel").Panels[0];
+            var firstModal = Page(manager, "Modal1", "Modal1Panel").Panels[0];
+            Page(manager, "Modal2", "Modal2Panel");
+
+            RB_WindowManager.Open("Base", basePanel.OpenState);
+            Assert.True(App.Until(() => RB_WindowManager.IsOpen("Base"), 2));
+            RB_WindowManager.OpenModal("Modal1", basePanel.OpenState);
+            Assert.True(App.Until(() => RB_WindowManager.IsOpen("Modal1"), 2));
+            RB_WindowManager.OpenModal("Modal2", basePanel.OpenState);
+            Assert.True(App.Until(() => RB_WindowManager.IsOpen("Modal2"), 2));
+            RB_WindowManager.Close("Modal2", basePanel.EntryPointState);
+            Assert.True(App.Until(() => !RB_WindowManager.IsOpen("Modal2"), 2));
+
+            Assert.True(firstModal.CanvasGroup.blocksRaycasts);
+            Assert.False(basePanel.CanvasGroup.blocksRaycasts);
         }
 
         [Fact]
