@@ -123,6 +123,11 @@ namespace GalnoVo.Tests
             App.Touch("Headline");
             Assert.Equal("Prize raised", App.Text("Headline"));
             Assert.Equal("This week the prize is 25000 dollars.", App.Text("Story"));
+
+            // A shorter feed that arrives after Next Item shows its first item.
+            App.Find("Headline").GetComponent<KRSSBehavior>().ReadXML("<rss><channel><item><title>Closed</title><description>Thanks for playing.</description></item></channel></rss>");
+            Assert.Equal("Closed", App.Text("Headline"));
+            Assert.Equal("Thanks for playing.", App.Text("Story"));
         }
     }
 }

@@ -46,8 +46,8 @@ public class KRSSBehavior : KBehavior {
 		if (!behaviorRunning) {
 			return;
 		}
-	  // Both labels read postItems[counter]; counter is reset to 0 on each update and wrapped by
-	  // NextItem, so it stays within the list.
+	  // Both labels read postItems[counter]; counter is reset to 0 on each update and new list and
+	  // wrapped by NextItem, so it stays within the list.
 	  if ( ((KObject) GetProperty("ItemTitle").value) != null && postItems != null) {
 		  KObject obj = (KObject)GetProperty("ItemTitle").value;
       KLabelBehavior label = (KLabelBehavior)((Transform)obj.transform).gameObject.GetComponent("KLabelBehavior");
@@ -157,6 +157,7 @@ public class KRSSBehavior : KBehavior {
     busy = false;
 
     postItems = new ArrayList();
+    counter = 0;
 
     // Create the XmlReader object.
     using (XmlReader reader = XmlReader.Create(new StringReader(xmlString))) {
@@ -166,13 +167,12 @@ public class KRSSBehavior : KBehavior {
         switch (reader.NodeType) {
           case XmlNodeType.Element:
             if (reader.Name.ToString() == "item") {
-                // Assumes the title is the first child of item and the post body comes after it;
-                // the body's text content is read and then stripped of character references.
-                reader.Read();
+                // The title and then the description are found by name among the item's children;
+                // the description's text content is read and then stripped of character references.
+                reader.ReadToDescendant("title");
                 var title = reader.ReadInnerXml();
-                reader.Read();
-                reader.MoveToContent();
-                string post = reader.ReadContentAsString();
+                if (reader.Name != "description") { reader.ReadToNextSibling("description"); }
+                string post = reader.ReadElementContentAsString();
                 postItems.Add(new PostItem(title, ScrapeLinks(post)));
               break;
             }
