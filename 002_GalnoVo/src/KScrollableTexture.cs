@@ -54,9 +54,9 @@ public class KScrollableTexture : KBehavior
       // The wait gives child sprites time to exist before they are collected. Until this runs,
       // renderers stays null and Update does nothing.
       renderers = this.GetComponentsInChildren<SpriteRenderer>().ToList();
-      // GetComponentsInChildren already includes this object, so its own renderer can appear in
-      // the list twice and is scrolled twice per frame.
-      renderers.AddRange(this.GetComponents<SpriteRenderer>());
+      // GetComponentsInChildren already includes this object, so its own renderer is added only
+      // when it is not listed yet, and is scrolled once per frame.
+      renderers.AddRange(this.GetComponents<SpriteRenderer>().Except(renderers));
    }
 
    void Update()
