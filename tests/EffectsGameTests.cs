@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using GalnoVo.StubServer;
 using UnityEngine;
@@ -105,11 +107,56 @@ namespace GalnoVo.Tests
             Key(KeyCode.D);
             Assert.Contains(Effects(), l => l.Contains("Fire Particle Effect") && l.Contains("[order 6]"));
 
+            // The rain and the snow move with their object.
+            Key(KeyCode.M);
+            var fx = App.Find("Fx").transform.position;
+            Assert.NotEqual(0f, fx.y);
+            Assert.Equal(fx, App.Find("Rain Drops Effect").transform.position);
+            Assert.Equal(fx, App.Find("Snow Particle Effect").transform.position);
+
             var trail = App.Find("Red").GetComponentInChildren<TrailRenderer>();
             App.Touch("Go");
             App.Touch("Go");
             Assert.Equal(3, trail.positionCount);
             Assert.Equal(App.Find("Red").transform.position, trail.GetPosition(2));
+        }
+
+        [Fact]
+        public void DeselectingAnEffectWhileTheGameRunsKeepsItPlayingAndKeepsTheActiveSetWhileSelected()
+        {
+            using var server = Play();
+            var fireworks = App.Find("Fx").GetComponent<KParticleFireworksBehavior>();
+            fireworks.OnObjectSelected();
+            fireworks.OnObjectDeselected();
+            App.Play(0.1);
+            Assert.Contains(Effects(), l => l.Contains("Fireworks Effect") && l.EndsWith("[effect playing]"));
+
+            var particles = App.Find("Fx").GetComponent<KParticleParameterizableBehavior>();
+            particles.OnObjectSelected();
+            particles.SetEffectActive(false);
+            particles.OnObjectDeselected();
+            Assert.False(App.Find("Fx").transform.Find("Particles").GetComponent<ParticleSystem>().emission.enabled);
+        }
+
+        [Fact]
+        public void AGroupOwnersImpactAppliedToItsMembersStaysHiddenWhenItsEffectChanges()
+        {
+            string game = Path.Combine(App.NewData(), "effects.json");
+            File.WriteAllText(game, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "effects.json")).Replace(
+                "\"GroupOwnerID\", \"Property Info\": {\"type\": \"System.String\", \"value\": \"G1\"}}]}",
+                "\"GroupOwnerID\", \"Property Info\": {\"type\": \"System.String\", \"value\": \"G1\"}}]}, {\"Behavior Class Name\": \"KParticleBangBehavior\", \"Behavior Name\": \"IMPACT Particle Effect\", \"Version\": \"2.0.0\", \"Behavior Properties\": [{\"Property Name\": \"Apply To Members\", \"Property Info\": {\"type\": \"System.Boolean\", \"value\": true}}]}"));
+            using var server = App.Server(game: game);
+            App.StartToMain(server.Url);
+            App.ToPracticeGame();
+            App.Click("PlayButton");
+            App.Play(0.1);
+            Assert.NotNull(App.Find("Kite").GetComponent<KParticleBangBehavior>());
+            Assert.False(App.Find("Pair").transform.Find("IMPACT Particle Effect").gameObject.activeSelf);
+
+            App.Find("Pair").GetComponent<KParticleBangBehavior>().SetWhichParticle("Poof");
+            App.Play(0.1);
+            Assert.Equal("Poof", App.Find("Kite").GetComponent<KParticleBangBehavior>().GetProperty("Effect").value);
+            Assert.False(App.Find("Pair").transform.Find("IMPACT Particle Effect").gameObject.activeSelf);
         }
 
         [Fact]

@@ -150,9 +150,8 @@ using UnityEngine;
     					// IndexOf returns -1 for a name that is not in the list.
     					int newIndex = System.Array.IndexOf( prettyNames, chosenString );
     					
-    					// With a name of -1 the old child is still destroyed but nothing replaces
-    					// it, and lastEffectIndex keeps its previous value.
-    					if( lastEffectIndex != newIndex ) {
+    					// A name not in the list (-1) keeps the current child and lastEffectIndex.
+    					if( lastEffectIndex != newIndex && newIndex >= 0 ) {
     						
     						if( particlePrefab ) {
                                 // Destroy is deferred and only valid in play mode; in the editor
@@ -173,6 +172,8 @@ using UnityEngine;
 	    						particlePrefab.transform.localPosition = offset;
 	    						particlePrefab.layer = gameObject.layer;
 	    						particlePrefab.name = behaviorName;
+	    						// A group owner applying the effect to its members keeps its own hidden.
+	    						particlePrefab.SetActive( enabled );
 	                            UpdateSortOrder();
 	                            RunParticleSystemRecursively();
     						}
@@ -260,7 +261,8 @@ using UnityEngine;
 		}
 		
 		public void OnObjectDeselected() {
-            StopParticleSystemRecursively();
+            if( behaviorRunning == false )
+                StopParticleSystemRecursively();
 		}
 		
 		/// <summary>

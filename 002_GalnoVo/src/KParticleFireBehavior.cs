@@ -59,7 +59,7 @@ using UnityEngine;
             
             if( transform.Find( behaviorName ) == null ) {
                 particlePrefab = Instantiate(Resources.Load(prefabName), pos, Quaternion.identity) as GameObject;
-                particlePrefab.transform.SetParent( parent.gameObject.transform );
+                particlePrefab.transform.SetParent( gameObject.transform );
                 particlePrefab.layer = gameObject.layer;
                 particlePrefab.name = behaviorName;
                 
@@ -222,7 +222,8 @@ using UnityEngine;
         }
 		
 		public void OnObjectDeselected() {
-            StopParticleSystemRecursively();
+            if( behaviorRunning == false )
+                StopParticleSystemRecursively();
 			if ( particlePrefab != null ) {
 			}
 		}

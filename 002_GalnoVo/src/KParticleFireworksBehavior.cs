@@ -33,7 +33,7 @@ using UnityEngine;
             Vector3 pos = Vector3.zero;
             if( transform.Find( behaviorName ) == null ) {
                 particlePrefab = Instantiate(Resources.Load(prefabName), pos, Quaternion.identity) as GameObject;
-                particlePrefab.transform.SetParent( parent.gameObject.transform );
+                particlePrefab.transform.SetParent( gameObject.transform );
                 particlePrefab.layer = gameObject.layer;
                 particlePrefab.name = behaviorName;
 				particlePrefab.transform.localPosition = Vector3.zero;
@@ -60,6 +60,7 @@ using UnityEngine;
 						if ( ps ) {
                             var em = ps.emission;
 							em.enabled = active;
+							emissionEnabled = active;
 							
                             // This named looper child is switched with "Active"; the prefab must
                             // contain it or this line throws.
@@ -126,7 +127,8 @@ using UnityEngine;
 		}
 
 		public void OnObjectDeselected() {
-			StopParticleSystemRecursively ();
+			if (behaviorRunning == false)
+				StopParticleSystemRecursively ();
 			if (particlePrefab != null) {
 				ParticleSystem ps = particlePrefab.GetComponent<ParticleSystem>();
 				if ( ps ) {

@@ -23,8 +23,8 @@ public class KParticleParameterizableBehavior : KParticleBaseBehavior
     float maxParticleSpeed = 20f;
     Color defaultColor = Color.blue;
     /// <summary>
-    /// Emission state captured on selection so deselection can put it back after the preview has
-    /// played.
+    /// Emission state captured on selection, and updated by "Active", so deselection can put it
+    /// back after the preview has played.
     /// </summary>
     bool emissionEnabled = false;
     /// <summary>
@@ -202,8 +202,7 @@ public class KParticleParameterizableBehavior : KParticleBaseBehavior
         KObject self = ThisObject;
 
         Vector3 objectPosition = Vector3.zero;
-        // When ThisObject is missing, the spawn position falls back to the origin, but line 187
-        // still dereferences self.
+        // When ThisObject is missing, the spawn position falls back to the origin.
         if (self)
             objectPosition = self.gameObject.transform.position;
 
@@ -212,7 +211,7 @@ public class KParticleParameterizableBehavior : KParticleBaseBehavior
         if (transform.Find(behaviorName) == null)
         {
             particlePrefab = (GameObject)(Instantiate(Resources.Load(prefabName), objectPosition, Quaternion.identity));
-            particlePrefab.transform.parent = self.gameObject.transform;
+            particlePrefab.transform.parent = gameObject.transform;
             // Copies the owner's layer so the effect renders with the same cameras as its object.
             particlePrefab.layer = gameObject.layer;
             particlePrefab.name = behaviorName;
@@ -332,6 +331,7 @@ public class KParticleParameterizableBehavior : KParticleBaseBehavior
                         // The emission flag is set before Play/Stop, so a played system with
                         // emission off emits nothing.
                         emissionMod.enabled = isOn;
+                        emissionEnabled = isOn;
                         if (isOn)
                         {
                             RunParticleSystemRecursively();
@@ -587,11 +587,13 @@ public class KParticleParameterizableBehavior : KParticleBaseBehavior
     }
 
     /// <summary>
-    /// Stops first, then restores the emission flag that was captured at selection.
+    /// Stops the preview unless the behavior is running, then restores the emission flag that was
+    /// captured at selection or last set by "Active".
     /// </summary>
     public void OnObjectDeselected()
     {
-        StopParticleSystemRecursively();
+        if (!behaviorRunning)
+            StopParticleSystemRecursively();
 
         //restore emission setting
         if (particlePrefab != null)

@@ -14,7 +14,7 @@ public class KParticleRainBehavior : KParticleBaseBehavior
     int maxParticles = 300;
 
     /// <summary>
-    /// Emission state captured on selection and restored on deselection.
+    /// Emission state captured on selection, and updated by "Active", and restored on deselection.
     /// </summary>
     bool emissionEnabled = false;
 
@@ -80,11 +80,11 @@ public class KParticleRainBehavior : KParticleBaseBehavior
         if (self)
             objectPosition = self.gameObject.transform.position;
 
-        // Reuse is looked up under this transform, but the new instance is never parented to it.
-        // It stays at the scene root, so the lookup will not find it on a later setup.
+        // Reuse is looked up under this transform, so the new instance is parented to it.
         if (transform.Find(behaviorName) == null)
         {
             particlePrefab = (GameObject)(Instantiate(Resources.Load(prefabName), objectPosition, Quaternion.identity));
+            particlePrefab.transform.parent = gameObject.transform;
             particlePrefab.name = behaviorName;
             // Draws the rain one order above the owner's renderer.
             UpdateSortOrder();
@@ -130,6 +130,7 @@ public class KParticleRainBehavior : KParticleBaseBehavior
                         // The flag is set before Play/Stop so that playing with emission off
                         // produces no drops.
                         emissionMod.enabled = isOn;
+                        emissionEnabled = isOn;
                         if (isOn)
                         {
                             RunParticleSystemRecursively();
@@ -224,11 +225,13 @@ public class KParticleRainBehavior : KParticleBaseBehavior
     }
 
     /// <summary>
-    /// Stops playback and then reapplies the emission flag stored at selection.
+    /// Stops playback unless the behavior is running, and then reapplies the emission flag stored
+    /// at selection or by "Active".
     /// </summary>
     public void OnObjectDeselected()
     {
-        StopParticleSystemRecursively();
+        if (!behaviorRunning)
+            StopParticleSystemRecursively();
 
         //restore emission setting
         if (particlePrefab != null)

@@ -46,11 +46,10 @@ public class KParticleSnowBehavior : KParticleBaseBehavior
 		// Check that we don't already have one of these
 		if( transform.Find(behaviorName) == null )
 		{    
-			// The snow instance is not parented to the object, so it stays where it spawned and
-			// does not follow the object.
 			particlePrefab = (GameObject)Instantiate(Resources.Load(prefabName), pos, Quaternion.identity);          
-			// transform.Find only searches children of this object, so an unparented instance is
-			// not found by the check above.
+			// transform.Find only searches children of this object, so the instance is parented to
+			// it and found by the check above; it follows the object.
+			particlePrefab.transform.parent = gameObject.transform;
 			particlePrefab.name = behaviorName;
             UpdateSortOrder();
 		}
@@ -98,6 +97,7 @@ public class KParticleSnowBehavior : KParticleBaseBehavior
 					{
                         var emission = system.emission;
                         emission.enabled = enabled;
+                        emissionEnabled = enabled;
 						if(enabled)
 						{
 							RunParticleSystemRecursively();
@@ -199,7 +199,8 @@ public class KParticleSnowBehavior : KParticleBaseBehavior
 
 	public void OnObjectDeselected()
 	{
-		StopParticleSystemRecursively();
+		if(!behaviorRunning)
+			StopParticleSystemRecursively();
 		if (particlePrefab != null)
 		{
 			ParticleSystem system = particlePrefab.GetComponent<ParticleSystem>();

@@ -51,7 +51,7 @@ public class KParticleStarTrailBehavior : KParticleBaseBehavior
         if (transform.Find(behaviorName) == null)
         {
             particlePrefab = (GameObject)Instantiate(Resources.Load(prefabName), pos, Quaternion.identity);
-            particlePrefab.transform.parent = thisObject.gameObject.transform;
+            particlePrefab.transform.parent = gameObject.transform;
             // Centres the child on the owner right after parenting, whatever world position it was
             // spawned at.
             particlePrefab.transform.localPosition = Vector3.zero;
@@ -94,6 +94,7 @@ public class KParticleStarTrailBehavior : KParticleBaseBehavior
                         {
                             var emission = system.emission;
                             emission.enabled = enabled;
+                            emissionEnabled = enabled;
                             if (enabled)
                             {
                                 RunParticleSystemRecursively();
@@ -207,12 +208,13 @@ public class KParticleStarTrailBehavior : KParticleBaseBehavior
     }
 
     /// <summary>
-    /// Stops all nested systems, then restores the emission flag saved when the object was
-    /// selected.
+    /// Stops all nested systems unless the behavior is running, then restores the emission flag
+    /// saved when the object was selected or set by "Active".
     /// </summary>
     public void OnObjectDeselected()
     {
-        StopParticleSystemRecursively();
+        if (!behaviorRunning)
+            StopParticleSystemRecursively();
         if (particlePrefab != null)
         {
             ParticleSystem system = particlePrefab.GetComponent<ParticleSystem>();
