@@ -44,7 +44,7 @@ public class KParticleRocketFireBehavior : KParticleBaseBehavior
 			particlePrefab = (GameObject)Instantiate(Resources.Load(prefabName), pos, Quaternion.identity);          
 			// Parenting makes the effect follow the object, so later "Offset" values are read as
 			// local positions relative to it.
-			particlePrefab.transform.parent = thisObject.gameObject.transform;
+			particlePrefab.transform.parent = gameObject.transform;
 			particlePrefab.layer = gameObject.layer;
 			// The name must equal behaviorName, because transform.Find(behaviorName) uses it to
 			// detect an existing effect.
@@ -102,6 +102,7 @@ public class KParticleRocketFireBehavior : KParticleBaseBehavior
 					{
                         var emission = system.emission;
                         emission.enabled = enabled;
+                        emissionEnabled = enabled;
 					}
 					
 					if(enabled)
@@ -197,11 +198,13 @@ public class KParticleRocketFireBehavior : KParticleBaseBehavior
 	}
 
 	/// <summary>
-	/// Stops the preview, then restores the emission flag saved when the object was selected.
+	/// Stops the preview unless the behavior is running, then restores the emission flag saved when
+	/// the object was selected or set by "Active".
 	/// </summary>
 	public void OnObjectDeselected()
 	{
-		StopParticleSystemRecursively();
+		if(!behaviorRunning)
+			StopParticleSystemRecursively();
 		if (particlePrefab != null)
 		{
 			ParticleSystem system = particlePrefab.GetComponent<ParticleSystem>();

@@ -62,7 +62,7 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior
 		if( transform.Find(behaviorName) == null )
 		{    
 			particlePrefab = (GameObject)Instantiate(Resources.Load(prefabName), pos, Quaternion.identity);          
-			particlePrefab.transform.parent = thisObject.gameObject.transform;
+			particlePrefab.transform.parent = gameObject.transform;
 			particlePrefab.layer = gameObject.layer;
 			particlePrefab.name = behaviorName;
 			ResetFlowDirection();
@@ -116,6 +116,7 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior
 					{
                         var emission = system.emission;
                         emission.enabled = enabled;
+                        emissionEnabled = enabled;
                         // Unlike the rocket effect, run and stop happen only when a ParticleSystem
                         // component is found on the root.
                         if(enabled)
@@ -247,12 +248,13 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior
 	}
 
 	/// <summary>
-	/// Restores the emission flag captured by OnObjectSelected; without an earlier selection that
-	/// flag is false.
+	/// Stops the preview unless the behavior is running, and restores the emission flag captured by
+	/// OnObjectSelected or set by "Active"; without either that flag is false.
 	/// </summary>
 	public void OnObjectDeselected()
 	{
-		StopParticleSystemRecursively();
+		if(!behaviorRunning)
+			StopParticleSystemRecursively();
 		if (particlePrefab != null)
 		{
 			ParticleSystem system = particlePrefab.GetComponent<ParticleSystem>();

@@ -64,9 +64,7 @@ public class KParticleSteamBehavior : KParticleBaseBehavior
             // Built only when no child named after the behavior exists yet, so running setup again
             // reuses the existing effect instead of stacking a second one.
             particlePrefab = (GameObject)Instantiate(Resources.Load(prefabName), pos, Quaternion.identity);
-            // This dereferences kObject without the null check used above, so setup assumes
-            // ThisObject is a KObject here.
-            particlePrefab.transform.parent = kObject.gameObject.transform ;
+            particlePrefab.transform.parent = gameObject.transform ;
             particlePrefab.layer = gameObject.layer;
             particlePrefab.name = behaviorName;
             // Rotation and sort order are set only on a freshly built effect; a reused child keeps
@@ -122,6 +120,7 @@ public class KParticleSteamBehavior : KParticleBaseBehavior
                     {
                         var emission = particleSystem.emission;
                         emission.enabled = _active;
+                        emissionEnabled = _active;
 
                         if (_active)
                         {
@@ -250,7 +249,8 @@ public class KParticleSteamBehavior : KParticleBaseBehavior
 
     public void OnObjectDeselected()
     {
-        StopParticleSystemRecursively();
+        if (!behaviorRunning)
+            StopParticleSystemRecursively();
         if (particlePrefab != null)
         {
 
