@@ -30,11 +30,11 @@ namespace GalnoVo.Tests
             return server;
         }
 
-        /// <summary>A server whose game is the served game.json changed by edit.</summary>
-        public static ApiServer ServerWithGame(Func<string, string> edit)
+        /// <summary>A server whose game is the served game file (default game.json) changed by edit.</summary>
+        public static ApiServer ServerWithGame(Func<string, string> edit, string file = "game.json")
         {
-            string game = Path.Combine(NewData(), "game.json");
-            File.WriteAllText(game, edit(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "game.json"))));
+            string game = Path.Combine(NewData(), file);
+            File.WriteAllText(game, edit(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", file))));
             return Server(game: game);
         }
 
