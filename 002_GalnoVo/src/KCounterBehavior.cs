@@ -201,7 +201,7 @@ public class KCounterBehavior : KBehavior
                 }
                 break;
             case "Value":
-                // Text that parses becomes a float; text that does not parse stays a string. The
+                // Text that parses becomes a float; text that does not parse counts as 0. The
                 // comparisons and arithmetic below cast Value straight to float.
                 if (GetProperty("Value").value.GetType() == typeof(string))
                 {
@@ -210,6 +210,10 @@ public class KCounterBehavior : KBehavior
                     if (Single.TryParse(str, out parseResult))
                     {
                         SetProperty("Value", parseResult);
+                    }
+                    else
+                    {
+                        SetProperty("Value", 0f);
                     }
                 }
                 break;

@@ -78,7 +78,7 @@ public abstract class KGlobalBehavior : KBehavior, ILeaderboardDataSource, ILink
 		{
 			case("DefaultValue"):
 				// Text entered as the default value is parsed into a float; text that does not
-				// parse stays a string.
+				// parse counts as 0.
 				if(GetProperty("DefaultValue").value.GetType() == typeof(string))
 				{
 					float n;
@@ -86,6 +86,10 @@ public abstract class KGlobalBehavior : KBehavior, ILeaderboardDataSource, ILink
 					if(float.TryParse(s,out n))
 					{
 						SetProperty("DefaultValue",n);
+					}
+					else
+					{
+						SetProperty("DefaultValue",0f);
 					}
 				}
 				break;

@@ -120,10 +120,12 @@ public class KRandomBehavior : KBehavior {
 				float maxValue;
 				string maxText = (string)GetProperty ("Maximum Value").value;
 				// The text field may leave a trailing '|' cursor mark; it is removed before
-				// parsing. Unparseable text stays stored as a string.
+				// parsing. Text that does not parse counts as 0.
 				maxText = maxText.TrimEnd ('|');
 				if (float.TryParse (maxText, out maxValue)) {
 					SetProperty ("Maximum Value", maxValue);
+				} else {
+					SetProperty ("Maximum Value", 0f);
 				}
 			}
 			break;
@@ -134,6 +136,8 @@ public class KRandomBehavior : KBehavior {
 				minText = minText.TrimEnd ('|');
 				if (float.TryParse (minText, out minValue)) {
 					SetProperty ("Minimum Value", minValue);
+				} else {
+					SetProperty ("Minimum Value", 0f);
 				}
 			}
 			break;

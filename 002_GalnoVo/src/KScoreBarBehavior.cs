@@ -129,8 +129,8 @@ public class KScoreBarBehavior : KBehavior, ILeaderboardDataSource
 			case "Min Value":
 			case "Value":
 				// Text input arrives as a string, sometimes ending in a "|" character; that
-				// character is trimmed and the rest parsed to a float. If the text is not a
-				// number, it stays a string and the cast below throws.
+				// character is trimmed and the rest parsed to a float. Text that is not a number
+				// counts as 0.
 				if (GetProperty("Max Value").value.GetType() == typeof(string))
 				{
 					var val = 0.0f;
@@ -140,6 +140,10 @@ public class KScoreBarBehavior : KBehavior, ILeaderboardDataSource
 					if (float.TryParse(str, out val))
 					{
 						SetProperty("Max Value", val);
+					}
+					else
+					{
+						SetProperty("Max Value", 0f);
 					}
 				}
 				if (GetProperty("Min Value").value.GetType() == typeof(string))
@@ -151,6 +155,10 @@ public class KScoreBarBehavior : KBehavior, ILeaderboardDataSource
 					if (float.TryParse(str, out val))
 					{
 						SetProperty("Min Value", val);
+					}
+					else
+					{
+						SetProperty("Min Value", 0f);
 					}
 				}
 
@@ -166,6 +174,10 @@ public class KScoreBarBehavior : KBehavior, ILeaderboardDataSource
 					if (float.TryParse(str, out val))
 					{
 						SetProperty("Value", val);
+					}
+					else
+					{
+						SetProperty("Value", 0f);
 					}
 				}
 

@@ -125,7 +125,7 @@ public class KTimerLabelBehavior : KBehavior, ILeaderboardDataSource
 			case "Value":
 				// Text typed in the editor is parsed and written back as a float; SetProperty then
 				// re-enters this case with the numeric value. Trailing '|' characters are stripped
-				// before parsing.
+				// before parsing, and text that does not parse counts as 0.
 				if (GetProperty("Value").value.GetType() == typeof(string))
 				{
 					float _t;
@@ -135,8 +135,11 @@ public class KTimerLabelBehavior : KBehavior, ILeaderboardDataSource
 					{
 						SetProperty("Value", _t);
 					}
+					else
+					{
+						SetProperty("Value", 0f);
+					}
 				}
-				// Text that does not parse is left as a string here.
 				time = (float)GetProperty("Value").value;
 
 				System.TimeSpan elapsed = System.TimeSpan.FromSeconds(time);
