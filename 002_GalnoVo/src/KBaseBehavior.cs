@@ -1600,9 +1600,9 @@ public class KBaseBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler, 
     }
 
     /// <summary>
-    /// Only the first cached renderer's enabled flag decides. If it is disabled, the object is
-    /// treated as unseen. The bounds of all renderers are merged and tested for overlap with the
-    /// main camera's viewport.
+    /// Only the first cached renderer's enabled flag decides. If it is disabled, or there is no
+    /// renderer, the object is treated as unseen. The bounds of all renderers are merged and tested
+    /// for overlap with the main camera's viewport.
     /// </summary>
     public bool IsSeen(bool b)
     {
@@ -1611,7 +1611,7 @@ public class KBaseBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler, 
             rends = base.GetComponentsInChildren<Renderer>();
             
         }
-        if (rends[0].enabled)
+        if (rends.Length > 0 && rends[0].enabled)
         {
             // The ±10000 seed means bounds beyond that range are clipped.
             Vector3 bmin = new Vector3(10000, 10000);

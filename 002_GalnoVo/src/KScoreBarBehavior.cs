@@ -196,9 +196,9 @@ public class KScoreBarBehavior : KBehavior, ILeaderboardDataSource
 				{
 					var percent = Mathf.Abs((value - min) / (max - min));
 					var progressBar = progressBarObject.transform.GetChild(0).GetComponent<ProgressBar>();
-					// The bar is drawn from value and max alone, so a nonzero minimum does not
-					// shift the fill.
-					progressBar.RefreshUI(value, max);
+					// The bar is drawn from the range above the minimum, so a value of 7 between 5
+					// and 10 fills it 2/5.
+					progressBar.RefreshUI(value - min, max - min);
 				}
 
 			break;
