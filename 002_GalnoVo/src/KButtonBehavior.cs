@@ -222,9 +222,10 @@ public class KButtonBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler
                 Vector3 sizeCHNG = (Vector3)GetProperty("Size").value;
                 sprite.GetComponent<RectTransform>().sizeDelta = new Vector2(sizeCHNG.x, sizeCHNG.y);
                 BoxCollider2D bc = this.gameObject.GetComponentInChildren<BoxCollider2D>();
-                // Only the first BoxCollider2D in the object or its children is used; the collider
-                // takes the object's scale rather than the new Size.
-                bc.size = new Vector3(transform.localScale.x, transform.localScale.y, 1);
+                // Only the first BoxCollider2D in the object or its children is used; like
+                // UpdateBounds, the 0.01 sprite and 0.5 canvas scales turn the Size into world units.
+                if (bc != null)
+                    bc.size = new Vector2(sizeCHNG.x, sizeCHNG.y) * 0.01f * 0.5f;
 
 
                 break;
@@ -324,8 +325,8 @@ public class KButtonBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler
         internalTweenInProgress = false;
 
         // Without hold-down the button springs back as soon as the press tween finishes, whether
-        // or not the pointer has been released.
-        if (!canButtonBeHeldDown) {
+        // or not the pointer has been released; the spring-back tween itself ends there.
+        if (!canButtonBeHeldDown && tweenTargetScale != onUpScale) {
             //check if we should actually tween the object or not
             if (tweenDuration <= 0) {
                 transform.localScale = onUpScale;
