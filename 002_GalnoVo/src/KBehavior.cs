@@ -334,10 +334,12 @@ public abstract class KBehavior : MonoBehaviour {
     /// </summary>
     public void RollbackState() {
         if (savedProperties != null) {
-            // After rollback the saved copies become the live properties and savedProperties still
-            // points to them. A later edit without another SaveState therefore changes the saved
-            // state as well.
-            properties = savedProperties;           //replace the current list with the saved state, null means no save state exists
+            // The live properties are copies of the saved ones, so a later edit without another
+            // SaveState leaves the saved state as it was.
+            properties = new Dictionary<string, KProperty>();           //replace the current list with the saved state, null means no save state exists
+            foreach (var prop in savedProperties) {
+                properties.Add(prop.Key, prop.Value.Copy());
+            }
         }
     }
 

@@ -119,11 +119,11 @@ public class KLeaderboardBehavior : KBehavior
 	
 	public void SendScore()
 	{
-		if(!isSent)
+		if(!isSent && dataSourceBehavior != null)
 		{
 			isSent		= true;
 			// The flag is set before sending, so a failing send is not retried within the same
-			// run.
+			// run. Without a source nothing is sent and the flag stays clear.
 			KBaseEnviromentManager.GetInstance().CallLeaderboardSending(dataSourceBehavior.LeaderboardValue());
 		}
 	}

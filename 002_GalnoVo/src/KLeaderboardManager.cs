@@ -42,9 +42,9 @@ public class KLeaderboardManager : LocalSingletonBehaviour<KLeaderboardManager> 
     /// Removes the leaderboard behavior.
     /// </summary>
     public void RemoveLeaderboard() {
-        // The cached leaderboardBehavior field is not cleared here, so AddLeaderboard may still
-        // return the removed one.
+        // The cached field is cleared so that AddLeaderboard adds a new one.
         this.leaderboardObject.RemoveBehavior ("Leaderboard");
+        leaderboardBehavior = null;
     }
 
     /// <summary>

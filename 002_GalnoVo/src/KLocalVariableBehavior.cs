@@ -7,9 +7,9 @@ public class KLocalVariableBehavior : KBehavior
 
     public void AddVariable(string variableName, string defaultValue)
     {
-        // The default value goes into the label slot of the property, so variable names must be
-        // unique on this object.
-        AddProperty(variableName, new KProperty(KProperty.KPropertyGUI.Text, behaviorName, defaultValue));
+        // The variable's name is also its label and the default is its value, so variable names
+        // must be unique on this object.
+        AddProperty(variableName, new KProperty(KProperty.KPropertyGUI.Text, behaviorName, variableName, defaultValue));
     }
 
     public object GetVariable(string variable)

@@ -393,7 +393,7 @@ public class KSpriteBehavior : KBehavior
         if (sprite.sprite == null)
             return;
 
-        Collider2D originalCollider = (GetComponent<Collider2D>() == null) ? GetComponent<Collider2D>() : GetComponent<Collider2D>();
+        Collider2D originalCollider = (GetComponent<Collider2D>() == null) ? gameObject.AddComponent<BoxCollider2D>() : GetComponent<Collider2D>();
         // State of the old collider is copied first so the replacement keeps the same enabled,
         // trigger, material and offset settings.
         bool enabled = originalCollider.enabled;
