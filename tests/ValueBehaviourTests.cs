@@ -48,6 +48,10 @@ namespace GalnoVo.Tests
             var taps = Behaviour<KCounterBehavior>("Go");
             taps.SetProperty("Value", "lots");
             Assert.True(taps.EqualTo("0"));
+
+            var score = Behaviour<KScoreLabelBehavior>("Score");
+            score.SetProperty("Value", "lots");
+            Assert.True(score.EqualTo("0"));
         }
 
         [Fact]

@@ -102,10 +102,12 @@ public class KScoreLabelBehavior : KBehavior, ILeaderboardDataSource
 					float val;
 					string newValStr = (string)GetProperty("Value").value;
 					// A single trailing '|' is stripped before parsing, so input like "12|" still
-					// becomes 12. Text that fails to parse is left as a string.
+					// becomes 12. Text that fails to parse counts as 0.
 					newValStr = newValStr.TrimEnd("|"[0]);
 					if (float.TryParse(newValStr, out val))
 						SetProperty("Value", val);
+					else
+						SetProperty("Value", 0f);
 				}
 
 				string labelValue = GetProperty("Value").value.ToString();
