@@ -419,8 +419,8 @@ public class K8DirectionMoveBehavior : KBehavior {
 		}
 
 		// With physics, movement is a force applied each physics step from the vector built in
-		// Update, not a set velocity.
-		if ((bool)GetProperty ("Physics").value) {
+		// Update, not a set velocity; an inactive joystick applies none.
+		if ((bool)GetProperty ("Physics").value && (bool)GetProperty ("JoystickActive").value) {
 			GetComponent<Rigidbody2D> ().AddForce (translateVector);
 		}
 	}
@@ -444,7 +444,7 @@ public class K8DirectionMoveBehavior : KBehavior {
 		SetProperty ("Directions", dir);
 	}
 
-	public void SetModifyAngle(string angle) {
+	public void SetModifyAngle(bool angle) {
 		SetProperty ("Modify Angle", angle);
 	}
 

@@ -1251,10 +1251,11 @@ public class KBaseEnviromentManager : MonoBehaviour
 			newGroup.groupID = newOwnerID;
 			
 			foreach (KObject child in srcGroup.groupObjects) {
-				// Each child is cloned at its own spot and flagged as created at runtime, so Stop
-				// clears grouped copies.
+				// Each child is cloned at its own spot and flagged as created at runtime as its owner
+				// is, so Stop clears grouped copies.
 				KObject dupChild = DuplicateObject(child, duplicateEvents, child);
 				if (dupChild != null) {
+					dupChild.createdAtRuntime = duplicateObjectBehavior.createdAtRuntime;
 					// owner group scale change should affect children also
 					Vector3 ownerScale = (Vector3) dupOwner.GetProperty("Scale").value;
 					Vector3 childScale = dupChild.transform.localScale;

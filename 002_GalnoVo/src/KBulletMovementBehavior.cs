@@ -93,7 +93,7 @@ public class KBulletMovementBehavior : KBehavior {
     }
     void OnCollisionEnter2D(Collision2D collision) {
         bool bounce = (bool)GetProperty("Bounce Off Solids").value;
-        if (bounce) {
+        if (bounce && behaviorRunning && (bool)GetProperty("Active").value) {
             ContactPoint2D contact = collision.contacts[0];
 
             bool modifyAngle = (bool)GetProperty("Modify Angle").value;

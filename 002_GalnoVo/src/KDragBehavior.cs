@@ -176,7 +176,7 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
         bool isPhysics = (bool)GetProperty("Physics").value;
         // Physics is checked again at release. If it changed during the drag, the saved settings
         // may not be restored, or unsaved ones may be written back.
-        if (!isPhysics)
+        if (!isPhysics && behaviorRunning)
         {
             GetComponent<Rigidbody2D>().gravityScale = lastUseGravity;
             GetComponent<Rigidbody2D>().isKinematic = lastisKinematic;

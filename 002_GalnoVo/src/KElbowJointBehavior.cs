@@ -347,6 +347,7 @@ public class KElbowJointBehavior : KBehavior
                 JointMotor2D motor = joint.motor;
                 joint.motor = motor;
                 joint.useMotor = (bool)GetProperty("UseMotor").value;
+                joint.enableCollision = (bool)GetProperty("CollideConnected").value;
             }
         }
         if (propertyName == "UseMotor")
@@ -382,7 +383,7 @@ public class KElbowJointBehavior : KBehavior
     #region Conditions
     public bool UsingMotor(bool rightValueStr)
     {
-        return joint.useMotor == (bool)rightValueStr;
+        return (joint != null && joint.useMotor) == (bool)rightValueStr;
     }
     #endregion
 

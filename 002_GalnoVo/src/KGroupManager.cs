@@ -350,8 +350,9 @@ public class KGroupManager
             if (pc2 != null)
             {
                 PolygonCollider2D pc3 = group.parent.AddComponent<PolygonCollider2D>();
-                // Each path becomes its own collider, and each member gets a new collider on the
-                // parent; every path is written to index 0, so later paths replace earlier ones.
+                // Each member gets a new collider on the parent, with a path for each of the
+                // member's paths.
+                pc3.pathCount = pc2.pathCount;
                 for (int i = 0; i < pc2.pathCount; i++)
                 {
                     // Points are rotated, then scaled, then shifted by the member's local
@@ -373,7 +374,7 @@ public class KGroupManager
                         // Apply local position offset
                         j2Path[j] = j2Path[j]  + (Vector2)kob.transform.localPosition;
                     }
-                    pc3.SetPath(0, j2Path);
+                    pc3.SetPath(i, j2Path);
 
                     // Disable collider
                     pc2.enabled = false;
@@ -460,10 +461,10 @@ public class KGroupManager
         }
         if (group == null)
         {
-            group = CreateGroup();
+            group = CreateGroup(groupID);
             groupList.Add(group);
-            // The given ID is applied after CreateGroup, which already stored an instance-based ID
-            // on the owner's GroupOwnerID.
+            // CreateGroup stores the given ID on the owner's GroupOwnerID too, so the members'
+            // GroupID matches it after a reload.
             group.groupID = groupID;
         }
         AddToGroup(group, kob);

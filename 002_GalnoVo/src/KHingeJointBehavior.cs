@@ -232,6 +232,7 @@ public class KHingeJointBehavior : KBehavior
             joint.motor = motor;
 
             joint.useMotor = (bool)GetProperty("UseMotor").value;
+            joint.enableCollision = (bool)GetProperty("CollideConnected").value;
         }
 
         if (propertyName == "UseMotor" && joint != null)

@@ -69,6 +69,11 @@ public class KObject : MonoBehaviour
 						if (obj == this)
 							continue;
 
+						//The behavior's attributes, from a group member's copy of it
+						KBehavior memberBehavior = obj.GetBehaviorByClassName(behaviorStr);
+						if (memberBehavior != null)
+							mask = memberBehavior.AttributeMask;
+
 						//Don't add this behavior to the object if we're an ObjectBase (BaseBehavior)
 						if ((mask & KBehavior.BehaviorAttribute.ObjectBase) != 0)
 							continue;

@@ -206,6 +206,7 @@ public class KRubberbandJointBehavior : KBehavior {
         joint.dampingRatio = 0.2f;
         joint.frequency = 2f;
         joint.autoConfigureDistance = false;
+        joint.enableCollision = (bool) GetProperty("CollideConnected").value;
       }
     }
     

@@ -113,9 +113,8 @@ public class KStayInFrameBehavior : KBehavior
 		}
 		if(currentLocation.y < vertOffset)
 		{
-			// Vertical wrap moves by height minus vertOffset, not by the full height, which
-			// differs from the horizontal step.
-			currentLocation.y += height - vertOffset;
+			// Vertical wrap moves by the frame height, the height less both vertOffset bands.
+			currentLocation.y += height - 2f * vertOffset;
 			changed = true;
 		}
 		if(currentLocation.x > width + offset)
@@ -124,7 +123,7 @@ public class KStayInFrameBehavior : KBehavior
 			changed = true;
 		}
 		if(currentLocation.y > height - vertOffset) {
-			currentLocation.y -= height - vertOffset;
+			currentLocation.y -= height - 2f * vertOffset;
 			changed = true;
 		}
 

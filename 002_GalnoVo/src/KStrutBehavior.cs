@@ -178,8 +178,8 @@ public class KStrutBehavior : KBehavior
 			strutEulerZ = transform.eulerAngles.z;
 			childEulerZ = joinObj.gameObject.transform.eulerAngles.z - strutEulerZ;
 
-			// Collision ignoring is applied only when CollideConnected itself changes.
-			if (joinObj != null && propertyName.Equals ("CollideConnected")) {
+			// Collision ignoring is applied when CollideConnected or the target changes.
+			if (joinObj != null && (propertyName.Equals ("CollideConnected") || propertyName.Equals ("Join To"))) {
 				Physics2D.IgnoreCollision (GetComponent<Collider2D>(), joinObj.GetComponent<Collider2D>(), !(bool)GetProperty ("CollideConnected").value); 
 			}
 

@@ -210,8 +210,8 @@ public class KTiltToMoveBehavior : KBehavior
 		}
 
 		// Uses the vector last computed in Update; while Active is off that vector is not
-		// recomputed and keeps being applied.
-		if((bool)GetProperty("Physics").value)
+		// recomputed, so it is not applied.
+		if((bool)GetProperty("Physics").value && (bool)GetProperty("Active").value)
 			GetComponent<Rigidbody2D>().AddForce(translateVector);
 	}
 	#endregion
@@ -224,7 +224,7 @@ public class KTiltToMoveBehavior : KBehavior
 	{
 		SetProperty("Movement Directions", dir);
 	}
-	public void SetAffectsOrientation(string s)
+	public void SetAffectsOrientation(bool s)
 	{
 		SetProperty("Affects Orientation", s);
 	}
