@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using GalnoVo.StubServer;
 using UnityEngine;
 using Xunit;
@@ -8,6 +10,14 @@ namespace GalnoVo.Tests
     public class BehaviourTests
     {
         static ApiServer PlayPhysicsGame() => App.PlayGame("physics.json");
+
+        /// <summary>A copy of physics.json, changed by edit, played in practice.</summary>
+        static ApiServer PlayPhysicsGame(Func<string, string> edit)
+        {
+            string game = Path.Combine(App.NewData(), "physics.json");
+            File.WriteAllText(game, edit(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "physics.json"))));
+            return App.PlayGame(game);
+        }
 
         static Vector3 At(string name) => App.Find(name).transform.position;
 
@@ -114,6 +124,112 @@ namespace GalnoVo.Tests
             Host.Key(KeyCode.J);
             App.Play(0.1);
             Assert.Equal(App.Find("Carrier").transform, App.Find("Ghost").transform.parent);
+        }
+
+        [Fact]
+        public void ActionsTurnThePadAndTheTilterAndInactiveMoversPushNothing()
+        {
+            const string physics = ", {\"Property Name\": \"Physics\", \"Property Info\": {\"type\": \"System.Boolean\", \"value\": true}}";
+            // The Bullet lies on the Floor, inactive; the Pad and the Tilter move by forces.
+            using var server = PlayPhysicsGame(game => game
+                .Replace("{\"x\": -1.2, \"y\": -0.5}", "{\"x\": -1.2, \"y\": -1.3}")
+                .Replace("\"Bounce Off Solids\", \"Property Info\": {\"type\": \"System.Boolean\", \"value\": true}}", "\"Bounce Off Solids\", \"Property Info\": {\"type\": \"System.Boolean\", \"value\": true}}, {\"Property Name\": \"Active\", \"Property Info\": {\"type\": \"System.Boolean\", \"value\": false}}")
+                .Replace("\"value\": false}}]}]},\n  {\"Object Name\": \"Tilter\"", "\"value\": false}}" + physics + "]}]},\n  {\"Object Name\": \"Tilter\"")
+                .Replace("\"value\": 2.0}}]}", "\"value\": 2.0}}" + physics + "]}"));
+            var pad = App.Find("Pad").GetComponent<K8DirectionMoveBehavior>();
+            var tilter = App.Find("Tilter").GetComponent<KTiltToMoveBehavior>();
+            pad.InvokeMethod("SetModifyAngle", new object[] { true });
+            tilter.InvokeMethod("SetAffectsOrientation", new object[] { false });
+            Host.Key(KeyCode.D, 0.5f);
+            Host.Tilt(1f, 0f);
+            App.Play(0.2);
+            Assert.InRange(pad.transform.eulerAngles.z, 270f, 300f);
+            Assert.Equal(0f, tilter.transform.eulerAngles.z);
+
+            pad.SetJoystickActive(false);
+            tilter.SetActive(false);
+            App.Play(0.1);
+            var padSpeed = pad.GetComponent<Rigidbody2D>().velocity.x;
+            var tilterSpeed = tilter.GetComponent<Rigidbody2D>().velocity.x;
+            App.Play(0.5);
+            Assert.Equal(padSpeed, pad.GetComponent<Rigidbody2D>().velocity.x, 2);
+            Assert.Equal(tilterSpeed, tilter.GetComponent<Rigidbody2D>().velocity.x, 2);
+            Assert.Equal(-12f, At("Bullet").x, 1);
+            Assert.InRange(At("Bullet").y, -13f, -12f);
+        }
+
+        [Fact]
+        public void TheTilterWrapsThroughTheTopOfAPortraitFrameToItsBottom()
+        {
+            using var server = App.Server(game: "physics.json");
+            App.StartToMain(server.Url);
+            App.ToPracticeGame();
+            var system = KBaseEnviromentManager.GetInstance().systemBehavior;
+            system.SetProperty("Orientation", "Portrait");
+            system.SetProperty("Aspect", true);
+            App.Click("PlayButton");
+            App.Find("Tilter").GetComponent<KStayInFrameBehavior>().SetReaction("Wrap Around");
+            Host.Tilt(0f, 1f);
+            App.Play(1.6);
+            // Up to the frame's top, then in again above the bottom band (181 pixels high), below the Floor.
+            Assert.InRange(Camera.main.WorldToScreenPoint(At("Tilter")).y, 100f, 400f);
+        }
+
+        [Fact]
+        public void JointsMadeInPlayTakeCollideConnectedAndTheElbowWithoutOneUsesNoMotor()
+        {
+            using var server = PlayPhysicsGame();
+            App.Play(0.2);
+            var carrier = App.Find("Carrier");
+            var hinge = carrier.GetComponent<KHingeJointBehavior>();
+            var elbow = carrier.GetComponent<KElbowJointBehavior>();
+            var band = carrier.GetComponent<KRubberbandJointBehavior>();
+            hinge.UnJoin();
+            elbow.UnJoin();
+            band.UnJoin();
+            Assert.Equal(true, elbow.InvokeMethod("UsingMotor", new object[] { false }));
+            hinge.SetCollideConnected(true);
+            elbow.SetCollideConnected(true);
+            band.SetCollideConnected(true);
+            App.Play(0.1);
+            hinge.JoinTo(App.Find("HingeC").GetComponent<KSceneObject>());
+            elbow.JoinTo(App.Find("ElbowD").GetComponent<KSceneObject>());
+            band.JoinTo(App.Find("BandE").GetComponent<KSceneObject>());
+            carrier.GetComponent<KStrutBehavior>().JoinTo(App.Find("Ghost").GetComponent<KSceneObject>());
+            App.Play(0.1);
+            Assert.Equal(2, carrier.GetComponents<HingeJoint2D>().Length);
+            Assert.All(carrier.GetComponents<HingeJoint2D>(), joint => Assert.True(joint.enableCollision));
+            Assert.True(carrier.GetComponent<SpringJoint2D>().enableCollision);
+            // The strut's CollideConnected is off, so it ignores collisions with its new target.
+            Assert.True(Physics2D.GetIgnoreCollision(carrier.GetComponent<Collider2D>(), App.Find("Ghost").GetComponent<Collider2D>()));
+        }
+
+        [Fact]
+        public void GroupsKeepTheirIdAndColliderPathsCopiesOutsidePlayAreNoClonesAndAClassSharesItsBehaviours()
+        {
+            using var server = App.Server(game: "physics.json");
+            App.StartToMain(server.Url);
+            App.ToPracticeGame();
+            var scene = KBaseEnviromentManager.GetInstance();
+            var spinner = App.Find("Spinner").GetComponent<KSceneObject>();
+            var outline = spinner.GetComponent<PolygonCollider2D>();
+            outline.pathCount = 2;
+            outline.SetPath(1, new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f) });
+            scene.groupManager.AddToGroupWithGroupID("Pair", spinner);
+            var group = scene.groupManager.GroupForGroupID("Pair");
+            Assert.Equal("Pair", group.parent.GetComponent<KBaseBehavior>().GetProperty("GroupOwnerID").value);
+            scene.groupManager.RecreateColliderForGroup(group);
+            Assert.Equal(2, group.parent.GetComponent<PolygonCollider2D>().pathCount);
+            Assert.False(scene.DuplicateObject(group.parent.GetComponent<KSceneObject>(), false, null).createdAtRuntime);
+
+            // A class's members each get every behaviour added to one, one more of a behaviour that may be there more than once.
+            var joinA = App.Find("JoinA").GetComponent<KSceneObject>();
+            var strutB = App.Find("StrutB").GetComponent<KSceneObject>();
+            joinA.baseBehavior.SetProperty("Group", "Pair");
+            strutB.baseBehavior.SetProperty("Group", "Pair");
+            joinA.AddBehavior("KCounterBehavior");
+            joinA.AddBehavior("KCounterBehavior");
+            Assert.Equal(2, strutB.GetComponents<KCounterBehavior>().Length);
         }
     }
 }
