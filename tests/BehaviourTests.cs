@@ -170,9 +170,9 @@ namespace GalnoVo.Tests
             App.Click("PlayButton");
             App.Find("Tilter").GetComponent<KStayInFrameBehavior>().SetReaction("Wrap Around");
             Host.Tilt(0f, 1f);
-            App.Play(1.6);
-            // Up to the frame's top, then in again above the bottom band (181 pixels high), below the Floor.
-            Assert.InRange(Camera.main.WorldToScreenPoint(At("Tilter")).y, 100f, 400f);
+            App.Play(1.1);
+            // Out through the frame's top, and in again at its bottom, above the 90.5 pixels the cover hides.
+            Assert.InRange(Camera.main.WorldToScreenPoint(At("Tilter")).y, 90.5f, 250f);
         }
 
         [Fact]
