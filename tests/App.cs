@@ -38,10 +38,10 @@ namespace GalnoVo.Tests
             return Server(game: game);
         }
 
-        /// <summary>A server serving that game (a file of its data folder), the app started on it and the game played in practice.</summary>
-        public static ApiServer PlayGame(string game)
+        /// <summary>A server serving that game (a file of its data folder, changed by edit if given), the app started on it and the game played in practice.</summary>
+        public static ApiServer PlayGame(string game, Func<string, string> edit = null)
         {
-            var server = Server(game: game);
+            var server = edit == null ? Server(game: game) : ServerWithGame(edit, game);
             StartToMain(server.Url);
             ToPracticeGame();
             Click("PlayButton");

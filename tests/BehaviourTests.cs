@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using GalnoVo.StubServer;
 using UnityEngine;
 using Xunit;
@@ -9,15 +8,7 @@ namespace GalnoVo.Tests
     /// <summary>The movement, physics and joint behaviours in the served second game (physics.json), in practice play.</summary>
     public class BehaviourTests
     {
-        static ApiServer PlayPhysicsGame() => App.PlayGame("physics.json");
-
-        /// <summary>A copy of physics.json, changed by edit, played in practice.</summary>
-        static ApiServer PlayPhysicsGame(Func<string, string> edit)
-        {
-            string game = Path.Combine(App.NewData(), "physics.json");
-            File.WriteAllText(game, edit(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "physics.json"))));
-            return App.PlayGame(game);
-        }
+        static ApiServer PlayPhysicsGame(Func<string, string> edit = null) => App.PlayGame("physics.json", edit);
 
         static Vector3 At(string name) => App.Find(name).transform.position;
 

@@ -12,10 +12,7 @@ namespace GalnoVo.Tests
         /// <summary>The effects game (data/effects.json) changed by edit, played in practice.</summary>
         static ApiServer Play(System.Func<string, string> edit = null)
         {
-            var server = App.ServerWithGame(edit ?? (g => g), "effects.json");
-            App.StartToMain(server.Url);
-            App.ToPracticeGame();
-            App.Click("PlayButton");
+            var server = App.PlayGame("effects.json", edit);
             App.Play(0.1);
             return server;
         }
