@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -56,6 +58,49 @@ namespace GalnoVo.Tests
             App.PracticeGameNeverLoads();
             Assert.Contains(server.Log, l => l.StartsWith("GET /files/star.png"));
             Assert.Contains(server.Log, l => l.Contains("/assets/00000000-0000-4000-8000-000000000099") && l.EndsWith("404"));
+        }
+
+        static byte[] Coin() => File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "data", "coin.gif"));
+
+        static RBGifDecoder.Status Decode(byte[] gif, RBGifDecoder decoder = null)
+        {
+            decoder ??= new RBGifDecoder();
+            var status = decoder.ReadGif(new MemoryStream(gif));
+            decoder.ReadFrames();
+            return status;
+        }
+
+        [Fact]
+        public void AGifCutShortOrWithoutColoursIsAFormatErrorAndAPartFrameIsKept()
+        {
+            Assert.Equal(RBGifDecoder.Status.FormatError, Decode(Coin().Take(16).ToArray()));
+
+            // 100x100 in red and blue, cut off after its first data block.
+            var decoder = new RBGifDecoder();
+            Decode(new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 100, 0, 100, 0, 0x80, 0, 0, 255, 0, 0, 0, 0, 255,
+                0x2C, 0, 0, 0, 0, 100, 0, 100, 0, 0, 2, 2, 0x44, 0 }, decoder);
+            Assert.Single(decoder.Frames);
+
+            // 1x1 without any colour table, in a transparent frame.
+            decoder = new RBGifDecoder();
+            Decode(new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 1, 0, 1, 0, 0, 0, 0,
+                0x21, 0xF9, 4, 1, 10, 0, 0, 0, 0x2C, 0, 0, 0, 0, 1, 0, 1, 0, 0, 2, 2, 0x44, 1, 0, 0x3B }, decoder);
+            Assert.Empty(decoder.Frames);
+        }
+
+        [Fact]
+        public void AGifFrameDrawsOverThePreviousOneUnlessThatOneIsDisposed()
+        {
+            // 2x1, colours white, red, blue; frame 1 paints both pixels red, frame 2 paints the right one blue.
+            byte[] Gif(byte disposeFirst) => new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 2, 0, 1, 0, 0x81, 0, 0,
+                255, 255, 255, 255, 0, 0, 0, 0, 255, 0, 0, 0,
+                0x21, 0xF9, 4, (byte)(disposeFirst << 2), 10, 0, 3, 0, 0x2C, 0, 0, 0, 0, 2, 0, 1, 0, 0, 2, 2, 0x4C, 0x0A, 0,
+                0x21, 0xF9, 4, 0, 10, 0, 3, 0, 0x2C, 1, 0, 0, 0, 1, 0, 1, 0, 0, 2, 2, 0x54, 1, 0, 0x3B };
+            var decoder = new RBGifDecoder();
+            Decode(Gif(0), decoder);
+            Assert.Equal(new byte[] { 255, 0, 0, 255, 0, 0, 255, 255 }, decoder.Frames[1].Image);
+            Decode(Gif(2), decoder);
+            Assert.Equal(new byte[] { 255, 255, 255, 255, 0, 0, 255, 255 }, decoder.Frames[1].Image);
         }
     }
 }

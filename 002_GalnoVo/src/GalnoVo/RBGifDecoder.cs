@@ -312,10 +312,10 @@ namespace GalnoVo
         private void SetUpPixels()
         {
             // Fill in starting image contents based on last image's dispose code
-            if (disposeMethod != 1)
+            if (lastDisposeMethod > 1)
             {
                 // Fill with background color?
-                int c = (transparent) ? 0 : backgroundColor;
+                int c = (transparent) ? 0 : lastBackgroundColor;
 
                 for (int i = 0; i < lih; i++)
                 {
@@ -462,7 +462,8 @@ namespace GalnoVo
             if (globalColorTableFlag && !Error())
             {
                 globalColorTable = ReadTableColorGif(globalColorTableSize);
-                backgroundColor = globalColorTable[backgroundColorIndex];
+                if (!Error())
+                    backgroundColor = globalColorTable[backgroundColorIndex];
             }
 
             imageDataOffset = inStream.Position;
@@ -516,7 +517,7 @@ namespace GalnoVo
             }
 
             int save = 0;
-            if (transparent)
+            if (transparent && activeColorTable != null)
             {
                 save = activeColorTable[_transparentColorIndex];
                 activeColorTable[_transparentColorIndex] = 0; // set transparent color if specified
@@ -626,6 +627,10 @@ namespace GalnoVo
                         {
                             // Read a new data block.
                             count = ReadBlock();
+                            if (count <= 0)
+                            {
+                                break;
+                            }
                             bi = 0;
                         }
                         datum += (((int)block[bi]) & 0xff) << bits;
