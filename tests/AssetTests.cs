@@ -102,5 +102,35 @@ namespace GalnoVo.Tests
             Decode(Gif(2), decoder);
             Assert.Equal(new byte[] { 255, 255, 255, 255, 0, 0, 255, 255 }, decoder.Frames[1].Image);
         }
+
+        [Fact]
+        public void TheGifPlayerKeepsItsFramesDelaysAndSprite()
+        {
+            Host.Reset();
+            var player = new GameObject("Gif").AddComponent<RBGifPlayer>();
+            var renderer = player.gameObject.AddComponent<SpriteRenderer>();
+            // The coin's four frames 200 times over.
+            var coin = Coin();
+            var longGif = coin.Take(19).Concat(Enumerable.Repeat(coin[19..^1], 200).SelectMany(f => f)).Append((byte)0x3B).ToArray();
+            player.LoadFromBytes(longGif);
+            player.LoadFromBytes(longGif);
+            // The second load, threaded as the first, has all its frames when it returns.
+            Assert.Equal(800, player.GetNumberOfFrames());
+
+            player.SetFrame(100);
+            Assert.Equal(799, player.CurrentFrameNumber);
+
+            // 0.1 s a frame at 25 frames a second: a new frame every third step.
+            player.Play();
+            var sprite = renderer.sprite;
+            int changes = 0;
+            for (int i = 0, frame = player.CurrentFrameNumber; i < 50; i++, frame = player.CurrentFrameNumber)
+            {
+                Host.Step(1f / 25);
+                if (player.CurrentFrameNumber != frame) changes++;
+            }
+            Assert.InRange(changes, 16, 17);
+            Assert.Same(sprite, renderer.sprite);
+        }
     }
 }

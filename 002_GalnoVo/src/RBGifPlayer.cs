@@ -38,8 +38,8 @@ public class RBGifPlayer : MonoBehaviour
     public int PixelPerUnit = 100;
 
     /// <summary>
-    /// Starts unset. The decode thread sets it once and never resets it, so only the first threaded
-    /// load blocks in WaitOne.
+    /// Reset before each threaded load and set by the decode thread when it is done, so every
+    /// threaded load blocks in WaitOne.
     /// </summary>
     private ManualResetEvent decodeWait = new ManualResetEvent(false);
     private Thread threadDecoding;
@@ -226,11 +226,11 @@ public class RBGifPlayer : MonoBehaviour
     public void SetFrame(float percent)
     {
         // Example: 50 percent of 10 frames gives frame 5. 100 percent gives frame 10, which is
-        // past the end, so CurrentFrame returns null and nothing is drawn.
+        // past the end, so it is held at the last frame, 9.
         percent = Mathf.Clamp(percent, 0f, 100f);
 
 
-        CurrentFrameNumber = Mathf.RoundToInt(percent / 100 * gifDecoder.GetAmountFrames());
+        CurrentFrameNumber = Mathf.Min(Mathf.RoundToInt(percent / 100 * gifDecoder.GetAmountFrames()), Mathf.Max(gifDecoder.GetAmountFrames() - 1, 0));
 
         if (State == RBPlayingGifState.Stopped)
         {
@@ -275,6 +275,7 @@ public class RBGifPlayer : MonoBehaviour
         }
         // ThreadDecodeData moves State to Stopped or Playing off the main thread. The main thread
         // then blocks until the decoder finishes reading frames, not only the first one.
+        decodeWait.Reset();
         threadDecoding = new Thread(() => ThreadDecodeData());
         threadDecoding.Name = "gif_decoding" + threadDecoding.ManagedThreadId;
         threadDecoding.IsBackground = true;
@@ -335,13 +336,14 @@ public class RBGifPlayer : MonoBehaviour
         if (component is SpriteRenderer)
         {
             // With AssetUUID set, sprites are cached per frame index, so later frames reuse the
-            // sprite made for that index.
+            // sprite made for that index. Otherwise a sprite already showing GifTexture is kept.
             if (CacheSprites)
             {
                 if (string.IsNullOrEmpty(AssetUUID))
                 {
-                    (component as SpriteRenderer).sprite = Sprite.Create(GifTexture, new Rect(0f, 0f, GifTexture.width, GifTexture.height), new Vector2(.5f, .5f),
-                      PixelPerUnit, 0, SpriteMeshType.FullRect);
+                    if ((component as SpriteRenderer).sprite == null || (component as SpriteRenderer).sprite.texture != GifTexture)
+                        (component as SpriteRenderer).sprite = Sprite.Create(GifTexture, new Rect(0f, 0f, GifTexture.width, GifTexture.height), new Vector2(.5f, .5f),
+                          PixelPerUnit, 0, SpriteMeshType.FullRect);
                 }
                 else
                 {
@@ -373,8 +375,9 @@ public class RBGifPlayer : MonoBehaviour
             }
             else
             {
-                (component as SpriteRenderer).sprite = Sprite.Create(GifTexture, new Rect(0f, 0f, GifTexture.width, GifTexture.height), new Vector2(.5f, .5f),
-                              PixelPerUnit, 0, SpriteMeshType.FullRect);
+                if ((component as SpriteRenderer).sprite == null || (component as SpriteRenderer).sprite.texture != GifTexture)
+                    (component as SpriteRenderer).sprite = Sprite.Create(GifTexture, new Rect(0f, 0f, GifTexture.width, GifTexture.height), new Vector2(.5f, .5f),
+                                  PixelPerUnit, 0, SpriteMeshType.FullRect);
             }
 
             return;
@@ -409,7 +412,8 @@ public class RBGifPlayer : MonoBehaviour
     /// </summary>
     private void UpdateTexture()
     {
-        // Guards against an index past the last frame, for example after SetFrame(100).
+        // Guards against an index past the last frame, for example after a play without Loop
+        // that keeps its frame.
         if (CurrentFrame == null)
             return;
 
@@ -518,9 +522,8 @@ public class RBGifPlayer : MonoBehaviour
         }
         else
         {
-            // Subtracts the fixed step once per Update, so the playback rate follows frame rate
-            // and Time.fixedDeltaTime rather than real time.
-            secondsTillNextFrame -= Time.fixedUnscaledDeltaTime;
+            // Subtracts the frame's game time once per Update.
+            secondsTillNextFrame -= Time.deltaTime;
         }
     }
     private void CheckFrameChange()
