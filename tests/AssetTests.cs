@@ -60,6 +60,18 @@ namespace GalnoVo.Tests
             Assert.Contains(server.Log, l => l.Contains("/assets/00000000-0000-4000-8000-000000000099") && l.EndsWith("404"));
         }
 
+        [Fact]
+        public void AGifTheServerDoesNotKnowShowsThePlaceholderWithItsCollider()
+        {
+            using var server = App.ServerWithGame(game => game.Replace("-000000000002\" } }", "-000000000098\" } }"));
+            App.StartToMain(server.Url);
+            App.ToPracticeGame();
+            var coin = App.Find("Coin");
+            Assert.True(App.Until(() => coin.GetComponentInChildren<SpriteRenderer>().sprite != null, 3), Host.ScreenText());
+            Assert.Equal("Placeholder", coin.GetComponentInChildren<SpriteRenderer>().sprite.name);
+            Assert.Equal((Vector2)coin.GetComponentInChildren<SpriteRenderer>().sprite.bounds.size, coin.GetComponent<BoxCollider2D>().size);
+        }
+
         static byte[] Coin() => File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "data", "coin.gif"));
 
         static RBGifDecoder.Status Decode(byte[] gif, RBGifDecoder decoder = null)

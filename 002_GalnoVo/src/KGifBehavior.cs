@@ -288,7 +288,7 @@ public class KGifBehavior : KBehavior {
 
     public void SetupPlaceholder(GameObject spinner = null) {
         sprite.sprite = Resources.Load<Sprite>("Placeholder/Placeholder");
-        lastUUID = (string)GetProperty("SpriteUUID").value;
+        lastUUID = (string)GetProperty("GifUUID").value;
         HideSpinner(spinner);
         UpdateCollider();
     }

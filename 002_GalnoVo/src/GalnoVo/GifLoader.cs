@@ -44,9 +44,13 @@ namespace GalnoVo
 
             HTTPRequest request = ApiRequest.JalbevikAsset((req, resp) =>
             {
-                // A missing or failed response also ends here without calling the callback.
+                // A missing or failed response reports null, as a failed read below does.
                 if (resp == null || !resp.IsSuccess)
                 {
+                    if (callback != null)
+                    {
+                        callback(null);
+                    }
                     return;
                 }
 
