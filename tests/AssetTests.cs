@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using GalnoVo.StubServer;
 using UnityEngine;
 using Xunit;
 
@@ -32,20 +33,29 @@ namespace GalnoVo.Tests
         }
 
         [Fact]
-        public void ASecondStartTakesTheImageAndTheGifFromTheCache()
+        public void ASecondStartTakesTheImageTheGifAndTheSoundFromTheCache()
         {
-            using var server = App.Server();
+            // The assets were updated a minute ago, as told by a server five hours away from this device's time zone.
+            string dir = App.NewData();
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data")))
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            var local = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now);
+            string updated = DateTimeOffset.Now.AddMinutes(-1).ToOffset(local + TimeSpan.FromHours(local > TimeSpan.Zero ? -5 : 5)).ToString("yyyy-MM-dd'T'HH:mm:sszzz");
+            File.WriteAllText(Path.Combine(dir, "assets.json"), File.ReadAllText(Path.Combine(dir, "assets.json")).Replace("2024-01-01T00:00:00Z", updated));
+            using var server = new ApiServer(new ServerOptions { DataDir = dir });
+            server.Start();
             var data = App.NewData();
             App.StartToMain(server.Url, data);
             App.ToPracticeGame();
             Assert.True(App.Until(() => Host.ScreenText().Contains("[gif frame")));
-            int downloads = server.Log.Count(l => l.StartsWith("GET /files/star.png") || l.StartsWith("GET /files/coin.gif"));
+            static bool Download(string l) => l.StartsWith("GET /files/star.png") || l.StartsWith("GET /files/coin.gif") || l.StartsWith("GET /files/chime.wav");
+            int downloads = server.Log.Count(Download);
 
             App.StartToMain(server.Url, data);
             App.ToPracticeGame();
             Assert.True(App.Until(() => Host.ScreenText().Contains("[gif frame")));
             Assert.Equal(32, App.Find("Star").GetComponentInChildren<SpriteRenderer>().sprite.texture.width);
-            Assert.Equal(downloads, server.Log.Count(l => l.StartsWith("GET /files/star.png") || l.StartsWith("GET /files/coin.gif")));
+            Assert.Equal(downloads, server.Log.Count(Download));
         }
 
         [Fact]

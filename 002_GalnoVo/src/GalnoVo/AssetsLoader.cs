@@ -259,7 +259,7 @@ namespace GalnoVo
                 {
                     // A missing objects entry or an unparsable date throws here and ends in
                     // callback(null), not callback(asset).
-                    var updatedTime = DateTimeOffset.Parse(objs[0].ToString("updated_at")).DateTime;
+                    var updatedTime = DateTimeOffset.Parse(objs[0].ToString("updated_at")).LocalDateTime;
                     var lastWriteTime = File.GetLastWriteTime(path);
                     
                     if (AssetCache.IsAssetCached(asset, EXT_TEX) && updatedTime < lastWriteTime)

@@ -65,7 +65,7 @@ namespace GalnoVo
                     // An empty "objects" array or an unparsable date throws here. The catch below
                     // turns that into callback(null).
                     var dateUpdate = DateTimeOffset.Parse(objectJSON[0].ToString("updated_at"));
-                    DateTime timeCreate = dateUpdate.DateTime;
+                    DateTime timeCreate = dateUpdate.LocalDateTime;
                     var timeWrite = File.GetLastWriteTime(path);
                     // For a missing file, GetLastWriteTime returns a fixed early time. The
                     // IsAssetCached check keeps that case on the download path.

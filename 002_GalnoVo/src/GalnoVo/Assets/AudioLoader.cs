@@ -34,7 +34,7 @@ namespace GalnoVo.Assets
 	
 	/// <summary>
 	/// Loads one audio asset by id: it queries metadata to decide whether a cached file is newer,
-	/// and always downloads from the server as well.
+	/// and downloads from the server only when it is not.
 	/// </summary>
 	public sealed class AudioLoader
     {
@@ -71,15 +71,13 @@ namespace GalnoVo.Assets
             }
 
             // ShouldCache is always true, so this check always runs. When the cached file is fresh
-            // the callback runs once from the cache and once more after LoadFromServer, which
-            // starts regardless.
+            // the callback runs once from the cache; otherwise LoadFromServer starts.
             if (ShouldCache)
             {
                 var cachedAudioLoader = new CachedAudioLoader(assetCache, assetData, onDownloadCompleteCallback); 
                 var path = System.IO.Path.Combine(Application.persistentDataPath, assetData.group.GetString());
-                // This path has no extension, while CachedAudioLoader stores files as <id>.ogg or
-                // <id>.wav, so the timestamp comes from a different path than the cached file.
-                path = System.IO.Path.Combine(path, assetData.id);
+                // The cached file is <id>.ogg or <id>.wav, Ogg first as CachedAudioLoader looks.
+                path = System.IO.Path.Combine(path, assetData.id + (assetCache.IsAssetCached(assetData, AudioFormat.Ogg.ToExtension()) ? AudioFormat.Ogg : AudioFormat.Wav).ToExtension());
                 HTTPRequest req = ApiRequest.JalbevikAsset((request, response) => {
                     {
                         if (request == null)
@@ -98,23 +96,28 @@ namespace GalnoVo.Assets
                             var texload = new JSON();
                             dat.serialized = response.DataAsText;
                             var objs = dat.ToArray<JSON>("objects");
-                            var updatedTime = DateTimeOffset.Parse(objs[0].ToString("updated_at")).DateTime;
+                            var updatedTime = DateTimeOffset.Parse(objs[0].ToString("updated_at")).LocalDateTime;
                             var lastWriteTime = System.IO.File.GetLastWriteTime(path);
                     
                             if (cachedAudioLoader.IsAudioCached && updatedTime < lastWriteTime)
                             {
                                 cachedAudioLoader.Load();
                             }
+                            else
+                            {
+                                LoadFromServer();
+                            }
                         }
                         catch
                         {
-                            return;
+                            LoadFromServer();
                         }
                     }
                 }, assetData.id);
 
                 RequestQueue.I.AddRequest(req);
                 RequestQueue.I.Send();
+                return;
             }
 
             LoadFromServer();
