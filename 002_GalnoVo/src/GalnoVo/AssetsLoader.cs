@@ -188,6 +188,7 @@ namespace GalnoVo
 	                        // owns.
 	                        asset.texture2D = new Texture2D(response.DataAsTexture2D.width, response.DataAsTexture2D.height, response.DataAsTexture2D.format, false);
 	                        asset.texture2D.LoadRawTextureData(response.DataAsTexture2D.GetRawTextureData());
+	                        Destroy(response.DataAsTexture2D);
 	                        asset.texture2D.filterMode = FilterMode.Bilinear;
 	                        asset.texture2D.anisoLevel = 1;
 	                        asset.texture2D.wrapMode = TextureWrapMode.Repeat;
@@ -232,11 +233,11 @@ namespace GalnoVo
 	            return;
 	        }
 
-	        // When offline the cached file is loaded, but the metadata request below is still
-	        // queued, so if it later succeeds the callback can run a second time.
+	        // When offline the cached file is loaded and no metadata request is queued.
 	        if (!GlobalSingletonBehaviour<ConnectionProxy>.I.Connected())
 	        {
 	            StartCoroutine(LocalLoadImage_FullUrl(asset, callback));
+	            return;
 	        }
             // The metadata's updated_at decides freshness: the cached PNG is reused only when it
             // was written after the server update. A failed request returns without calling the
@@ -316,8 +317,10 @@ namespace GalnoVo
             
 	        if (string.IsNullOrEmpty(www.error))
 	        {
-	            asset.texture2D = new Texture2D(www.texture.width, www.texture.height, www.texture.format, false);
-	            asset.texture2D.LoadRawTextureData(www.texture.GetRawTextureData());
+	            Texture2D texture = www.texture;
+	            asset.texture2D = new Texture2D(texture.width, texture.height, texture.format, false);
+	            asset.texture2D.LoadRawTextureData(texture.GetRawTextureData());
+	            Destroy(texture);
 	            asset.texture2D.filterMode = FilterMode.Bilinear;
 	            asset.texture2D.anisoLevel = 1;
 	            asset.texture2D.wrapMode = TextureWrapMode.Repeat;
@@ -328,6 +331,7 @@ namespace GalnoVo
 	        {
 	            asset.texture2D = null;
 	        }
+	        www.Dispose();
 
 	        if (callback != null)
 	        {

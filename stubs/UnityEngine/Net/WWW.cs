@@ -50,6 +50,9 @@ namespace UnityEngine
 
         public string url { get; }
 
+        /// <summary>Releases the download (nothing to free here).</summary>
+        public void Dispose() { }
+
         public bool isDone => m_Done;
 
         public override bool keepWaiting => !m_Done;
