@@ -437,6 +437,7 @@ namespace GalnoVo
             status = Status.Ok;
             Frames.Clear();
             IsAllFramesRead = false;
+            image = null; // a new read starts on an empty image, not on the last read's last frame
 
             globalColorTable = null;
             localColorTable = null;
