@@ -47,13 +47,13 @@ namespace GalnoVo.Tests
             var data = App.NewData();
             App.StartToMain(server.Url, data);
             App.ToPracticeGame();
-            Assert.True(App.Until(() => Host.ScreenText().Contains("[gif frame")));
+            Assert.True(App.Until(() => Host.ScreenText().Contains("[gif frame") && App.Find("Star").GetComponent<KSoundBehavior>().Clip != null));
             static bool Download(string l) => l.StartsWith("GET /files/star.png") || l.StartsWith("GET /files/coin.gif") || l.StartsWith("GET /files/chime.wav");
             int downloads = server.Log.Count(Download);
 
             App.StartToMain(server.Url, data);
             App.ToPracticeGame();
-            Assert.True(App.Until(() => Host.ScreenText().Contains("[gif frame")));
+            Assert.True(App.Until(() => Host.ScreenText().Contains("[gif frame") && App.Find("Star").GetComponent<KSoundBehavior>().Clip != null));
             Assert.Equal(32, App.Find("Star").GetComponentInChildren<SpriteRenderer>().sprite.texture.width);
             Assert.Equal(downloads, server.Log.Count(Download));
         }
