@@ -77,7 +77,7 @@ namespace GalnoVo.Tests
             App.StartToMain(server.Url);
             App.ToPracticeGame();
             var coin = App.Find("Coin");
-            Assert.True(App.Until(() => coin.GetComponentInChildren<SpriteRenderer>().sprite != null, 3), Host.ScreenText());
+            Assert.True(App.Until(() => coin.GetComponentInChildren<SpriteRenderer>().sprite != null), Host.ScreenText());
             Assert.Equal("Placeholder", coin.GetComponentInChildren<SpriteRenderer>().sprite.name);
             Assert.Equal((Vector2)coin.GetComponentInChildren<SpriteRenderer>().sprite.bounds.size, coin.GetComponent<BoxCollider2D>().size);
         }
