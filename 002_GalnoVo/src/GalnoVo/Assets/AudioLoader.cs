@@ -71,7 +71,8 @@ namespace GalnoVo.Assets
             }
 
             // ShouldCache is always true, so this check always runs. When the cached file is fresh
-            // the callback runs once from the cache; otherwise LoadFromServer starts.
+            // the callback runs once from the cache; otherwise, or when the metadata request
+            // fails, LoadFromServer starts.
             if (ShouldCache)
             {
                 var cachedAudioLoader = new CachedAudioLoader(assetCache, assetData, onDownloadCompleteCallback); 
@@ -87,6 +88,7 @@ namespace GalnoVo.Assets
 
                         if (response == null || !response.IsSuccess)
                         {
+                            LoadFromServer();
                             return;
                         }
 
