@@ -44,9 +44,13 @@ namespace GalnoVo
 
             HTTPRequest request = ApiRequest.JalbevikAsset((req, resp) =>
             {
-                // A missing or failed response also ends here without calling the callback.
+                // A missing or failed response reports null, as a failed read below does.
                 if (resp == null || !resp.IsSuccess)
                 {
+                    if (callback != null)
+                    {
+                        callback(null);
+                    }
                     return;
                 }
 
@@ -61,7 +65,7 @@ namespace GalnoVo
                     // An empty "objects" array or an unparsable date throws here. The catch below
                     // turns that into callback(null).
                     var dateUpdate = DateTimeOffset.Parse(objectJSON[0].ToString("updated_at"));
-                    DateTime timeCreate = dateUpdate.DateTime;
+                    DateTime timeCreate = dateUpdate.LocalDateTime;
                     var timeWrite = File.GetLastWriteTime(path);
                     // For a missing file, GetLastWriteTime returns a fixed early time. The
                     // IsAssetCached check keeps that case on the download path.
