@@ -10,9 +10,10 @@ namespace GalnoVo.Tests
     /// <summary>The effects game (data/effects.json) in practice: labels, bars, counters, globals, groups, sound, particles, trail, scrolling, RSS.</summary>
     public class EffectsGameTests
     {
-        static ApiServer Play()
+        /// <summary>The effects game (changed by edit if given) played in practice.</summary>
+        internal static ApiServer Play(Func<string, string> edit = null)
         {
-            var server = App.PlayGame("effects.json");
+            var server = App.PlayGame("effects.json", edit);
             App.Play(0.1);
             return server;
         }

@@ -1,5 +1,4 @@
 using System.Linq;
-using GalnoVo.StubServer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -9,14 +8,6 @@ namespace GalnoVo.Tests
     /// <summary>The effects game's value behaviours (score bar, timer, counter, random, globals, local variables, leaderboard) and its button, read and set as the game's events do.</summary>
     public class ValueBehaviourTests
     {
-        /// <summary>The effects game (data/effects.json) changed by edit, played in practice.</summary>
-        static ApiServer Play(System.Func<string, string> edit = null)
-        {
-            var server = App.PlayGame("effects.json", edit);
-            App.Play(0.1);
-            return server;
-        }
-
         static T Behaviour<T>(string name) => App.Find(name).GetComponent<T>();
 
         static void NoErrors() => Assert.DoesNotContain(Host.Output, l => l.StartsWith("[error]"));
@@ -24,7 +15,7 @@ namespace GalnoVo.Tests
         [Fact]
         public void ValuesGivenAsTextThatIsNotANumberCountAsZero()
         {
-            using var server = Play(g => g.Replace("{\"type\": \"System.Single\", \"value\": 40.0}", "{\"type\": \"System.String\", \"value\": \"lots\"}"));
+            using var server = EffectsGameTests.Play(g => g.Replace("{\"type\": \"System.Single\", \"value\": 40.0}", "{\"type\": \"System.String\", \"value\": \"lots\"}"));
             NoErrors();
             Assert.Equal(0f, KGlobalParametersManager.I.GlobalObject.GetBehaviorByName("Health").GetProperty("CurrentValue").value);
 
@@ -54,7 +45,7 @@ namespace GalnoVo.Tests
         [Fact]
         public void TheScoreBarFillsFromItsMinimumAndAnObjectWithoutRenderersIsNotSeen()
         {
-            using var server = Play();
+            using var server = EffectsGameTests.Play();
             var bar = Behaviour<KScoreBarBehavior>("Energy");
             bar.SetProperty("Min Value", "5");
             bar.SetValue("7");
@@ -66,7 +57,7 @@ namespace GalnoVo.Tests
         [Fact]
         public void AButtonsSizeSetsItsHitAreaAndWithoutHoldDownItSpringsBackOnce()
         {
-            using var server = Play();
+            using var server = EffectsGameTests.Play();
             var button = Behaviour<KButtonBehavior>("Go");
             button.SetProperty("Size", new Vector3(400, 100, 0));
             App.Play(0.1);
@@ -85,7 +76,7 @@ namespace GalnoVo.Tests
         [Fact]
         public void ALocalVariableAddedWithADefaultValueReadsIt()
         {
-            using var server = Play();
+            using var server = EffectsGameTests.Play();
             var variables = Behaviour<KLocalVariableBehavior>("Title");
             variables.AddVariable("level", "2");
             Assert.Equal("2", variables.GetVariable("level"));
@@ -94,7 +85,7 @@ namespace GalnoVo.Tests
         [Fact]
         public void ALeaderboardWithoutASourceSendsNothingUntilItHasOne()
         {
-            using var server = Play(g => g.Replace("\"Source\", \"Property Info\": {\"type\": \"System.String\", \"value\": \"Points\"}", "\"Source\", \"Property Info\": {\"type\": \"System.String\", \"value\": \"None\"}"));
+            using var server = EffectsGameTests.Play(g => g.Replace("\"Source\", \"Property Info\": {\"type\": \"System.String\", \"value\": \"Points\"}", "\"Source\", \"Property Info\": {\"type\": \"System.String\", \"value\": \"None\"}"));
             App.Touch("Go");
             App.Play(21);
             NoErrors();
