@@ -97,7 +97,7 @@ namespace GalnoVo
             get {
                 // Uses only the first three version parts, zero-padded to three digits; {1,0,0,14}
                 // gives "001.000.000" and the fourth part is dropped.
-                return string.Format("{0:000}.{1:000}.{2:000}", (object) ApiConsts._api_version[0], (object) ApiConsts._api_version[1], (object) ApiConsts._api_version[2]);
+                return string.Format("{0:000}.{1:000}.{2:000}", ApiConsts._api_version[0], ApiConsts._api_version[1], ApiConsts._api_version[2]);
             }
         }
 
@@ -106,7 +106,7 @@ namespace GalnoVo
         public static string ApiVersionString {
             get {
                 // Same three parts without padding; {1,0,0,14} gives "1.0.0".
-                return string.Format("{0}.{1}.{2}", (object) ApiConsts._api_version[0], (object) ApiConsts._api_version[1], (object) ApiConsts._api_version[2]);
+                return string.Format("{0}.{1}.{2}", ApiConsts._api_version[0], ApiConsts._api_version[1], ApiConsts._api_version[2]);
             }
         }
 

@@ -35,8 +35,8 @@ namespace GalnoVo
 
             foreach (var jsonData in jList)
             {
-                var user = ApiDataTab.Create(jsonData);
-                list.Add(user);
+                var tab = ApiDataTab.Create(jsonData);
+                list.Add(tab);
             }
 
             return list;

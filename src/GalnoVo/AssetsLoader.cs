@@ -82,8 +82,8 @@ namespace GalnoVo
 	            throw new ArgumentNullException("asset");
 	        }
 
-            var Aloader = new AudioLoader(AssetCache, callback, asset);
-            Aloader.Load();
+            var loader = new AudioLoader(AssetCache, callback, asset);
+            loader.Load();
         }
 
 	    /// <summary>
@@ -234,7 +234,7 @@ namespace GalnoVo
 	        }
 
 	        // When offline the cached file is loaded and no metadata request is queued.
-	        if (!GlobalSingletonBehaviour<ConnectionProxy>.I.Connected())
+	        if (!ConnectionProxy.I.Connected())
 	        {
 	            StartCoroutine(LocalLoadImage_FullUrl(asset, callback));
 	            return;

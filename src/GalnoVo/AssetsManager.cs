@@ -23,7 +23,7 @@ public class AssetsManager : IAssetsManager
 		assets = new List<Dictionary<string, AssetData>>();
 		// Eight dictionaries are created, so every AssetGroup value cast to int has to stay below
 		// 8 or the lookups throw.
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < (int)AssetGroup.kMaxNum; i++)
 			assets.Add(new Dictionary<string, AssetData>());
     }
 

@@ -65,11 +65,11 @@ namespace GalnoVo
                     // An empty "objects" array or an unparsable date throws here. The catch below
                     // turns that into callback(null).
                     var dateUpdate = DateTimeOffset.Parse(objectJSON[0].ToString("updated_at"));
-                    DateTime timeCreate = dateUpdate.LocalDateTime;
+                    DateTime timeUpdate = dateUpdate.LocalDateTime;
                     var timeWrite = File.GetLastWriteTime(path);
                     // For a missing file, GetLastWriteTime returns a fixed early time. The
                     // IsAssetCached check keeps that case on the download path.
-                    if (assetCache.IsAssetCached(asset, EXT_GIF) && timeCreate < timeWrite)
+                    if (assetCache.IsAssetCached(asset, EXT_GIF) && timeUpdate < timeWrite)
                     {
                         Do.Run(LocalLoadGif(asset, callback));
                     }

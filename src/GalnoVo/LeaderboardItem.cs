@@ -30,8 +30,7 @@ public class LeaderboardItem : MonoBehaviour
                     // Only minutes and seconds are shown. Example: 3725 seconds shows as "02:05"
                     // because the hour is dropped.
                     var ts = TimeSpan.FromSeconds(score);
-                    var text = string.Format("{0:D2}:{1:D2}", ts.Minutes, ts.Seconds);
-                    scoreTextMesh.text = text;
+                    scoreTextMesh.text = string.Format("{0:D2}:{1:D2}", ts.Minutes, ts.Seconds);
                     break;
             }
         }

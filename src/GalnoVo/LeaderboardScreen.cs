@@ -54,10 +54,10 @@ public class LeaderboardScreen : MonoBehaviour
             MessagePanel.message = "dsc_leaderboard_error";
             MessagePanel.OnOKClick = () =>
             {
-                LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.CloseWindow(null, null, "LeaderboardScreen", true, false);
-                LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.OpenWindow(null, null, "MainScreen", true, false, false);
+                HGL.HGL_WindowManager.I.CloseWindow(null, null, "LeaderboardScreen", true, false);
+                HGL.HGL_WindowManager.I.OpenWindow(null, null, "MainScreen", true, false, false);
             };
-            LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.OpenWindow(null, null, "MessagePanel", false, false, false);
+            HGL.HGL_WindowManager.I.OpenWindow(null, null, "MessagePanel", false, false, false);
         }
         else
         {
@@ -66,7 +66,7 @@ public class LeaderboardScreen : MonoBehaviour
                 // Saved before the hint opens, so it shows only once across sessions.
                 UserData.I.LeaderboardHintShowed = true;
                 UserData.I.Save();
-                LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.OpenWindow(null, null, "LeaderboardHint", false, true, false);
+                HGL.HGL_WindowManager.I.OpenWindow(null, null, "LeaderboardHint", false, true, false);
             }
         }
     }
@@ -93,10 +93,10 @@ public class LeaderboardScreen : MonoBehaviour
             var place = 1;
             foreach (var item in scores)
             {
-                var temp = Instantiate(prefabItem);
-                temp.transform.SetParent(container);
-                temp.Init(place++, item.userName, item.value, scoreType);
-                items.Add(temp);
+                var row = Instantiate(prefabItem);
+                row.transform.SetParent(container);
+                row.Init(place++, item.userName, item.value, scoreType);
+                items.Add(row);
 
                 // The footer is hidden when the current user already appears among the rows.
                 if (item.userHref.Equals(UserData.I.UserHref)) displayFooter = false;
@@ -151,14 +151,14 @@ public class LeaderboardScreen : MonoBehaviour
 
     public void OnButtonCloseClicked()
     {
-        GlobalSingletonBehaviour<AudioWrapper>.I.PlaySfx("lead-sound");
-        LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.CloseWindow(null, null, "LeaderboardScreen", true, false);
-        LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.OpenWindow(null, null, "MainScreen", true, false, false);
+        AudioWrapper.I.PlaySfx("lead-sound");
+        HGL.HGL_WindowManager.I.CloseWindow(null, null, "LeaderboardScreen", true, false);
+        HGL.HGL_WindowManager.I.OpenWindow(null, null, "MainScreen", true, false, false);
     }
 
     public void OnButtonGotItHintClicked()
     {
-        LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.CloseWindow(null, null, "LeaderboardHint", true, false);
+        HGL.HGL_WindowManager.I.CloseWindow(null, null, "LeaderboardHint", true, false);
     }
 }
 }

@@ -240,7 +240,7 @@ namespace GalnoVo
         {
             while (!Error())
             {
-                int code = ReadGif();
+                int code = ReadByte();
 
                 switch (code)
                 {
@@ -248,7 +248,7 @@ namespace GalnoVo
                         ReadImage();
                         return;
                     case EXTENSION_INTRODUCER:
-                        switch (ReadGif())
+                        switch (ReadByte())
                         {
                             case GRAPHIC_CONTROL_LABEL:
                                 ReadGraphicControlExtension();
@@ -274,7 +274,7 @@ namespace GalnoVo
         {
             while (!Error())
             {
-                int code = ReadGif();
+                int code = ReadByte();
 
                 switch (code)
                 {
@@ -282,7 +282,7 @@ namespace GalnoVo
                         ReadImage();
                         break;
                     case EXTENSION_INTRODUCER:
-                        switch (ReadGif())
+                        switch (ReadByte())
                         {
                             case GRAPHIC_CONTROL_LABEL:
                                 ReadGraphicControlExtension();
@@ -337,7 +337,7 @@ namespace GalnoVo
                 }
             }
 
-            int prefixInterlace = 1;
+            int interlacePass = 1;
             int ipass = 8;
             int pi = 0;
 
@@ -350,8 +350,8 @@ namespace GalnoVo
                 {
                     if (pi >= ih)
                     {
-                        prefixInterlace++;
-                        switch (prefixInterlace)
+                        interlacePass++;
+                        switch (interlacePass)
                         {
                             case 2:
                                 pi = 4;
@@ -418,7 +418,7 @@ namespace GalnoVo
             return status;
         }
 
-        private int ReadGif()
+        private int ReadByte()
         {
             int curByte = 0;
             try
@@ -449,7 +449,7 @@ namespace GalnoVo
 
             for (int i = 0; i < 6; i++)
             {
-                id += (char)ReadGif();
+                id += (char)ReadByte();
             }
 
             if (!id.StartsWith("GIF"))
@@ -489,7 +489,7 @@ namespace GalnoVo
                 return;
             }
 
-            int packed = ReadGif();
+            int packed = ReadByte();
 
             // 0 - local color table flag
             localColorTableFlag = ((packed & 0x80) != 0);
@@ -599,7 +599,7 @@ namespace GalnoVo
             }
 
             // Initialize GIF data stream decoder.
-            data_size = ReadGif();
+            data_size = ReadByte();
 
             clear = 1 << data_size;
             end_of_information = clear + 1;
@@ -716,7 +716,7 @@ namespace GalnoVo
         /// </returns>
         private int ReadBlock()
         {
-            blockSize = ReadGif();
+            blockSize = ReadByte();
             int n = 0;
             if (blockSize > 0)
             {
@@ -799,15 +799,15 @@ namespace GalnoVo
         /// </summary>
         private void ReadGraphicControlExtension()
         {
-            ReadGif();
-            int packed = ReadGif();
+            ReadByte();
+            int packed = ReadByte();
             disposeMethod = (packed & 0x1C) >> 2;
             transparent = ((packed & 1) != 0);
 
             delay = ReadShort() / 100f;
 
-            _transparentColorIndex = ReadGif();
-            ReadGif(); // block terminator
+            _transparentColorIndex = ReadByte();
+            ReadByte(); // block terminator
         }
 
         /// <summary>
@@ -820,7 +820,7 @@ namespace GalnoVo
             width = ReadShort();
             height = ReadShort();
 
-            int packed = ReadGif();
+            int packed = ReadByte();
 
             // 1 - global color table flag
             globalColorTableFlag = ((packed & 0x80) != 0);
@@ -828,9 +828,9 @@ namespace GalnoVo
             // 6-8 - size of global color table
             globalColorTableSize = 2 << (packed & 7);
 
-            backgroundColorIndex = ReadGif();
+            backgroundColorIndex = ReadByte();
 
-            ReadGif(); // pixel aspect ratio
+            ReadByte(); // pixel aspect ratio
         }
 
         /// <summary>
@@ -854,7 +854,7 @@ namespace GalnoVo
         private int ReadShort()
         {
             // read 16-bit value, LSB first
-            return ReadGif() | (ReadGif() << 8);
+            return ReadByte() | (ReadByte() << 8);
         }
 
         /// <summary>

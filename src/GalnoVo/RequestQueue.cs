@@ -42,7 +42,7 @@ namespace GalnoVo
 		public void AddRequest (HTTPRequest request, bool forceResend = true)
 		{
 			requestsInWaiting.Add (request, new RequestData (request, request.Callback, forceResend));
-			request.Callback = OnRequestFinishedDelegate;
+			request.Callback = OnRequestFinished;
 		}
 
 		public void Send ()
@@ -72,7 +72,7 @@ namespace GalnoVo
 			requestsInProcessing.Clear ();
 		}
 
-        private void OnRequestFinishedDelegate (HTTPRequest originalRequest, HTTPResponse response)
+        private void OnRequestFinished (HTTPRequest originalRequest, HTTPResponse response)
 		{
 			if (requestsInProcessing.ContainsKey (originalRequest)) 
 			{

@@ -95,7 +95,6 @@ namespace GalnoVo.Assets
                         try
                         {
                             var dat = new JSON();
-                            var texload = new JSON();
                             dat.serialized = response.DataAsText;
                             var objs = dat.ToArray<JSON>("objects");
                             var updatedTime = DateTimeOffset.Parse(objs[0].ToString("updated_at")).LocalDateTime;
