@@ -21,17 +21,17 @@ public class ExitPlayConfirmationScreen : MonoBehaviour
     public void OnButtonCancelClicked()
     {
         // Cancel returns to the pause window.
-        LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.CloseWindow(null, null, "ExitPlayConfirmationScreen", true, false);
-        LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.OpenWindow(null, null, "PlayOfficialScreen", true, false, false);
+        HGL.HGL_WindowManager.I.CloseWindow(null, null, "ExitPlayConfirmationScreen", true, false);
+        HGL.HGL_WindowManager.I.OpenWindow(null, null, "PlayOfficialScreen", true, false, false);
 
     }
 
     public void OnButtonExitAnywayClicked()
     {
-        GlobalSingletonBehaviour<AudioWrapper>.I.PlaySfx("exit");
+        AudioWrapper.I.PlaySfx("exit");
         // Restores normal time, because the scene change does not reset a paused timeScale.
         Time.timeScale = 1;
-        GlobalSingletonBehaviour<TransitionManager>.I.LoadMainScreen();
+        TransitionManager.I.LoadMainScreen();
     }
 
     void ResizeBackground(float width, float height)

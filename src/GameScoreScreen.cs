@@ -13,7 +13,7 @@ public class GameScoreScreen : MonoBehaviour
 
     public void OnButtonExitClicked()
     {
-        GlobalSingletonBehaviour<AudioWrapper>.I.PlaySfx("exit-score");
-        GlobalSingletonBehaviour<TransitionManager>.I.LoadMainScreen();
+        AudioWrapper.I.PlaySfx("exit-score");
+        TransitionManager.I.LoadMainScreen();
     }
 }

@@ -7,19 +7,19 @@ public class GameScreen : MonoBehaviour
     public void OnButtonPauseClicked()
     {
         // Pauses before opening a window, so the game does not run behind it.
-        LocalSingletonBehaviour<PlayManager>.I.Pause();
+        PlayManager.I.Pause();
 
-        if (GlobalSingletonBehaviour<TransitionManager>.I.CurrentPlayType == PlayTypes.Practice)
+        if (TransitionManager.I.CurrentPlayType == PlayTypes.Practice)
         {
-            var playPracticeScreen = LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.GetWindow(
+            var playPracticeScreen = HGL.HGL_WindowManager.I.GetWindow(
                 "PlayPracticeScreen").GetComponent<PlayPracticeScreen>();
             // Only the practice pause window offers replay.
             playPracticeScreen.SetActiveReplayButton(true);
-            LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.OpenWindow(null, null, "PlayPracticeScreen", true, false, false);
+            HGL.HGL_WindowManager.I.OpenWindow(null, null, "PlayPracticeScreen", true, false, false);
         }
         else
         {
-            LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.OpenWindow(null, null, "PlayOfficialScreen", true, false, false);
+            HGL.HGL_WindowManager.I.OpenWindow(null, null, "PlayOfficialScreen", true, false, false);
         }
     }
 

@@ -50,7 +50,7 @@ public class HowItWorksScreen : MonoBehaviour
 
     public void OnButtonCloseClicked()
     {
-        GlobalSingletonBehaviour<AudioWrapper>.I.PlaySfx("how-next");
+        AudioWrapper.I.PlaySfx("how-next");
         // If a caller sets OnClose, closing the window is left to the caller.
         if (OnClose != null)
         {
@@ -58,16 +58,16 @@ public class HowItWorksScreen : MonoBehaviour
         }
         else
         {
-            LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.CloseWindow(null, null, "HowItWorksScreen", true, false);
+            HGL.HGL_WindowManager.I.CloseWindow(null, null, "HowItWorksScreen", true, false);
 
-            LocalSingletonBehaviour<HGL.HGL_WindowManager>.I.OpenWindow(null, null, "MenuScreen", true, false, false);
+            HGL.HGL_WindowManager.I.OpenWindow(null, null, "MenuScreen", true, false, false);
         }
     }
 
 
     public void OnButtonContinueClicked()
     {
-        GlobalSingletonBehaviour<AudioWrapper>.I.PlaySfx("how-next");
+        AudioWrapper.I.PlaySfx("how-next");
         // After moving on, Continue turns into Close when the new slide is the last one.
         SelectSlide(currentSlide + 1);
         if (currentSlide + 1 >= slides.Length)

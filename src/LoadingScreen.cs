@@ -4,6 +4,6 @@ public class LoadingScreen : MonoBehaviour
 {
     void OnEnable()
     {
-        GlobalSingletonBehaviour<AudioWrapper>.I.PlaySfx("load");
+        AudioWrapper.I.PlaySfx("load");
     }
 }

@@ -140,11 +140,11 @@ public class MainScreen : MonoBehaviour
     {
         if (UserData.I.HasUserScores(CompetitonKandus.I.CurrentJalbevik.header.url))
         {
-            SetInteractableComptitionPlayButton(false);
+            SetInteractableCompetitionPlayButton(false);
         }
         else
         {
-            SetInteractableComptitionPlayButton(true);
+            SetInteractableCompetitionPlayButton(true);
         }
 
         loader.gameObject.SetActive(false);
@@ -152,7 +152,7 @@ public class MainScreen : MonoBehaviour
         AudioWrapper.I.PlayMusic("main");
     }
 
-    private void SetInteractableComptitionPlayButton(bool value)
+    private void SetInteractableCompetitionPlayButton(bool value)
     {
         competitionPlayButton.interactable = value;
         competitionPlayButton.image.sprite = value ? competitionPlayButtonOn : competitionPlayButtonDis;
@@ -259,7 +259,7 @@ public class MainScreen : MonoBehaviour
             {
                 if (UserData.I.HasUserScores(CompetitonKandus.I.CurrentJalbevik.header.url))
                 {
-                    SetInteractableComptitionPlayButton(false);
+                    SetInteractableCompetitionPlayButton(false);
 
                     MessagePanel.title = "lbl_oops";
                     MessagePanel.message = "dsc_already_played";

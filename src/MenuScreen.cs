@@ -61,7 +61,7 @@ public class MenuScreen : MonoBehaviour
     public void OnButtonClearLeaderboardClicked()
     {
         // Sent straight away instead of through RequestQueue, and its response is ignored.
-        var request = ApiRequest.ResetLeaderboard((reqest, resp) =>
+        var request = ApiRequest.ResetLeaderboard((req, resp) =>
         {
 
         }, CompetitonKandus.I.CurrentJalbevik.header);

@@ -49,7 +49,7 @@ public class MessagePanel : MonoBehaviour
         backgroundPanel.Close(false, false, null, null, true);
         windowPanel.Close(false, false, null, () =>
         {
-            LocalSingletonBehaviour<HGL_WindowManager>.I.CloseWindow(null, null, "MessagePanel", true, false);
+            HGL_WindowManager.I.CloseWindow(null, null, "MessagePanel", true, false);
         }, true);
     }
 }

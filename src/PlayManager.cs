@@ -35,13 +35,13 @@ public class PlayManager : LocalSingletonBehaviour<PlayManager>
             IsRunned = true;
 
             // Analytics fire only on the first Play, not on resumes.
-            if (GlobalSingletonBehaviour<TransitionManager>.I.CurrentPlayType == PlayTypes.Official)
+            if (TransitionManager.I.CurrentPlayType == PlayTypes.Official)
             {
-                GlobalSingletonBehaviour<MixpanelWrapper>.I.OnTournamentGame("userID", CompetitonKandus.I.CurrentJalbevik.header.url, "sessionID", UserData.I.PlatformSignIn);
+                MixpanelWrapper.I.OnTournamentGame("userID", CompetitonKandus.I.CurrentJalbevik.header.url, "sessionID", UserData.I.PlatformSignIn);
             }
             else
             {
-                GlobalSingletonBehaviour<MixpanelWrapper>.I.OnPracticeGame("userID", CompetitonKandus.I.CurrentJalbevik.header.url, "sessionID", UserData.I.PlatformSignIn);
+                MixpanelWrapper.I.OnPracticeGame("userID", CompetitonKandus.I.CurrentJalbevik.header.url, "sessionID", UserData.I.PlatformSignIn);
             }
         }
     }
@@ -58,14 +58,14 @@ public class PlayManager : LocalSingletonBehaviour<PlayManager>
         if (TransitionManager.I.CurrentPlayType == PlayTypes.Practice)
         {   
             // In practice mode the replay button starts hidden.
-            PlayPracticeScreen playScreen = (PlayPracticeScreen)LocalSingletonBehaviour<HGL_WindowManager>.I.GetWindow("PlayPracticeScreen").GetComponent<PlayPracticeScreen>();
+            PlayPracticeScreen playScreen = HGL_WindowManager.I.GetWindow("PlayPracticeScreen").GetComponent<PlayPracticeScreen>();
             playScreen.SetActiveReplayButton(false);
 
-            LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow(null, null, "PlayPracticeScreen", true);
+            HGL_WindowManager.I.OpenWindow(null, null, "PlayPracticeScreen", true);
         }
         else
         {
-            LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow(null, null, "PlayOfficialScreen", true);
+            HGL_WindowManager.I.OpenWindow(null, null, "PlayOfficialScreen", true);
         }
     }
 
@@ -109,12 +109,12 @@ public class PlayManager : LocalSingletonBehaviour<PlayManager>
 
         if (TransitionManager.I.CurrentPlayType == PlayTypes.Practice)
         {
-            PlayPracticeScreen playScreen = (PlayPracticeScreen)LocalSingletonBehaviour<HGL_WindowManager>.I.GetWindow("PlayPracticeScreen").GetComponent<PlayPracticeScreen>();
+            PlayPracticeScreen playScreen = HGL_WindowManager.I.GetWindow("PlayPracticeScreen").GetComponent<PlayPracticeScreen>();
             playScreen.SetInteractablePlayButton(true);
         }
         else
         {
-            PlayOfficialScreen playScreen = (PlayOfficialScreen)LocalSingletonBehaviour<HGL_WindowManager>.I.GetWindow("PlayOfficialScreen").GetComponent<PlayOfficialScreen>();
+            PlayOfficialScreen playScreen = HGL_WindowManager.I.GetWindow("PlayOfficialScreen").GetComponent<PlayOfficialScreen>();
             playScreen.SetInteractablePlayButton(true);
         }
     }

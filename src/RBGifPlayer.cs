@@ -98,14 +98,14 @@ public class RBGifPlayer : MonoBehaviour
                     }
                     // The existence check and the lookup both run before the assignment, so a
                     // cached null entry falls through to a fresh decoder.
-                    Debug.Log(GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.ExistCachedDecoder(AssetUUID));
-                    if (GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.ExistCachedDecoder(AssetUUID) &&
-                        GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.GetCachedDecoder(AssetUUID) != null)
-                        gifDecoder = GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.GetCachedDecoder(AssetUUID);
+                    Debug.Log(GalnoVo.RBGifGlobalController.I.ExistCachedDecoder(AssetUUID));
+                    if (GalnoVo.RBGifGlobalController.I.ExistCachedDecoder(AssetUUID) &&
+                        GalnoVo.RBGifGlobalController.I.GetCachedDecoder(AssetUUID) != null)
+                        gifDecoder = GalnoVo.RBGifGlobalController.I.GetCachedDecoder(AssetUUID);
                     else
                     {
                         gifDecoder = new GalnoVo.RBGifDecoder();
-                        GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.CacheDecoder(gifDecoder, AssetUUID, true);
+                        GalnoVo.RBGifGlobalController.I.CacheDecoder(gifDecoder, AssetUUID, true);
                     }
                     return gifDecoder;
                 }
@@ -177,8 +177,8 @@ public class RBGifPlayer : MonoBehaviour
         //Init variables on initial state
         Init();
 
-        var error = GifDecoder.ReadGif(new System.IO.MemoryStream(bytes));
-        if (error == GalnoVo.RBGifDecoder.Status.Ok)
+        var status = GifDecoder.ReadGif(new System.IO.MemoryStream(bytes));
+        if (status == GalnoVo.RBGifDecoder.Status.Ok)
         {
             State = RBPlayingGifState.PreProcessing;
             CreateTexture();
@@ -349,19 +349,19 @@ public class RBGifPlayer : MonoBehaviour
                 {
                     // A missing or null entry for this frame creates a sprite from the current
                     // GifTexture and stores it under CurrentFrameNumber.
-                    if(GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.ExistCachedGifSprites(AssetUUID))
+                    if(GalnoVo.RBGifGlobalController.I.ExistCachedGifSprites(AssetUUID))
                     {
-                        if (GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.GetCachedGifSprites(AssetUUID).ContainsKey(CurrentFrameNumber)
-                       && GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.GetCachedGifSprites(AssetUUID)[CurrentFrameNumber] != null)
+                        if (GalnoVo.RBGifGlobalController.I.GetCachedGifSprites(AssetUUID).ContainsKey(CurrentFrameNumber)
+                       && GalnoVo.RBGifGlobalController.I.GetCachedGifSprites(AssetUUID)[CurrentFrameNumber] != null)
                         {
-                            (component as SpriteRenderer).sprite = GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.GetCachedGifSprites(AssetUUID)[CurrentFrameNumber];
+                            (component as SpriteRenderer).sprite = GalnoVo.RBGifGlobalController.I.GetCachedGifSprites(AssetUUID)[CurrentFrameNumber];
                         }
                         else
                         {
                             //generar nuevo sprite y guardarlo en menmoria cache
                             (component as SpriteRenderer).sprite = Sprite.Create(GifTexture, new Rect(0f, 0f, GifTexture.width, GifTexture.height), new Vector2(.5f, .5f),
                               PixelPerUnit, 0, SpriteMeshType.FullRect);
-                            GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.CacheGifSprites((component as SpriteRenderer).sprite, AssetUUID, CurrentFrameNumber, false);
+                            GalnoVo.RBGifGlobalController.I.CacheGifSprites((component as SpriteRenderer).sprite, AssetUUID, CurrentFrameNumber, false);
                         }
                     }
                     else
@@ -369,7 +369,7 @@ public class RBGifPlayer : MonoBehaviour
                         //generar nuevo sprite y guardarlo en menmoria cache
                         (component as SpriteRenderer).sprite = Sprite.Create(GifTexture, new Rect(0f, 0f, GifTexture.width, GifTexture.height), new Vector2(.5f, .5f),
                               PixelPerUnit, 0, SpriteMeshType.FullRect);
-                        GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.CacheGifSprites((component as SpriteRenderer).sprite, AssetUUID, CurrentFrameNumber, false);
+                        GalnoVo.RBGifGlobalController.I.CacheGifSprites((component as SpriteRenderer).sprite, AssetUUID, CurrentFrameNumber, false);
                     }
                 }
             }
@@ -386,7 +386,7 @@ public class RBGifPlayer : MonoBehaviour
         //Si es un RawImage de UGUI
         if (component is UnityEngine.UI.RawImage)
         {
-            (component as UnityEngine.UI.RawImage).texture = (Texture)GifTexture;
+            (component as UnityEngine.UI.RawImage).texture = GifTexture;
             return;
         }
     }
@@ -433,12 +433,12 @@ public class RBGifPlayer : MonoBehaviour
             }
             else
             {
-                if(GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.ExistCachedGifTextures(AssetUUID))
+                if(GalnoVo.RBGifGlobalController.I.ExistCachedGifTextures(AssetUUID))
                 {
-                    if (GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.GetCachedGifTextures(AssetUUID).ContainsKey(CurrentFrameNumber)
-                    && GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.GetCachedGifTextures(AssetUUID)[CurrentFrameNumber] != null)
+                    if (GalnoVo.RBGifGlobalController.I.GetCachedGifTextures(AssetUUID).ContainsKey(CurrentFrameNumber)
+                    && GalnoVo.RBGifGlobalController.I.GetCachedGifTextures(AssetUUID)[CurrentFrameNumber] != null)
                     {
-                        GifTexture = GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.GetCachedGifTextures(AssetUUID)[CurrentFrameNumber];
+                        GifTexture = GalnoVo.RBGifGlobalController.I.GetCachedGifTextures(AssetUUID)[CurrentFrameNumber];
                     }
                     else
                     {
@@ -446,7 +446,7 @@ public class RBGifPlayer : MonoBehaviour
                         GifTexture = CreateTexture(gifDecoder.GetFrameWidth(), gifDecoder.GetFrameHeight());
                         GifTexture.LoadRawTextureData(CurrentFrame.Image);
                         GifTexture.Apply();
-                        GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.CacheGifTexture(GifTexture, AssetUUID, CurrentFrameNumber, false);
+                        GalnoVo.RBGifGlobalController.I.CacheGifTexture(GifTexture, AssetUUID, CurrentFrameNumber, false);
                     }
                 }
                 else
@@ -455,7 +455,7 @@ public class RBGifPlayer : MonoBehaviour
                     GifTexture = CreateTexture(gifDecoder.GetFrameWidth(), gifDecoder.GetFrameHeight());
                     GifTexture.LoadRawTextureData(CurrentFrame.Image);
                     GifTexture.Apply();
-                    GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.CacheGifTexture(GifTexture, AssetUUID, CurrentFrameNumber, false);
+                    GalnoVo.RBGifGlobalController.I.CacheGifTexture(GifTexture, AssetUUID, CurrentFrameNumber, false);
                 }
 
             }

@@ -48,28 +48,28 @@ public class SettingsScreen : MonoBehaviour
 	
 	public void OnButtonCloseClicked()
     {
-        GlobalSingletonBehaviour<AudioWrapper>.I.PlaySfx("menu-sound");
+        AudioWrapper.I.PlaySfx("menu-sound");
         
-        LocalSingletonBehaviour<HGL_WindowManager>.I.CloseWindow(null, null, "SettingsScreen", true);
-        LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow(null, null, "MenuScreen", true);
+        HGL_WindowManager.I.CloseWindow(null, null, "SettingsScreen", true);
+        HGL_WindowManager.I.OpenWindow(null, null, "MenuScreen", true);
     }
 
 	public void OnButtonCancelClicked()
 	{
-		LocalSingletonBehaviour<HGL_WindowManager>.I.CloseWindow(null, null, "SettingsScreen", true);
-        LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow(null, null, "MenuScreen", true);
+		HGL_WindowManager.I.CloseWindow(null, null, "SettingsScreen", true);
+        HGL_WindowManager.I.OpenWindow(null, null, "MenuScreen", true);
 	}
 
 	public void OnButtonSaveClicked()
 	{
 		// The connection is checked before validation, so an offline user sees the connection
 		// message and not a format error.
-		if (!GlobalSingletonBehaviour<ConnectionProxy>.I.Connected())
+		if (!ConnectionProxy.I.Connected())
 		{
 			MessagePanel.title = "lbl_oops";
 			MessagePanel.message = "dsc_no_connection";
 			MessagePanel.OnOKClick = null;
-			LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow(null, null, "MessagePanel", false);
+			HGL_WindowManager.I.OpenWindow(null, null, "MessagePanel", false);
 
 			return;
 		}
@@ -81,7 +81,7 @@ public class SettingsScreen : MonoBehaviour
 			MessagePanel.title = "lbl_oops";
 			MessagePanel.message = "dsc_signup_short_username";
 			MessagePanel.OnOKClick = null;
-			LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow(null, null, "MessagePanel", false);
+			HGL_WindowManager.I.OpenWindow(null, null, "MessagePanel", false);
 
 			return;
 		}
@@ -91,7 +91,7 @@ public class SettingsScreen : MonoBehaviour
 			MessagePanel.title = "lbl_oops";
 			MessagePanel.message = "dsc_signup_email_error";
 			MessagePanel.OnOKClick = null;
-			LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow(null, null, "MessagePanel", false);
+			HGL_WindowManager.I.OpenWindow(null, null, "MessagePanel", false);
 
 			return;
 		}
@@ -107,15 +107,15 @@ public class SettingsScreen : MonoBehaviour
 					 UserData.I.LastUserName = userNameText.text.ToLower();
 					 UserData.I.ReloadUser();
 
-					 LocalSingletonBehaviour<HGL_WindowManager>.I.CloseWindow(null, null, "SettingsScreen", true);
-					 LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow(null, null, "MenuScreen", true);
+					 HGL_WindowManager.I.CloseWindow(null, null, "SettingsScreen", true);
+					 HGL_WindowManager.I.OpenWindow(null, null, "MenuScreen", true);
 				 }
 				 else if (resp != null)
 				 {
 					 MessagePanel.title = "lbl_oops";
 					 MessagePanel.message = "dsc_username_error";
 					 MessagePanel.OnOKClick = null;
-					 LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow(null, null, "MessagePanel", false);
+					 HGL_WindowManager.I.OpenWindow(null, null, "MessagePanel", false);
 				 }
 			 }, lastUserName.Equals(userNameText.text) ? null : userNameText.text
             , lastPaymentEmail.Equals(paymentEmailText.text) ? null : paymentEmailText.text);
@@ -124,8 +124,8 @@ public class SettingsScreen : MonoBehaviour
 		}
 		else
 		{
-            LocalSingletonBehaviour<HGL_WindowManager>.I.CloseWindow(null, null, "SettingsScreen", true);
-            LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow(null, null, "MenuScreen", true);
+            HGL_WindowManager.I.CloseWindow(null, null, "SettingsScreen", true);
+            HGL_WindowManager.I.OpenWindow(null, null, "MenuScreen", true);
         }
 
 	}

@@ -8,6 +8,6 @@ public class SplahScreen : MonoBehaviour
         // A realtime wait, so the half-second delay ignores Time.timeScale.
         yield return new WaitForSecondsRealtime(0.5f);
 
-        GlobalSingletonBehaviour<TransitionManager>.I.LoadStartLoaderScreen();
+        TransitionManager.I.LoadStartLoaderScreen();
     }
 }

@@ -20,7 +20,7 @@ public class StartLoader : MonoBehaviour
             FB.ActivateApp();
         }
 
-        GlobalSingletonBehaviour<ConnectionProxy>.I.Init(2, 1);
+        ConnectionProxy.I.Init(2, 1);
     }
 
     private void FacebookInitCallback()
@@ -36,7 +36,7 @@ public class StartLoader : MonoBehaviour
     {
         yield return new WaitForSeconds(1);
 
-        if(GlobalSingletonBehaviour<ConnectionProxy>.I.Connected())
+        if(ConnectionProxy.I.Connected())
         {
             LoadCurrentJalbevik();
         }
@@ -47,9 +47,9 @@ public class StartLoader : MonoBehaviour
             // OK reloads this loader screen to retry the connection check.
             MessagePanel.OnOKClick = () =>
             {
-                GlobalSingletonBehaviour<TransitionManager>.I.LoadStartLoaderScreen();
+                TransitionManager.I.LoadStartLoaderScreen();
             };
-            LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow(null, null, "MessagePanel", false);
+            HGL_WindowManager.I.OpenWindow(null, null, "MessagePanel", false);
         }
 
         yield return 0;
@@ -73,13 +73,13 @@ public class StartLoader : MonoBehaviour
         }
         else
         { 
-            GlobalSingletonBehaviour<TransitionManager>.I.LoadMainScreen();
+            TransitionManager.I.LoadMainScreen();
         }
     }
 
     void LoadUser()
     {
-        GlobalSingletonBehaviour<MixpanelWrapper>.I.OnAppSession("userID", CompetitonKandus.I.CurrentJalbevik.header.url, "sessionID");
+        MixpanelWrapper.I.OnAppSession("userID", CompetitonKandus.I.CurrentJalbevik.header.url, "sessionID");
 
         UserData.I.OnUserAuthenticationStatusChanged += OnUserAuthenticationStatusChanged;
 
@@ -91,6 +91,6 @@ public class StartLoader : MonoBehaviour
         // The handler unsubscribes on its first call, so the main screen is loaded only once.
         UserData.I.OnUserAuthenticationStatusChanged -= OnUserAuthenticationStatusChanged;
 
-        GlobalSingletonBehaviour<TransitionManager>.I.LoadMainScreen();
+        TransitionManager.I.LoadMainScreen();
     }
 }
