@@ -475,20 +475,20 @@ public class KBaseBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler, 
             case "Scale":
                 if (GetProperty("Scale").value != null)
                 {
-                    Vector3 value3 = (Vector3)GetProperty("Scale").value;
+                    Vector3 newScale = (Vector3)GetProperty("Scale").value;
                     // Scale is clamped to at most 999 on X and Y. There is no lower bound, so zero
                     // and negative values pass through.
-                    value3.z = 1f; //Enforce Z value
-                    if (value3.x > 999f)
+                    newScale.z = 1f; //Enforce Z value
+                    if (newScale.x > 999f)
                     {
-                        value3.x = 999f;
+                        newScale.x = 999f;
                     }
 
-                    if (value3.y > 999f)
+                    if (newScale.y > 999f)
                     {
-                        value3.y = 999f;
+                        newScale.y = 999f;
                     }
-                    gameObject.transform.localScale = value3;
+                    gameObject.transform.localScale = newScale;
 
                     if (onRescale != null)
                     {
@@ -1107,10 +1107,10 @@ public class KBaseBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler, 
     public void SetPosition(Vector3 v)
     {
         SetProperty("Position", v);
-        KPhysicsBehavior rb2D = ThisObject.GetComponent<KPhysicsBehavior>();
-        if (rb2D != null)
+        KPhysicsBehavior physicsBehavior = ThisObject.GetComponent<KPhysicsBehavior>();
+        if (physicsBehavior != null)
         {
-            rb2D.lockPosition = v;
+            physicsBehavior.lockPosition = v;
         }
     }
 
@@ -1118,19 +1118,17 @@ public class KBaseBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler, 
     {
         Vector3 position;
 
-        // Layer numbers 8, 0 and 13 are compared directly here rather than through the KConstants
-        // used elsewhere.
         if (gameObject.layer != obj.gameObject.layer)
         {
-            if (obj.gameObject.layer == 8)
+            if (obj.gameObject.layer == KConstants.SceneUILayer)
             {
                 //Object is on the UI Layer, need to convert the position to the scene layer position based on screen position
                 position = sceneUICamera.WorldToScreenPoint(obj.transform.position);
                 position = Camera.main.ScreenToWorldPoint(position);
                 position.z = 0;
             }
-            else if ((gameObject.layer == 0 && obj.gameObject.layer == 13) ||
-                      gameObject.layer == 13 && obj.gameObject.layer == 0)
+            else if ((gameObject.layer == KConstants.SceneDefaultLayer && obj.gameObject.layer == KConstants.SceneBGLayer) ||
+                      gameObject.layer == KConstants.SceneBGLayer && obj.gameObject.layer == KConstants.SceneDefaultLayer)
             {
                 position = obj.gameObject.transform.position;
             }
@@ -1151,10 +1149,10 @@ public class KBaseBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler, 
         position = new Vector3(position.x * .1f, position.y * .1f, position.z);
         SetProperty("Position", position);
 
-        KPhysicsBehavior rb2D = ThisObject.GetComponent<KPhysicsBehavior>();
-        if (rb2D != null)
+        KPhysicsBehavior physicsBehavior = ThisObject.GetComponent<KPhysicsBehavior>();
+        if (physicsBehavior != null)
         {
-            rb2D.lockPosition = position;
+            physicsBehavior.lockPosition = position;
         }
     }
 
@@ -1312,9 +1310,9 @@ public class KBaseBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler, 
         float speed = 20.0f;
 
         // The up axis is aimed at the target, so the sprite's top faces it.
-        Quaternion monsterTargetRotation = Quaternion.LookRotation(Vector3.forward, vectorToTarget);
+        Quaternion targetRotation = Quaternion.LookRotation(Vector3.forward, vectorToTarget);
         float time = Mathf.Min(speed * Time.deltaTime, 1.0f);
-        Quaternion rotation = Quaternion.Lerp(transform.rotation, monsterTargetRotation, time);
+        Quaternion rotation = Quaternion.Lerp(transform.rotation, targetRotation, time);
 
         SetProperty("Rotation", rotation.eulerAngles.z);
     }
@@ -1642,12 +1640,12 @@ public class KBaseBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler, 
                 }
             }
 
-            Vector3 a = Camera.main.WorldToViewportPoint(bmax);
-            Vector3 c = Camera.main.WorldToViewportPoint(bmin);
+            Vector3 viewMax = Camera.main.WorldToViewportPoint(bmax);
+            Vector3 viewMin = Camera.main.WorldToViewportPoint(bmin);
 
             // Overlap test: any part of the merged box inside viewport [0,1] on X and Y counts as
             // seen.
-            inCameraView = (a.x >= 0.0f && c.x <= 1.0f && a.y >= 0.0f && c.y <= 1.0f);
+            inCameraView = (viewMax.x >= 0.0f && viewMin.x <= 1.0f && viewMax.y >= 0.0f && viewMin.y <= 1.0f);
 
             return (inCameraView == b);
         }

@@ -92,15 +92,15 @@ public class KBaseEnviromentManager : MonoBehaviour
 	{
 		get
 		{
-			List<KSceneObject> tmp = new List<KSceneObject>();
+			List<KSceneObject> sceneObjects = new List<KSceneObject>();
 
-			foreach(KObject i in gameObjects)
+			foreach(KObject obj in gameObjects)
 			{
 				// This is an exact type test, so subclasses of KSceneObject are left out.
-				if(i.GetType() == typeof(KSceneObject)) tmp.Add((KSceneObject)i);
+				if(obj.GetType() == typeof(KSceneObject)) sceneObjects.Add((KSceneObject)obj);
 			}
 
-			return tmp;
+			return sceneObjects;
 		}
 	}
 
@@ -145,8 +145,8 @@ public class KBaseEnviromentManager : MonoBehaviour
 			// Walks backwards because clearing "Group" on a member may take it out of this same
 			// list.
 			for (int i = classList.Count - 1; i >= 0; --i) {
-                KSceneObject instance = classList[i];
-                KBaseBehavior baseBehavior = (KBaseBehavior)instance.GetBehaviorByName("Base");
+                KSceneObject member = classList[i];
+                KBaseBehavior baseBehavior = (KBaseBehavior)member.GetBehaviorByName("Base");
                 baseBehavior.SetProperty("Group", null);
 			}
 
@@ -169,7 +169,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 		return null;
 	}
 
-	public int ObjectClassLenght(string groupName)
+	public int ObjectClassLength(string groupName)
 	{
 		if (groupName == null) {
 			return 0;
@@ -220,8 +220,8 @@ public class KBaseEnviromentManager : MonoBehaviour
 			KEventManager.GetInstance ().RenameGroupEventPhrases (oldName, newName);
 			List<KSceneObject> classList = GetObjectClass(oldName);
 			for (int i = classList.Count - 1; i >= 0; --i) {
-	            KSceneObject instance = classList[i];
-	            KBaseBehavior baseBehavior = (KBaseBehavior)instance.GetBehaviorByName("Base");
+	            KSceneObject member = classList[i];
+	            KBaseBehavior baseBehavior = (KBaseBehavior)member.GetBehaviorByName("Base");
 	            baseBehavior.SetProperty("Group", newName);
 			}
 			// Members were already moved to newName above, so removing the old group here only
@@ -245,13 +245,13 @@ public class KBaseEnviromentManager : MonoBehaviour
 		if (Screen.width > extendWidth.x){
 		return new Rect(
 			0,
-			Screen.height - extendHeight.y - 0, 
+			Screen.height - extendHeight.y, 
 			extendWidth.x - extendHeight.x, 
 			extendHeight.y - extendWidth.y);
 		}else{
 					return new Rect(
 			0,
-			Screen.height - extendHeight.y - 0, 
+			Screen.height - extendHeight.y, 
 			Screen.width, 
 			extendHeight.y - extendWidth.y);
 		}
@@ -437,7 +437,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 		{
 			KObject gObject = this.gameObjects[i];
 
-			if (gObject.createdAtRuntime == true)
+			if (gObject.createdAtRuntime)
 			{
 				// if they are part of a group, delete the group
 				if (groupManager.IsGroupOwner(gObject.gameObject))
@@ -472,9 +472,9 @@ public class KBaseEnviromentManager : MonoBehaviour
 		}
 		
 		// destroy any owners and their groups
-		foreach (KObjectGroup i in groupOwnerList)
+		foreach (KObjectGroup group in groupOwnerList)
 		{
-			groupManager.DestroyGroup(i);
+			groupManager.DestroyGroup(group);
 		}
 		
 		// we don't want colliders for groups in the scene
@@ -655,7 +655,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 		bool legacyRes = systemBehavior.IsLegacyResolution;
 		
 		// COMPARE DIFFERENT RESOLUTIONS BACKGROUNDS
-		bool new_bg = IsNewBackground(bgUUID, asset_uuid) || ((!(legacyRes == legacyMode)));
+		bool new_bg = IsNewBackground(bgUUID, asset_uuid) || legacyRes != legacyMode;
 		
 		string image_path 	= legacyRes ? "Textures/blank_bg_legacy" : "Textures/blank_bg";
 		
@@ -734,7 +734,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 		var orthSize = cameraBehavior.ViewportSize();
 		// Example: a viewport size of 10 with an initial size of 5 gives mult 2, so the background
 		// scale is 0.2 before ScaleMult is applied.
-		var mult = (float)orthSize / initialCameraOrthoSize;
+		var mult = orthSize / initialCameraOrthoSize;
 		float barUiSize = systemBehavior.ScaleMult;
 		
 		if (bgSpriteRenderer != null)
@@ -852,7 +852,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 		
 		foreach (KObject obj in gameObjects)
 		{
-			if (obj.createdAtRuntime == true)
+			if (obj.createdAtRuntime)
 			{
 				count += 1;
 			}
@@ -931,13 +931,13 @@ public class KBaseEnviromentManager : MonoBehaviour
 	public void OnSendBack(GameObject theObject)
 	{
 		if (theObject == null) return;
-		KSceneObject OGObject = theObject.GetComponent<KSceneObject>();
+		KSceneObject sceneObject = theObject.GetComponent<KSceneObject>();
 
         // only sendBack Object if target exists
-		if (OGObject == null) return;
+		if (sceneObject == null) return;
 
 		// if the object is the lowest sort index then return
-		int origIndex = GetSortOrderIndexForObject(OGObject);
+		int origIndex = GetSortOrderIndexForObject(sceneObject);
 		// Index 0 is the bottom of the drawing order; an object without a depth index gets -1 and
 		// still goes into the search below.
 		if (origIndex == 0) return;
@@ -955,19 +955,19 @@ public class KBaseEnviromentManager : MonoBehaviour
 		if (origIndex < 0 || theObjToDec == null) return;
 
 		SetSortOrderIndexOnObject(theObjToDec, indexToDecTo);		
-		SetSortOrderIndexOnObject(OGObject, origIndex);
+		SetSortOrderIndexOnObject(sceneObject, origIndex);
 	}
 
 	public void OnSendForward(GameObject theObject)
 	{
 		if (theObject == null) return;
-		KSceneObject OGObject = theObject.GetComponent<KSceneObject>();
+		KSceneObject sceneObject = theObject.GetComponent<KSceneObject>();
 
         // only send forward if target exists
-		if (OGObject == null) return;
+		if (sceneObject == null) return;
 
 		// if the object is the highest sort index then return
-		int origIndex = GetSortOrderIndexForObject(OGObject);
+		int origIndex = GetSortOrderIndexForObject(sceneObject);
 		int highestIndex = CurrentHighestSortOrderIndex();
 
 		// The search stops once it passes highestIndex, so an object already at the top is left as
@@ -986,7 +986,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 		if (origIndex > highestIndex || theObjToInc == null) return;
 
 		SetSortOrderIndexOnObject(theObjToInc, indexToIncTo);		
-		SetSortOrderIndexOnObject(OGObject, origIndex);
+		SetSortOrderIndexOnObject(sceneObject, origIndex);
 	}
 
 	public void SetSortOrderIndexOnObject(KObject anObj, int sortIndex)
@@ -1044,7 +1044,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 	public virtual KSceneObject AddObjectToWorldFromJSON(JSON js)
 	{
 		this.addingNewObject = true;
-		string Name = (string)js["Object Name"];
+		string objectName = (string)js["Object Name"];
 
 		GameObject game_object      = new GameObject();
 
@@ -1062,7 +1062,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 		
 		KSceneObject kObject                = game_object.AddComponent<KSceneObject>();
 
-		kObject.Name = Name;
+		kObject.Name = objectName;
 
 		AddEditorBehaviors(game_object);
 		
@@ -1126,7 +1126,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 
 		// This object is never duplicated; a panel opens and null is returned.
 		if (objectToDup.Name.Equals ("Arduino UNO")) {
-			LocalSingletonBehaviour<HGL_WindowManager>.I.OpenWindow (null, null, "ArduinoDropPanel", false, false, false);
+			HGL_WindowManager.I.OpenWindow (null, null, "ArduinoDropPanel", false, false, false);
 			return null;
 		}
 		
@@ -1137,29 +1137,29 @@ public class KBaseEnviromentManager : MonoBehaviour
 		
 		duplicateObject.transform.parent = rootObject.transform;
 		duplicateObject.layer = LayerMask.NameToLayer ("Default");
-		KSceneObject duplicateObjectBehavior        = duplicateObject.AddComponent<KSceneObject>();
+		KSceneObject duplicateSceneObject        = duplicateObject.AddComponent<KSceneObject>();
 		AddEditorBehaviors(duplicateObject);
 		
 		// for each behavior
 		Component[] objectBehaviors = objectToDup.GetComponents(typeof(KBehavior));
 		
-		foreach (KBehavior baseBehavior in objectBehaviors)
+		foreach (KBehavior sourceBehavior in objectBehaviors)
 		{
 			// Behaviors that AddEditorBehaviors already created are reused by name instead of
 			// being added a second time.
-			KBehavior newBehavior = duplicateObjectBehavior.GetBehaviorByName(baseBehavior.BehaviorName);
+			KBehavior newBehavior = duplicateSceneObject.GetBehaviorByName(sourceBehavior.BehaviorName);
 			if (newBehavior == null)
-				newBehavior = duplicateObjectBehavior.AddBehavior(baseBehavior.BehaviorClassName, string.Empty);
+				newBehavior = duplicateSceneObject.AddBehavior(sourceBehavior.BehaviorClassName, string.Empty);
 			if (newBehavior == null)
 				continue;
 			
 			
 			// need to copy properties to the copy
-			newBehavior.SetPropertiesToOther(baseBehavior);
+			newBehavior.SetPropertiesToOther(sourceBehavior);
 			newBehavior.ObjectAddedToScene();
 			// Every copied behavior that has a depth index goes on top of the current drawing
 			// order.
-			if (baseBehavior.GetProperty("Depth Index") != null)
+			if (sourceBehavior.GetProperty("Depth Index") != null)
 				newBehavior.SetProperty("Depth Index", CurrentHighestSortOrderIndex() + 1);
 			if (this.IsRunning)
 			{
@@ -1169,32 +1169,32 @@ public class KBaseEnviromentManager : MonoBehaviour
 		
 		if (cloneAtObj != null)
 		{
-			duplicateObjectBehavior.gameObject.transform.position       = cloneAtObj.transform.position;
-			duplicateObjectBehavior.gameObject.transform.rotation       = cloneAtObj.transform.rotation;
+			duplicateSceneObject.gameObject.transform.position       = cloneAtObj.transform.position;
+			duplicateSceneObject.gameObject.transform.rotation       = cloneAtObj.transform.rotation;
 			// Only copies placed at another object are flagged as runtime clones, so Stop removes
 			// them; plain duplicates stay in the scene.
-			duplicateObjectBehavior.createdAtRuntime = true;
+			duplicateSceneObject.createdAtRuntime = true;
 		}
 		else
 		{
-			duplicateObjectBehavior.gameObject.transform.position       = objectToDup.transform.position;
-			duplicateObjectBehavior.gameObject.transform.localScale       = objectToDup.transform.localScale;
-			duplicateObjectBehavior.gameObject.transform.rotation       = objectToDup.transform.rotation;
+			duplicateSceneObject.gameObject.transform.position       = objectToDup.transform.position;
+			duplicateSceneObject.gameObject.transform.localScale       = objectToDup.transform.localScale;
+			duplicateSceneObject.gameObject.transform.rotation       = objectToDup.transform.rotation;
 		}
 
 		if (!IsRunning)
 		{
 			// Strips an existing "-c<digits>" ending so copies of copies do not pile up suffixes:
 			// "Cat-c2" becomes "Cat-c1", or "Cat-c3" if that name is taken.
-			string newName = Regex.Replace(duplicateObjectBehavior.Name, "-c[\\d-]+$", string.Empty) + "-c";
-			string tmpNewName = newName;
+			string newName = Regex.Replace(duplicateSceneObject.Name, "-c[\\d-]+$", string.Empty) + "-c";
+			string candidateName = newName;
 			int number = 1;
 			do
 			{
-				tmpNewName = newName + number.ToString();
+				candidateName = newName + number.ToString();
 				++number;
-			}while (GetObject(tmpNewName) != null);
-			duplicateObjectBehavior.Name = tmpNewName;
+			}while (GetObject(candidateName) != null);
+			duplicateSceneObject.Name = candidateName;
 		}
 
 		if (duplicateEvents) {
@@ -1208,7 +1208,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 					if (block.GetType () == typeof(KEventBlockPhrase)) {
 						KEventBlockPhrase kEventBlockPhrase = (KEventBlockPhrase) block;
 						if (kEventBlockPhrase.subscribedObject == objectToDup) {
-							kEventBlockPhrase.subscribedObject = duplicateObjectBehavior;
+							kEventBlockPhrase.subscribedObject = duplicateSceneObject;
 							result = true;
 						}
 						
@@ -1219,7 +1219,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 								result = false;
 								break;
 							}
-							kEventBlockPhrase.parameters = new object[]{duplicateObjectBehavior};
+							kEventBlockPhrase.parameters = new object[]{duplicateSceneObject};
 							result = true;
 						}
 					}
@@ -1230,12 +1230,12 @@ public class KBaseEnviromentManager : MonoBehaviour
 				}
 			}
 		}
-		gameObjects.Add(duplicateObjectBehavior);
+		gameObjects.Add(duplicateSceneObject);
 
 		// handle any groups needing duplicating
-		KBaseBehavior dupOwner = duplicateObjectBehavior.GetComponent<KBaseBehavior>();
+		KBaseBehavior dupOwner = duplicateSceneObject.GetComponent<KBaseBehavior>();
 		if (dupOwner != null && dupOwner.IsGroupOwner()) {
-			KObjectGroup srcGroup = groupManager.GroupForOwnerGameObject(duplicateObjectBehavior.gameObject);
+			KObjectGroup srcGroup = groupManager.GroupForOwnerGameObject(duplicateSceneObject.gameObject);
 			
 			KObjectGroup newGroup = groupManager.CreateGroup(null);
 			groupManager.AddGroupToGroupList(newGroup);
@@ -1244,8 +1244,8 @@ public class KBaseEnviromentManager : MonoBehaviour
 			// remove from the group list and then destroy
 			RemoveObject(newGroup.parent.GetComponent<KObject>());
 
-			newGroup.parent = duplicateObjectBehavior.gameObject;
-			string newOwnerID = duplicateObjectBehavior.GetInstanceID().ToString();
+			newGroup.parent = duplicateSceneObject.gameObject;
+			string newOwnerID = duplicateSceneObject.GetInstanceID().ToString();
 			
 			dupOwner.SetProperty("GroupOwnerID", newOwnerID);
 			newGroup.groupID = newOwnerID;
@@ -1255,7 +1255,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 				// is, so Stop clears grouped copies.
 				KObject dupChild = DuplicateObject(child, duplicateEvents, child);
 				if (dupChild != null) {
-					dupChild.createdAtRuntime = duplicateObjectBehavior.createdAtRuntime;
+					dupChild.createdAtRuntime = duplicateSceneObject.createdAtRuntime;
 					// owner group scale change should affect children also
 					Vector3 ownerScale = (Vector3) dupOwner.GetProperty("Scale").value;
 					Vector3 childScale = dupChild.transform.localScale;
@@ -1268,7 +1268,7 @@ public class KBaseEnviromentManager : MonoBehaviour
 			if (cloneAtObj != null) {
 				// Set again after the children are added, because adding them to the group may
 				// move the owner.
-				duplicateObjectBehavior.gameObject.transform.position       = cloneAtObj.transform.position;
+				duplicateSceneObject.gameObject.transform.position       = cloneAtObj.transform.position;
 			}
 
 			if (this.IsRunning)
@@ -1278,11 +1278,11 @@ public class KBaseEnviromentManager : MonoBehaviour
 			newGroup.parent.GetComponent<Collider2D>().enabled = false;
 
 			// make sure the object we return is not the parent, as we want to manipulate the children
-			duplicateObjectBehavior = (KSceneObject)newGroup.groupObjects[0];
+			duplicateSceneObject = (KSceneObject)newGroup.groupObjects[0];
 		}
 
 		addingNewObject = false;
-		return duplicateObjectBehavior;
+		return duplicateSceneObject;
 	}
 
 	// gets rid of all game objects in the scene

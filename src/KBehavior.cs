@@ -264,11 +264,10 @@ public abstract class KBehavior : MonoBehaviour {
     }
 
     public bool DoesUseCategory(string category) {
-        // The local names are crossed over, but all three collections are still searched.
-        List<KProperty> propertiesList = new List<KProperty>(actions.Values);
+        List<KProperty> actionsList = new List<KProperty>(actions.Values);
         List<KProperty> conditionsList = new List<KProperty>(conditions.Values);
-        List<KProperty> actionsList = new List<KProperty>(properties.Values);
-        return (CheckListForCategory(propertiesList, category) || CheckListForCategory(conditionsList, category) || CheckListForCategory(actionsList, category));
+        List<KProperty> propertiesList = new List<KProperty>(properties.Values);
+        return (CheckListForCategory(actionsList, category) || CheckListForCategory(conditionsList, category) || CheckListForCategory(propertiesList, category));
     }
 
     public void LoggerPrint() {

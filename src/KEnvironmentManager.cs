@@ -130,8 +130,7 @@ public class KEnvironmentManager : KBaseEnviromentManager
 
     public void SceneLoaded()
     {
-        var objects = SceneObjects;
-        foreach ( KObject obj in objects )
+        foreach ( KObject obj in SceneObjects )
         {
             KSpriteBehavior sprite = obj.gameObject.GetComponent<KSpriteBehavior>();
             if ( sprite == null )
@@ -162,9 +161,9 @@ public class KEnvironmentManager : KBaseEnviromentManager
     void SetPlayStateAllSoundBehaviours( bool value )
     {
         List<KBehavior> behaviourList = null;
-        foreach ( KSceneObject SceneObj in SceneObjects )
+        foreach ( KSceneObject sceneObj in SceneObjects )
         {
-            behaviourList = SceneObj.GetBehaviorsByClassName( "KSoundBehavior" );
+            behaviourList = sceneObj.GetBehaviorsByClassName( "KSoundBehavior" );
             foreach ( KBehavior kBehavior in behaviourList )
             {
                 if ( kBehavior != null && kBehavior is KSoundBehavior )

@@ -145,21 +145,21 @@ public class KEventSentence
 
         JSON[] conditionsJson = value.ToArray<JSON>("Conditions");
 
-        foreach (JSON g in conditionsJson)
+        foreach (JSON conditionJson in conditionsJson)
         {
-            if(g == null)
+            if(conditionJson == null)
             {
                 continue;
             }
 
             KEventBlock c;
-            if (g.ToString("Type") == "ActionBlock")
+            if (conditionJson.ToString("Type") == "ActionBlock")
             {
-                c = (KEventBlockPhrase)g;
+                c = (KEventBlockPhrase)conditionJson;
             }
-            else if (g.ToString("Type") == "LogicBlock")
+            else if (conditionJson.ToString("Type") == "LogicBlock")
             {
-                c = (KEventBlockLogicalOp)g;
+                c = (KEventBlockLogicalOp)conditionJson;
             }
             else
             {
@@ -170,17 +170,17 @@ public class KEventSentence
 
         JSON[] actionsJson = value.ToArray<JSON>("Actions");
 
-        foreach (JSON h in actionsJson)
+        foreach (JSON actionJson in actionsJson)
         {
-            if (h == null)
+            if (actionJson == null)
             {
                 continue;
             }
 
             KEventBlock c;
-            if (h.ToString("Type") == "ActionBlock")
+            if (actionJson.ToString("Type") == "ActionBlock")
             {
-                c = (KEventBlockPhrase)h;
+                c = (KEventBlockPhrase)actionJson;
             }
             else
             {
@@ -196,9 +196,9 @@ public class KEventSentence
 
     public bool IsValid()
     {
-        List<KEventBlock> g = GetBlocks();
+        List<KEventBlock> blocks = GetBlocks();
 
-        foreach (KEventBlock current in g)
+        foreach (KEventBlock current in blocks)
         {
             if (!current.IsValid())
             {

@@ -66,7 +66,7 @@ public class KGlobalParametersManager : LocalSingletonBehaviour<KGlobalParameter
 	/// </summary>
 	/// <param name="parameters">Parameters.</param>
 	public void InitParams(JSON[] parameters) {
-		KGlobalBehavior[] behaviors = (KGlobalBehavior[])this.globalGameObject.GetComponents<KGlobalBehavior> ();
+		KGlobalBehavior[] behaviors = this.globalGameObject.GetComponents<KGlobalBehavior> ();
 		for (int i = 0; i < behaviors.Length; i++) {
 			// Existing parameters are destroyed before loading, so InitParams replaces the set
 			// instead of merging into it.

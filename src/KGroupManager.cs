@@ -123,19 +123,19 @@ public class KGroupManager
 
                             // Every scene object is scanned for members with this ID, so loading
                             // costs owners × objects.
-                            foreach ( KObject kob2 in gameObjects )
+                            foreach ( KObject candidate in gameObjects )
                             {
-                                KGroupBehavior gb2 = kob2.GetComponent<KGroupBehavior>();
-                                if ( gb2 != null )
+                                KGroupBehavior candidateGroupBehavior = candidate.GetComponent<KGroupBehavior>();
+                                if ( candidateGroupBehavior != null )
                                 {
-                                    string groupID2 = (string)gb2.GetProperty( "GroupID" ).value;
-                                    if ( groupID2 != null && groupOwnerID.Equals( groupID2 ) )
+                                    string candidateGroupID = (string)candidateGroupBehavior.GetProperty( "GroupID" ).value;
+                                    if ( candidateGroupID != null && groupOwnerID.Equals( candidateGroupID ) )
                                     {
                                         // The scale is kept across reparenting, since AddToGroup
                                         // changes the parent.
-                                        Vector3 scale = kob2.gameObject.transform.localScale;
-                                        AddToGroup( group, kob2 );
-                                        kob2.gameObject.transform.localScale = scale;
+                                        Vector3 scale = candidate.gameObject.transform.localScale;
+                                        AddToGroup( group, candidate );
+                                        candidate.gameObject.transform.localScale = scale;
                                     }
                                 }
                             }
@@ -173,11 +173,11 @@ public class KGroupManager
         // this session.
         string newGroupID = groupID != null ? groupID : go.GetInstanceID().ToString();
 
-        KSceneObject _kob = go.AddComponent<KSceneObject>();
+        KSceneObject ownerObject = go.AddComponent<KSceneObject>();
 
-        _kob.Name = name;
+        ownerObject.Name = name;
         List<KObject> gameObjects = KBaseEnviromentManager.GetInstance().GameObjects;
-        gameObjects.Add( _kob );
+        gameObjects.Add( ownerObject );
 
         KBaseBehavior gameObjectBehavior = go.GetComponent<KBaseBehavior>();
         if ( gameObjectBehavior != null )
@@ -314,11 +314,11 @@ public class KGroupManager
             bottomRight.y	= Mathf.Max (objCenterPoint.y + size.y/2, bottomRight.y);
         }
 
-        Vector2 sze = SizeOfObjectsInGroup(group);
-        sze /= 300f;
+        Vector2 groupSize = SizeOfObjectsInGroup(group);
+        groupSize /= 300f;
         // The new center is the top-left corner plus half the group size. For example, with
         // top-left (1, 2) and size (4, 6) the center is (3, 5).
-        Vector2 newCenterPoint = new Vector2 ( topLeft.x + sze.x / 2, topLeft.y +  sze.y / 2);
+        Vector2 newCenterPoint = new Vector2 ( topLeft.x + groupSize.x / 2, topLeft.y +  groupSize.y / 2);
         Vector3 deltaPos = group.parent.transform.position - new Vector3(newCenterPoint.x, newCenterPoint.y, 0 );
         deltaPos.z	= 0;
         // The parent is moved and the children are moved back by the same amount, so their world
@@ -335,73 +335,73 @@ public class KGroupManager
     /// </summary>
     public void RecreateColliderForGroup(KObjectGroup group)
     {
-        Collider2D[] cd = group.parent.GetComponents<Collider2D>();
+        Collider2D[] colliders = group.parent.GetComponents<Collider2D>();
 
-        foreach ( Collider2D c2 in cd)
+        foreach ( Collider2D collider in colliders)
         {
             // Old group colliders are removed at once, not at frame end, so they are not merged
             // with the new ones.
-            GameObject.DestroyImmediate(c2);
+            GameObject.DestroyImmediate(collider);
         }
 
         foreach (KObject kob in group.groupObjects)
         {
-            PolygonCollider2D pc2 = kob.GetComponent<PolygonCollider2D>();
-            if (pc2 != null)
+            PolygonCollider2D memberPolygon = kob.GetComponent<PolygonCollider2D>();
+            if (memberPolygon != null)
             {
-                PolygonCollider2D pc3 = group.parent.AddComponent<PolygonCollider2D>();
+                PolygonCollider2D groupPolygon = group.parent.AddComponent<PolygonCollider2D>();
                 // Each member gets a new collider on the parent, with a path for each of the
                 // member's paths.
-                pc3.pathCount = pc2.pathCount;
-                for (int i = 0; i < pc2.pathCount; i++)
+                groupPolygon.pathCount = memberPolygon.pathCount;
+                for (int i = 0; i < memberPolygon.pathCount; i++)
                 {
                     // Points are rotated, then scaled, then shifted by the member's local
                     // position, which puts them in the parent's space.
                     Vector2 scale = new Vector2(kob.gameObject.transform.localScale.x, kob.gameObject.transform.localScale.y);
                     float rotZ = kob.gameObject.transform.localEulerAngles.z;
 
-                    Vector2[] j2Path = pc2.GetPath(i);
-                    for (int j = 0; j < j2Path.Length; j++)
+                    Vector2[] path = memberPolygon.GetPath(i);
+                    for (int j = 0; j < path.Length; j++)
                     {
                         // Apply rotation
-                        j2Path[j] =
+                        path[j] =
                             (Vector2)( Quaternion.AngleAxis( rotZ, Vector3.forward) *
-                            (Vector3)j2Path[j] );
+                            (Vector3)path[j] );
 
                         // Apply scaling
-                        j2Path[j] = new Vector2(j2Path[j].x * scale.x, j2Path[j].y * scale.y);
+                        path[j] = new Vector2(path[j].x * scale.x, path[j].y * scale.y);
 
                         // Apply local position offset
-                        j2Path[j] = j2Path[j]  + (Vector2)kob.transform.localPosition;
+                        path[j] = path[j]  + (Vector2)kob.transform.localPosition;
                     }
-                    pc3.SetPath(i, j2Path);
+                    groupPolygon.SetPath(i, path);
 
                     // Disable collider
-                    pc2.enabled = false;
+                    memberPolygon.enabled = false;
                 }
             }
             else
             {
-                Collider2D c2 = kob.GetComponent<Collider2D>();
+                Collider2D memberCollider = kob.GetComponent<Collider2D>();
                 // A member with neither a polygon nor a Collider2D fails here; other collider
                 // types get no group collider but are still disabled.
-                if ( c2.GetType() == typeof ( BoxCollider2D ) )
+                if ( memberCollider.GetType() == typeof ( BoxCollider2D ) )
                 {
-                    BoxCollider2D bc2 = group.parent.AddComponent<BoxCollider2D>();
+                    BoxCollider2D groupBox = group.parent.AddComponent<BoxCollider2D>();
                     // World-space bounds are used, so a rotated box becomes its axis-aligned
                     // bounding box.
-                    bc2.size = c2.bounds.size;
-                    bc2.offset = kob.transform.localPosition;
+                    groupBox.size = memberCollider.bounds.size;
+                    groupBox.offset = kob.transform.localPosition;
                 }
-                else if ( c2.GetType() == typeof ( CircleCollider2D ) )
+                else if ( memberCollider.GetType() == typeof ( CircleCollider2D ) )
                 {
-                    CircleCollider2D bc2 = group.parent.AddComponent<CircleCollider2D>();
-                    bc2.radius = c2.bounds.size.x * 0.5f;
-                    bc2.offset = kob.transform.localPosition;
+                    CircleCollider2D groupCircle = group.parent.AddComponent<CircleCollider2D>();
+                    groupCircle.radius = memberCollider.bounds.size.x * 0.5f;
+                    groupCircle.offset = kob.transform.localPosition;
                 }
                     
                 // Disable collider
-                c2.enabled = false;
+                memberCollider.enabled = false;
             }
         }
     }
@@ -423,13 +423,13 @@ public class KGroupManager
 
         foreach (KObjectGroup group in groupList)
         {
-            Collider2D[] cd = group.parent.GetComponents<Collider2D>();
+            Collider2D[] colliders = group.parent.GetComponents<Collider2D>();
 
-            foreach (Collider2D c2 in cd)
+            foreach (Collider2D collider in colliders)
             {
                 // Destroy takes effect at frame end, so the parent has both the old and new
                 // colliders until then.
-                UnityEngine.Object.Destroy(c2);
+                UnityEngine.Object.Destroy(collider);
             }
             foreach (KObject kob in group.groupObjects)
             {
@@ -597,18 +597,18 @@ public class KGroupManager
         }
         KObject[] kobs = group.groupObjects.ToArray();
 
-        foreach (KObject anBehaviorObject in kobs)
+        foreach (KObject member in kobs)
         {
             // Looked up again for each member, because an earlier removal may have unwrapped and
             // dropped the group.
-            KObjectGroup kog = GroupForObject(anBehaviorObject);
+            KObjectGroup kog = GroupForObject(member);
             if (kog != null )
             {
-                RemoveFromGroup(kog, anBehaviorObject, false);
+                RemoveFromGroup(kog, member, false);
             }
             else
             {
-                anBehaviorObject.RemoveBehavior("KGroupBehavior");
+                member.RemoveBehavior("KGroupBehavior");
             }
         }
         KSavedStateManager.GetInstance().SaveState();

@@ -19,8 +19,7 @@ public class KObject : MonoBehaviour
 	{
 		get 
 		{
-			List<KBehavior> list = new List<KBehavior>(gameObject.GetComponents<KBehavior>());
-			return list;
+			return new List<KBehavior>(gameObject.GetComponents<KBehavior>());
 		}
 	}
 

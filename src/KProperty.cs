@@ -96,8 +96,7 @@ public class KProperty
 				// GetDirectoryName plus GetFileNameWithoutExtension strips anything after a dot in
 				// the property name, so the result is a resource path without an extension.
 				string str = string.Format ("Textures Imported/Event Chips/{0}/{1}", behavior.BehaviorClassName,eventUIproperty);
-				string path = System.IO.Path.GetDirectoryName(str) + "/" + System.IO.Path.GetFileNameWithoutExtension(str);
-				return path;
+				return System.IO.Path.GetDirectoryName(str) + "/" + System.IO.Path.GetFileNameWithoutExtension(str);
 			}
 			return eventUI_icon;
 		}
@@ -241,7 +240,7 @@ public class KProperty
 		}else if (type == typeof(KSceneObject).ToString()){
 			value = KBaseEnviromentManager.GetInstance().GetObject(js.ToString("value"));
 		}else if (type == typeof(AudioClip).ToString()){
-			value = LocalSingletonBehaviour<GalnoVo.AudioManager>.I.GetSoundByName(js.ToString("value"));
+			value = GalnoVo.AudioManager.I.GetSoundByName(js.ToString("value"));
 		}else if (type == typeof (KeyCode).ToString ()) {
 			value = js.ToKeyCode ("value");
 		}else if (type == typeof(ApiDataJalbevikHeader).ToString()){

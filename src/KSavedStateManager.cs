@@ -16,7 +16,7 @@ public class KSavedStateManager : MonoBehaviour {
 
     private List<string> savedStates;
 
-    private KEnvironmentManager enviromentManager;
+    private KEnvironmentManager environmentManager;
 
     private int currentStateIndex = 0;
 
@@ -47,12 +47,12 @@ public class KSavedStateManager : MonoBehaviour {
 	}
 
     /// <summary>
-    /// enviromentManager is assigned here, so LoadJalbevik must not run before this Start. PlayManager
+    /// environmentManager is assigned here, so LoadJalbevik must not run before this Start. PlayManager
     /// waits one second before it loads.
     /// </summary>
     IEnumerator Start()
     {
-		enviromentManager = KEnvironmentManager.GetInstance();
+		environmentManager = KEnvironmentManager.GetInstance();
 		yield return null;
 	}
 
@@ -60,7 +60,7 @@ public class KSavedStateManager : MonoBehaviour {
     {
         isLoading = true;
 
-        enviromentManager.ResetScene();
+        environmentManager.ResetScene();
 
         // The callback runs after the scene and its assets are built. Groups are recreated and the
         // scene is marked loaded before the caller is notified.
@@ -68,7 +68,7 @@ public class KSavedStateManager : MonoBehaviour {
         {
             KEnvironmentManager.GetInstance().groupManager.RecreateGroups();
 
-            enviromentManager.SceneLoaded();
+            environmentManager.SceneLoaded();
 
             isLoading = false;
 
@@ -87,12 +87,12 @@ public class KSavedStateManager : MonoBehaviour {
 
 		// Deserialize Global Parameters
 		JSON[] gParams = json.ToArray<JSON>("Global Parameters");
-		LocalSingletonBehaviour<KGlobalParametersManager>.I.InitParams(gParams);
+		KGlobalParametersManager.I.InitParams(gParams);
 		
 		// Deserialize Lederboard
 		if(json.fields.ContainsKey("Leaderboard")){
 			JSON leaderboard = json.ToJSON("Leaderboard");
-			LocalSingletonBehaviour<KLeaderboardManager>.I.InitParams(leaderboard);
+			KLeaderboardManager.I.InitParams(leaderboard);
 		}
 
 		// Deserialize Scenes
@@ -127,10 +127,10 @@ public class KSavedStateManager : MonoBehaviour {
 
 			// Only "System" and "Camera" entries are applied. Other system objects are ignored.
 			if (sysObjectName == "System"){
-				enviromentManager.ConfigureSystemObjectFromJSON(sysJson, enviromentManager.systemBehavior.ThisObject);
+				environmentManager.ConfigureSystemObjectFromJSON(sysJson, environmentManager.systemBehavior.ThisObject);
 			}
 			else if (sysObjectName == "Camera"){
-				enviromentManager.ConfigureSystemObjectFromJSON(sysJson, enviromentManager.cameraBehavior.ThisObject);
+				environmentManager.ConfigureSystemObjectFromJSON(sysJson, environmentManager.cameraBehavior.ThisObject);
 			}
 		}
 
@@ -146,15 +146,15 @@ public class KSavedStateManager : MonoBehaviour {
 		// All objects are created in this pass and behaviors are attached in the next, so a
 		// behavior can look up any object by name whatever its order in the JSON.
 		foreach (JSON obj in sObjects) {
-			enviromentManager.AddObjectToWorldFromJSON(obj);
+			environmentManager.AddObjectToWorldFromJSON(obj);
 		}
 		
 		// Load Scene Object behaviors
 
 		foreach(JSON obj in sObjects){
 			string nameObj = (string)obj["Object Name"];
-			KSceneObject ko = (KSceneObject)enviromentManager.GetObject(nameObj);
-            enviromentManager.AddBehaviorsToObjectFromJSON(ko, obj);
+			KSceneObject ko = (KSceneObject)environmentManager.GetObject(nameObj);
+            environmentManager.AddBehaviorsToObjectFromJSON(ko, obj);
 		}	
 		// Load Events
 		JSON[] events = sceneJSON.ToArray<JSON>("Events");
