@@ -102,7 +102,7 @@ public class K8DirectionMoveBehavior : KBehavior {
 	private KVirtualJoystick CreateJoystick(){
 		GameObject joystickObject = Instantiate (Resources.Load ("Editor Prefabs/VirtualJoystick")) as GameObject;
 		joystickObject.transform.parent = KBaseEnviromentManager.GetInstance().UIObjects.transform;
-		joystickObject.layer = 8;
+		joystickObject.layer = KConstants.SceneUILayer;
 		// The name must match the "Default Controls" value, because PropertyUpdated finds existing
 		// joysticks by that name.
 		joystickObject.name = (string)GetProperty ("Default Controls").value;
@@ -471,8 +471,8 @@ public class K8DirectionMoveBehavior : KBehavior {
 	public bool IsDirections(string s){
 		//This weird syntax is necessary so that you use dropdowns to make a script with this behavior
 		//Otherwise the dropdown will append "_copy" on to the end of the property for some reason on generation, so the string doesn't match.
-		bool isTrueWierdly = true;
-		return ((string)GetProperty ("Directions").value).Equals (s) == isTrueWierdly;
+		bool isTrueWeirdly = true;
+		return ((string)GetProperty ("Directions").value).Equals (s) == isTrueWeirdly;
 	}
 
 	//Right now, think of it like an if block, if you load it up like:

@@ -190,11 +190,11 @@ public class KCameraBehavior : KBehavior
 	#region Camera Control
     protected void Move() {
         Vector3 newPosition = transform.localPosition;
-        Vector3 car;
+        Vector3 targetEulerAngles;
 		if (changeOrientation) {
-			car = moveToEulerAngles;
+			targetEulerAngles = moveToEulerAngles;
 		} else {
-			car = Vector3.zero;
+			targetEulerAngles = Vector3.zero;
 		}
 
         // A direct move jumps to the target's x and y immediately, while a smooth move eases
@@ -202,10 +202,10 @@ public class KCameraBehavior : KBehavior
         if (!smooth) {
             newPosition.x = moveToPosition.x;
             newPosition.y = moveToPosition.y;
-			transform.eulerAngles = car;
+			transform.eulerAngles = targetEulerAngles;
         } else if(Time.deltaTime > 0) {
 			// smooth follow; damp towards the target only while it is not moving under physics
-			Quaternion rotation = Quaternion.Euler(car);
+			Quaternion rotation = Quaternion.Euler(targetEulerAngles);
 			transform.rotation = Quaternion.Slerp(transform.rotation, rotation, 5 * Time.deltaTime);
 			// While a followed target moves under physics, x and y are left to FixedUpdate and
 			// only the rotation eases here.

@@ -23,7 +23,7 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
     private float deacceleration = 1;
     private float deaccelerationVolx, deaccelerationVoly, deaccelerationVolz;
 
-    float lastUseGravity;
+    float lastGravityScale;
     bool lastisKinematic;
 
     protected override void BehaviorSetup()
@@ -159,7 +159,7 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
             // transform writes. The saved gravity and kinematic state are put back in OnEndDrag.
             if (!isPhysics)
             {
-                lastUseGravity = gameObject.GetComponent<Rigidbody2D>().gravityScale;
+                lastGravityScale = gameObject.GetComponent<Rigidbody2D>().gravityScale;
                 lastisKinematic = gameObject.GetComponent<Rigidbody2D>().isKinematic;
                 GetComponent<Rigidbody2D>().gravityScale = 0;
                 GetComponent<Rigidbody2D>().isKinematic = true;
@@ -178,7 +178,7 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
         // may not be restored, or unsaved ones may be written back.
         if (!isPhysics && behaviorRunning)
         {
-            GetComponent<Rigidbody2D>().gravityScale = lastUseGravity;
+            GetComponent<Rigidbody2D>().gravityScale = lastGravityScale;
             GetComponent<Rigidbody2D>().isKinematic = lastisKinematic;
         }
     }
@@ -243,19 +243,19 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
     public bool DraggingStarted()
     {
         bool temp = true;
-        return updateClicked == ((bool)temp);
+        return updateClicked == temp;
     }
 
     public bool IsDragging()
     {
         bool temp = true;
-        return pressed == ((bool)temp);
+        return pressed == temp;
     }
 
     public bool DraggingEnded()
     {
         bool temp = true;
-        return updateClickRelease == (bool)temp;
+        return updateClickRelease == temp;
     }
 
     public void SetActive(bool b)

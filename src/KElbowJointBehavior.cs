@@ -26,8 +26,8 @@ public class KElbowJointBehavior : KBehavior
         // already has.
         if (environmentManager.IsMaker())
         {
-            int num = ThisObject.gameObject.GetComponents<KElbowJointBehavior>().Length;
-            behaviorName = "Joint " + num;
+            int behaviorCount = ThisObject.gameObject.GetComponents<KElbowJointBehavior>().Length;
+            behaviorName = "Joint " + behaviorCount;
         }
         behaviorClassName = "KElbowJointBehavior";
         version = new int[3] { 2, 0, 0 };
@@ -215,7 +215,7 @@ public class KElbowJointBehavior : KBehavior
             // start so the target angle is measured relative to it.
             if (joint != null)
             {
-                Vector3 diff = joint.connectedBody.gameObject.transform.localPosition - transform.transform.localPosition;
+                Vector3 diff = joint.connectedBody.gameObject.transform.localPosition - transform.localPosition;
                 angleDiff = Mathf.Atan2(diff.y, diff.x);
             }
             if ((bool)GetProperty("ShowPathPlay").value && joint != null)
@@ -381,9 +381,9 @@ public class KElbowJointBehavior : KBehavior
         }
     }
     #region Conditions
-    public bool UsingMotor(bool rightValueStr)
+    public bool UsingMotor(bool rightValue)
     {
-        return (joint != null && joint.useMotor) == (bool)rightValueStr;
+        return (joint != null && joint.useMotor) == rightValue;
     }
     #endregion
 

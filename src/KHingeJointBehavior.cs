@@ -263,9 +263,9 @@ public class KHingeJointBehavior : KBehavior
     /// These conditions read the joint directly and need it to exist, meaning a target must be
     /// joined.
     /// </summary>
-    public bool UsingMotor(bool rightValueStr)
+    public bool UsingMotor(bool rightValue)
     {
-        return joint.useMotor == rightValueStr;
+        return joint.useMotor == rightValue;
     }
 
     public bool MotorSpeedGreaterThan(float rightValue)

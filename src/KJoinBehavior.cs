@@ -31,7 +31,7 @@ public class KJoinBehavior : KBehavior
     public override void PropertyUpdated(string propertyName)
     {
         if (propertyName != "Join To") return;
-        KObject JoinedToOBj = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
+        KObject joinedToObj = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
         GameObject cameraObj = GameObject.Find("Runtime Scene UI Camera");
 
         if (joinObj != null)
@@ -41,18 +41,18 @@ public class KJoinBehavior : KBehavior
             Physics2D.IgnoreCollision(GetComponent<Collider2D>(), joinObj.GetComponent<Collider2D>(), false);
         }
 
-        if(JoinedToOBj != joinObj)
+        if(joinedToObj != joinObj)
         {
             if(joinObj != null)
             {
-                float result = joinObj.transform.position.z;
+                float z = joinObj.transform.position.z;
                 // Objects on layer 8 are placed using the "Runtime Scene UI Camera". When one is
                 // released, it is moved to the same screen spot under the main camera and keeps
                 // its z.
-                if (joinObj.gameObject.layer == 8) {
+                if (joinObj.gameObject.layer == KConstants.SceneUILayer) {
                     Vector3 jTempPos = cameraObj.GetComponent<Camera>().WorldToScreenPoint(joinObj.transform.position);
                     jTempPos = UnityEngine.Camera.main.ScreenToWorldPoint(jTempPos);
-                    jTempPos.z = result;
+                    jTempPos.z = z;
                     joinObj.transform.position = jTempPos;
                 }
                 joinObj.gameObject.transform.parent = KBaseEnviromentManager.GetInstance().rootObject.transform;
@@ -60,47 +60,47 @@ public class KJoinBehavior : KBehavior
                 // Its whole hierarchy goes back to layer 0 along with the move.
                 foreach(Transform transf in joinObj.gameObject.GetComponentsInChildren<Transform>(true))
                 {
-                    transf.gameObject.layer = 0;
+                    transf.gameObject.layer = KConstants.SceneDefaultLayer;
                 }
             }
         }
 
-        joinObj = JoinedToOBj;
-        if (JoinedToOBj != null)
+        joinObj = joinedToObj;
+        if (joinedToObj != null)
         {
-            gameObject.GetComponent<KSceneObject>().AllowNewDuplication = !true;
+            gameObject.GetComponent<KSceneObject>().AllowNewDuplication = false;
 
-            float result = transform.position.z;
+            float z = transform.position.z;
             // When the layers differ, the target is moved between the two cameras so it keeps its
             // screen spot, using this object's z.
-            if (JoinedToOBj.gameObject.layer != gameObject.layer) {
+            if (joinedToObj.gameObject.layer != gameObject.layer) {
                 Vector3 jTempPos;
-                if (JoinedToOBj.gameObject.layer == 8) {
-                    jTempPos = cameraObj.GetComponent<Camera>().WorldToScreenPoint(JoinedToOBj.transform.position);
+                if (joinedToObj.gameObject.layer == KConstants.SceneUILayer) {
+                    jTempPos = cameraObj.GetComponent<Camera>().WorldToScreenPoint(joinedToObj.transform.position);
                     jTempPos = UnityEngine.Camera.main.ScreenToWorldPoint(jTempPos);
-                    jTempPos.z = result;
+                    jTempPos.z = z;
                 } else {
-                    jTempPos = UnityEngine.Camera.main.WorldToScreenPoint(JoinedToOBj.transform.position);
+                    jTempPos = UnityEngine.Camera.main.WorldToScreenPoint(joinedToObj.transform.position);
                     jTempPos = cameraObj.GetComponent<Camera>().ScreenToWorldPoint(jTempPos);
-                    jTempPos.z = result;
+                    jTempPos.z = z;
                 }
-                JoinedToOBj.transform.position = jTempPos;
+                joinedToObj.transform.position = jTempPos;
             }
 
-            JoinedToOBj.gameObject.transform.parent = gameObject.transform;
+            joinedToObj.gameObject.transform.parent = gameObject.transform;
 
             // set/remove some stuff (kind of a hack)
-            if (JoinedToOBj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Position").value != null)
+            if (joinedToObj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Position").value != null)
             {
-                JoinedToOBj.gameObject.transform.localScale = (Vector3)JoinedToOBj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Scale").value;
-                Vector3 pos = (Vector3)JoinedToOBj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Position").value;
+                joinedToObj.gameObject.transform.localScale = (Vector3)joinedToObj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Scale").value;
+                Vector3 pos = (Vector3)joinedToObj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Position").value;
                 pos.x *= 10;
                 pos.y *= 10;
-                JoinedToOBj.gameObject.transform.position = pos;
-                JoinedToOBj.gameObject.transform.eulerAngles = new Vector3(0f, 0f, (float)JoinedToOBj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Rotation").value);
+                joinedToObj.gameObject.transform.position = pos;
+                joinedToObj.gameObject.transform.eulerAngles = new Vector3(0f, 0f, (float)joinedToObj.gameObject.GetComponent<KBaseBehavior>().GetProperty("Rotation").value);
             }
 
-            Transform laserSprite = JoinedToOBj.transform.Find("Sprite");
+            Transform laserSprite = joinedToObj.transform.Find("Sprite");
             if (laserSprite != null) {
                 Transform rotation = laserSprite.Find("Rotation");
                 if (rotation != null) {
@@ -108,7 +108,7 @@ public class KJoinBehavior : KBehavior
                 }
             }
 
-            KBaseEnviromentManager.GetInstance().RenameObjects(this, behaviorName, JoinedToOBj, behaviorRunning);
+            KBaseEnviromentManager.GetInstance().RenameObjects(this, behaviorName, joinedToObj, behaviorRunning);
         }
     }
 
@@ -134,10 +134,10 @@ public class KJoinBehavior : KBehavior
 
     public void UnJoin()
     {
-        KObject JoinedToOBj = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
-        if (JoinedToOBj != null)
+        KObject joinedToObj = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
+        if (joinedToObj != null)
         {
-            Physics2D.IgnoreCollision(GetComponent<Collider2D>(), JoinedToOBj.GetComponent<Collider2D>(), false);
+            Physics2D.IgnoreCollision(GetComponent<Collider2D>(), joinedToObj.GetComponent<Collider2D>(), false);
         }
         SetProperty("Join To", null);
     }

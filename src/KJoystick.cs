@@ -48,11 +48,11 @@ public class KJoystick : VCAnalogJoystickBase {
       // Keeps the moving part's local z so that only x and y follow the touch; each part keeps its
       // own world z.
       float z = movingPart.transform.localPosition.z;
-      Vector3 zero = _touchOrigin;
-      zero.z = basePart.transform.position.z;
-      basePart.transform.position = zero;
-      zero.z = movingPart.transform.position.z;
-      movingPart.transform.position = zero;
+      Vector3 touchPosition = _touchOrigin;
+      touchPosition.z = basePart.transform.position.z;
+      basePart.transform.position = touchPosition;
+      touchPosition.z = movingPart.transform.position.z;
+      movingPart.transform.position = touchPosition;
       _movingPartOrigin.Set(movingPart.transform.localPosition.x, movingPart.transform.localPosition.y, z);
     }
   }

@@ -33,7 +33,7 @@ public class KPhysicsBehavior : KBehavior
 
     #region Setup
 
-    Rigidbody2D rigibody;
+    Rigidbody2D rigidbody2d;
     /// <summary>
     /// Registers the editable properties, actions and conditions, then caches the Rigidbody2D used
     /// by every later step.
@@ -98,11 +98,11 @@ public class KPhysicsBehavior : KBehavior
         Dictionary<string, object> forceOptionalParams = new Dictionary<string, object>();
         forceOptionalParams.Add("units", "N");
 
-        Dictionary<string, object> masguagedSliderOptionalParams = new Dictionary<string, object>();
-        masguagedSliderOptionalParams.Add("lowerBound", -10.0f);
-        masguagedSliderOptionalParams.Add("upperBound", 10.0f);
-        masguagedSliderOptionalParams.Add("stepSize", 1.0f);
-        masguagedSliderOptionalParams.Add("units", "kg");
+        Dictionary<string, object> changeMassSliderOptionalParams = new Dictionary<string, object>();
+        changeMassSliderOptionalParams.Add("lowerBound", -10.0f);
+        changeMassSliderOptionalParams.Add("upperBound", 10.0f);
+        changeMassSliderOptionalParams.Add("stepSize", 1.0f);
+        changeMassSliderOptionalParams.Add("units", "kg");
 
         Dictionary<string, object> changeSliderOptionalParams = new Dictionary<string, object>();
         changeSliderOptionalParams.Add("lowerBound", -3.0f);
@@ -116,7 +116,7 @@ public class KPhysicsBehavior : KBehavior
 
         AddAction("SetAngularDrag", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_angular_drag", null, angularDragOptionalParams));
 
-        AddAction("ChangeMass", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_mass", null, masguagedSliderOptionalParams));
+        AddAction("ChangeMass", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_mass", null, changeMassSliderOptionalParams));
 
         AddAction("ChangeDrag", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_drag", null, changeSliderOptionalParams));
 
@@ -172,9 +172,9 @@ public class KPhysicsBehavior : KBehavior
             }
         }
 
-        // This assumes a Rigidbody2D is already on the object; every later use of rigibody depends
+        // This assumes a Rigidbody2D is already on the object; every later use of rigidbody2d depends
         // on it.
-        rigibody = this.GetComponent<Rigidbody2D>();
+        rigidbody2d = this.GetComponent<Rigidbody2D>();
     }
     //===========================================
     //////////Initialization
@@ -185,20 +185,20 @@ public class KPhysicsBehavior : KBehavior
         // lock position are captured at this moment too.
         if (behaviorRunning)
         {
-            rigibody.mass = GetMass();
+            rigidbody2d.mass = GetMass();
             // The value is parsed from its text form, so it works whether it was stored as a float
             // or as a string.
-            rigibody.drag = float.Parse(GetProperty("Drag").value.ToString());
-            rigibody.angularDrag = float.Parse(GetProperty("Angular Drag").value.ToString());
-            rigibody.freezeRotation = (bool)GetProperty("Lock Rotation").value;
+            rigidbody2d.drag = float.Parse(GetProperty("Drag").value.ToString());
+            rigidbody2d.angularDrag = float.Parse(GetProperty("Angular Drag").value.ToString());
+            rigidbody2d.freezeRotation = (bool)GetProperty("Lock Rotation").value;
 
             if ((bool)GetProperty("Gravity").value)
             {
-                rigibody.gravityScale = 1f;
+                rigidbody2d.gravityScale = 1f;
             }
             else
             {
-                rigibody.gravityScale = 0f;
+                rigidbody2d.gravityScale = 0f;
             }
 
             lock_x_pos = (bool)GetProperty("Lock X Position").value;
@@ -229,22 +229,22 @@ public class KPhysicsBehavior : KBehavior
         switch (propertyName)
         {
             case "Mass":
-                rigibody.mass = GetMass();
+                rigidbody2d.mass = GetMass();
                 break;
             case "Drag":
-                rigibody.drag = float.Parse(GetProperty("Drag").value.ToString());
+                rigidbody2d.drag = float.Parse(GetProperty("Drag").value.ToString());
                 break;
             case "Angular Drag":
-                rigibody.angularDrag = float.Parse(GetProperty("Angular Drag").value.ToString());
+                rigidbody2d.angularDrag = float.Parse(GetProperty("Angular Drag").value.ToString());
                 break;
             case "Gravity":
                 if ((bool)GetProperty("Gravity").value)
                 {
-                    rigibody.gravityScale = 1f;
+                    rigidbody2d.gravityScale = 1f;
                 }
                 else
                 {
-                    rigibody.gravityScale = 0f;
+                    rigidbody2d.gravityScale = 0f;
                 }
                 break;
             default:
@@ -261,8 +261,6 @@ public class KPhysicsBehavior : KBehavior
     {
         if (!behaviorRunning)
             return;
-
-        Vector2 curPos = transform.position;
 
         //Force Up
         if (applyForceUp != 0.0f)
@@ -333,21 +331,21 @@ public class KPhysicsBehavior : KBehavior
 
         // Constraints are rebuilt from scratch each step so that a cleared lock is actually
         // released. The lock flags are combined with OR.
-        rigibody.constraints = RigidbodyConstraints2D.None;
+        rigidbody2d.constraints = RigidbodyConstraints2D.None;
 
         if (lock_x_pos)
         {
-            rigibody.constraints = rigibody.constraints | RigidbodyConstraints2D.FreezePositionX;
+            rigidbody2d.constraints = rigidbody2d.constraints | RigidbodyConstraints2D.FreezePositionX;
         }
 
         if (lock_y_pos)
         {
-            rigibody.constraints = rigibody.constraints | RigidbodyConstraints2D.FreezePositionY;
+            rigidbody2d.constraints = rigidbody2d.constraints | RigidbodyConstraints2D.FreezePositionY;
         }
 
         if (lock_rot)
         {
-            rigibody.constraints = rigibody.constraints | RigidbodyConstraints2D.FreezeRotation;
+            rigidbody2d.constraints = rigidbody2d.constraints | RigidbodyConstraints2D.FreezeRotation;
         }
     }
 
@@ -497,8 +495,8 @@ public class KPhysicsBehavior : KBehavior
 
     public void ResetVelocity()
     {
-        rigibody.velocity = Vector2.zero;
-        rigibody.angularVelocity = 0;
+        rigidbody2d.velocity = Vector2.zero;
+        rigidbody2d.angularVelocity = 0;
     }
 
 

@@ -27,7 +27,7 @@ public class KRecorderBehavior : KBehavior {
 
 	private Vector3 lastPosition;
 
-	private bool tempRecordToggle;
+	private bool wasRecording;
 
 	//positions run from - 0 to the distance moved
 	private List<Vector3> positions;
@@ -56,13 +56,13 @@ public class KRecorderBehavior : KBehavior {
 
 		AddCategoryIcon (behaviorClassName, "Behaviors/b_join.png");
 
-		Dictionary<string,object> jointTypeOptions = new Dictionary<string,object>();
-		jointTypeOptions.Add ("listMembers",new string[]{ "Relative","Absolute", "Relative Continuous"});
+		Dictionary<string,object> startPositionTypeOptions = new Dictionary<string,object>();
+		startPositionTypeOptions.Add ("listMembers",new string[]{ "Relative","Absolute", "Relative Continuous"});
 
 		Dictionary<string,object> endActionOptions = new Dictionary<string,object>();
 		endActionOptions.Add ("listMembers", new string[]{ "Loop", "Stop" });
 
-		AddProperty ("StartPositionType", new KProperty ( KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_start_pos", "Absolute",jointTypeOptions));
+		AddProperty ("StartPositionType", new KProperty ( KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_start_pos", "Absolute",startPositionTypeOptions));
 		AddProperty ("EndActionType", new KProperty ( KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_end_act", "Loop",endActionOptions));
 
 		Dictionary<string,object> joinSelection = new Dictionary<string,object>();
@@ -83,13 +83,13 @@ public class KRecorderBehavior : KBehavior {
 		AddProperty ("Path", new KProperty (KProperty.KPropertyGUI.Text, behaviorName, "lbl_dsp_path",null));
 		GetProperty("Path").showInInspector = false;
 
-		Dictionary<string,object> sliderOptions2 = new Dictionary<string,object>();
-		sliderOptions2.Add ("lowerBound", 0.01f);
-		sliderOptions2.Add ("upperBound", 0.1f);
-		sliderOptions2.Add ("stepSize", 0.01f);
-		sliderOptions2.Add ("units","m");
+		Dictionary<string,object> pathWidthOptions = new Dictionary<string,object>();
+		pathWidthOptions.Add ("lowerBound", 0.01f);
+		pathWidthOptions.Add ("upperBound", 0.1f);
+		pathWidthOptions.Add ("stepSize", 0.01f);
+		pathWidthOptions.Add ("units","m");
 
-		AddProperty ("PathWidth", new KProperty (KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_path_width",0.01f,sliderOptions2));
+		AddProperty ("PathWidth", new KProperty (KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_path_width",0.01f,pathWidthOptions));
 		AddProperty ("PathColor", new KProperty(KProperty.KPropertyGUI.Color, behaviorName, "lbl_dsp_color",Color.blue));
 
 	}
@@ -179,7 +179,7 @@ public class KRecorderBehavior : KBehavior {
 				return;
 			}
 
-			float speed = 1f;
+			float segmentLength = 1f;
 
 			Vector3 forwardLine = Vector3.one;
 
@@ -196,11 +196,11 @@ public class KRecorderBehavior : KBehavior {
 
 			}
 
-			speed = forwardLine.magnitude;
+			segmentLength = forwardLine.magnitude;
 
 			// Progress is normalised by segment length, so a constant Speed covers equal distance
 			// per step. E.g. a 0.5 m segment at speed 1 with a 0.02 s step gains 0.4.
-			waypointRatio += Time.deltaTime * (float)GetProperty ("Speed").value / speed * 10;
+			waypointRatio += Time.deltaTime * (float)GetProperty ("Speed").value / segmentLength * 10;
 
 			// Loops so a large step can cross several short segments in one frame.
 			while (waypointRatio > 1) {
@@ -268,9 +268,9 @@ public class KRecorderBehavior : KBehavior {
 		}
 
 		if ((bool)GetProperty ("RecordMovement").value) {
-			if (!tempRecordToggle) {
+			if (!wasRecording) {
 				lastPosition = transform.position;
-				tempRecordToggle = true;
+				wasRecording = true;
 				// The first recorded frame starts a fresh list, replacing any previous path.
 				positions = new List<Vector3> ();
 				lastPosition = transform.position;
@@ -288,8 +288,8 @@ public class KRecorderBehavior : KBehavior {
 			}
 
 		}else{
-			if (tempRecordToggle) {
-				tempRecordToggle = false;
+			if (wasRecording) {
+				wasRecording = false;
 				DrawLine ();
 				SetProperty ("Path", EncodePath (positions));
 			}

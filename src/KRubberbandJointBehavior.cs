@@ -60,17 +60,17 @@ public class KRubberbandJointBehavior : KBehavior {
     AddAction("SetElasticity", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_elasticity", 0.01f, DictAttrsElasticity));
 
     // These bounds apply to the path width slider, not to collision.
-    Dictionary<string, object> DictAttrsCollide = new Dictionary<string, object>();
-    DictAttrsCollide.Add("lowerBound", 0.01f);
-    DictAttrsCollide.Add("upperBound", 0.1f);
-    DictAttrsCollide.Add("stepSize", .01f);
-    DictAttrsCollide.Add("units", "m");
+    Dictionary<string, object> DictAttrsPathWidth = new Dictionary<string, object>();
+    DictAttrsPathWidth.Add("lowerBound", 0.01f);
+    DictAttrsPathWidth.Add("upperBound", 0.1f);
+    DictAttrsPathWidth.Add("stepSize", .01f);
+    DictAttrsPathWidth.Add("units", "m");
     AddProperty("CollideConnected", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_collide_connected", false));
     AddAction("SetCollideConnected", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_set_collide_connected"));
 
 	  AddProperty("ShowPathPlay", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_show_joint", true));
 	  AddProperty("DynamicWidth", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_dyn_width", true));
-	  AddProperty("PathWidth", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_join_width", 0.01f, DictAttrsCollide));
+	  AddProperty("PathWidth", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_join_width", 0.01f, DictAttrsPathWidth));
 
 	  Color defaultLineColor = new Color();
 	  defaultLineColor.r = .40784314f;
@@ -86,7 +86,7 @@ public class KRubberbandJointBehavior : KBehavior {
 	/// again for editing.
 	/// </summary>
 	protected override void RuntimeToggledLogic() {
-		if (behaviorRunning == true) {
+		if (behaviorRunning) {
 		  if ((bool) GetProperty("ShowPathPlay").value && joint != null) {
   			lineRenderer.enabled = true;
   		  Vector3 vDistance = transform.position - joint.connectedBody.transform.position;

@@ -144,7 +144,7 @@ public class KStayInFrameBehavior : KBehavior
 	/// Clamps the screen point inside the frame shrunk by Padding on all sides, then changes the
 	/// Rigidbody2D velocity according to the reaction.
 	/// </summary>
-	private void UpdatePostion(string reaction)
+	private void UpdatePosition(string reaction)
 	{
         float padding = (float)GetProperty("Padding").value;
         bool changed = false;
@@ -230,15 +230,15 @@ public class KStayInFrameBehavior : KBehavior
 
 		// Any value other than "Wrap Around" goes to the clamp path, which treats it as Reflect
 		// unless it is "Stop" or "Collide".
-		string isReact  = (string)GetProperty ("Reaction").value;
+		string reaction  = (string)GetProperty ("Reaction").value;
 
-		if (isReact.Equals ("Wrap Around")) 
+		if (reaction.Equals ("Wrap Around")) 
         {
 			WrapObject ();
 		}
         else
         {
-			UpdatePostion (isReact);
+			UpdatePosition (reaction);
 		}
 	}
 

@@ -166,7 +166,7 @@ public class KStrutBehavior : KBehavior
 
 			// Outside play only the line visibility changes; the offsets are captured when the
 			// join happens in play.
-			if (behaviorRunning == false) {
+			if (!behaviorRunning) {
 				return;
 			}
 
@@ -213,7 +213,7 @@ public class KStrutBehavior : KBehavior
 		// Removes the holder's line and any LineRenderer on this object itself, then unjoins so
 		// collisions are restored.
 		Destroy (gameObject.GetComponent<LineRenderer>());
-		Destroy (lineRendererHolder.gameObject);
+		Destroy (lineRendererHolder);
 
 		UnJoin();
 		gameObject.GetComponent<KSceneObject> ().AllowNewDuplication = true;

@@ -68,10 +68,10 @@ public class KSystemBehavior : KBehavior {
 		propBackgroundImageUUID.showInInspector = false; 
 		AddProperty ("BackgroundImageUUID", propBackgroundImageUUID); 
 		 
-		Dictionary<string, object> myDict = new Dictionary<string, object>();
+		Dictionary<string, object> orientationDict = new Dictionary<string, object>();
 		string[] options = {"Portrait", "Landscape"};
-		myDict.Add("listMembers", options);
-		AddProperty ("Orientation", new KProperty (KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_orientation", "Landscape", myDict)); 
+		orientationDict.Add("listMembers", options);
+		AddProperty ("Orientation", new KProperty (KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_orientation", "Landscape", orientationDict)); 
 		 
 		AddProperty("Aspect", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_aspect", false)); 
 
@@ -168,8 +168,8 @@ public class KSystemBehavior : KBehavior {
 				} 
 			break; 
 		case "Orientation": 
-			string dir = (string)GetProperty("Orientation").value; 
-			environmentManager.SetBackgroundOrientation(dir, behaviorRunning); 
+			string orientation = (string)GetProperty("Orientation").value; 
+			environmentManager.SetBackgroundOrientation(orientation, behaviorRunning); 
 			break; 
 		case "Aspect": 
 			// Changing aspect reloads the background, presumably because its fit depends on the
@@ -203,7 +203,7 @@ public class KSystemBehavior : KBehavior {
 	/// true about once every 2 seconds plus a frame.
 	/// </summary>
 	protected IEnumerator SetTimerRepeat(float time) { 
-		while (behaviorRunning == true) { 
+		while (behaviorRunning) { 
 			timerRepeat[time] = true; 
 			yield return null; 
 			timerRepeat[time] = false; 

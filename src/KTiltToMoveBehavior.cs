@@ -120,15 +120,15 @@ public class KTiltToMoveBehavior : KBehavior
 
 		if (((string)GetProperty("Device Orientation").value).Equals("Facing up"))
 		{
-			Vector3 accelerationX = Input.acceleration;
-			translateVector = new Vector3(accelerationX.x, accelerationX.y, 0f);
+			Vector3 acceleration = Input.acceleration;
+			translateVector = new Vector3(acceleration.x, acceleration.y, 0f);
 		}
 		else
 		{
-			Vector3 accelerationX = Input.acceleration - accelerometerOffsetVector;
+			Vector3 acceleration = Input.acceleration - accelerometerOffsetVector;
 			// Held tilted toward the user, forward/back tilt appears on z, so negated z drives
 			// screen up/down.
-			translateVector = new Vector3(accelerationX.x, -accelerationX.z, 0f);
+			translateVector = new Vector3(acceleration.x, -acceleration.z, 0f);
 		}
 
 		translateVector.x = Mathf.Abs(translateVector.x) > deadZone.x ? translateVector.x : 0f;
