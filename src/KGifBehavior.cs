@@ -28,8 +28,8 @@ public class KGifBehavior : KBehavior {
         if (Application.isPlaying) {
             // Both this component's and its game object's GC generations are recorded, and only
             // while playing.
-            GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.GenerationsGifs.Add(GC.GetGeneration(this));
-            GlobalSingletonBehaviour<GalnoVo.RBGifGlobalController>.I.GenerationsGifs.Add(GC.GetGeneration(gameObject));
+            GalnoVo.RBGifGlobalController.I.GenerationsGifs.Add(GC.GetGeneration(this));
+            GalnoVo.RBGifGlobalController.I.GenerationsGifs.Add(GC.GetGeneration(gameObject));
         }
         behaviorName = "Gif";
         attributeMask = BehaviorAttribute.ObjectBase;
@@ -123,19 +123,19 @@ public class KGifBehavior : KBehavior {
 		#endregion
         // These bounds (-10 to 10, step 0.1) belong to the ChangeOpacity action, a delta, not to
         // the Opacity property.
-        Dictionary<string, object> opacity_params2 = new Dictionary<string, object>();
+        Dictionary<string, object> change_opacity_params = new Dictionary<string, object>();
 
-        opacity_params2.Add("lowerBound", -10f);
-        opacity_params2.Add("upperBound", 10f);
-        opacity_params2.Add("stepSize", 0.1f);
-        opacity_params2.Add("units", "a");
+        change_opacity_params.Add("lowerBound", -10f);
+        change_opacity_params.Add("upperBound", 10f);
+        change_opacity_params.Add("stepSize", 0.1f);
+        change_opacity_params.Add("units", "a");
 
         AddProperty("Flipped Horizontally", new KProperty(KProperty.KPropertyGUI.Bool, "Appearance", "lbl_dsp_flip_horiz", false));
         AddAction("SetFlippedHorizontally", new KProperty(KProperty.KPropertyGUI.Bool, "Appearance", "lbl_dsp_set_flip_horiz", false));
         AddProperty("Flipped Vertically", new KProperty(KProperty.KPropertyGUI.Bool, "Appearance", "lbl_dsp_flip_vert", false));
         AddAction("SetFlippedVertically", new KProperty(KProperty.KPropertyGUI.Bool, "Appearance", "lbl_dsp_set_flip_vert", false));
         AddAction("SetOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_set_opacity", 100.0f));
-        AddAction("ChangeOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_change_opacity", 1.0f, opacity_params2));
+        AddAction("ChangeOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_change_opacity", 1.0f, change_opacity_params));
         AddProperty("Color", new KProperty(KProperty.KPropertyGUI.Color, "Appearance", "lbl_dsp_color", Color.white));
         AddAction("SetColor", new KProperty(KProperty.KPropertyGUI.Color, "Appearance", "lbl_dsp_set_color", Color.white));
         AddProperty("Image Orientation", new KProperty(KProperty.KPropertyGUI.Angle, "Appearance", "lbl_dsp_image_orient", 0.0f));
@@ -164,23 +164,23 @@ public class KGifBehavior : KBehavior {
 
         AddProperty("Active", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_active", true));
         // These bounds (-2 to 2) are for the ChangeMultiplierAnimationSpeed delta.
-        Dictionary<string, object> opacity_params3 = new Dictionary<string, object>();
+        Dictionary<string, object> change_speed_params = new Dictionary<string, object>();
 
-        opacity_params3.Add("lowerBound", -2f);
-        opacity_params3.Add("upperBound", 2f);
-        opacity_params3.Add("stepSize", 0.1f);
-        opacity_params3.Add("units", "x");
+        change_speed_params.Add("lowerBound", -2f);
+        change_speed_params.Add("upperBound", 2f);
+        change_speed_params.Add("stepSize", 0.1f);
+        change_speed_params.Add("units", "x");
 
-        Dictionary<string, object> multiplierAnimationSpeedParams2 = new Dictionary<string, object>();
-        multiplierAnimationSpeedParams2.Add("lowerBound", 0.0f);
-        multiplierAnimationSpeedParams2.Add("upperBound", 100.0f);
-        multiplierAnimationSpeedParams2.Add("stepSize", 1f);
+        Dictionary<string, object> frameParams = new Dictionary<string, object>();
+        frameParams.Add("lowerBound", 0.0f);
+        frameParams.Add("upperBound", 100.0f);
+        frameParams.Add("stepSize", 1f);
         AddAction("SetMultiplierAnimationSpeed", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_multiplier_anim_speed", 1.0f, multiplierAnimationSpeedParams));
-        AddAction("ChangeMultiplierAnimationSpeed", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_multiplier_anim_speed", 0.0f, opacity_params3));
+        AddAction("ChangeMultiplierAnimationSpeed", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_multiplier_anim_speed", 0.0f, change_speed_params));
         AddAction("SetActive", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_set_active", true));
         AddAction("SetLoop", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_set_loop", true));
         // SetFrame uses a 0 to 100 slider with step 1.
-        AddAction("SetFrame", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_frame", 0f, multiplierAnimationSpeedParams2));
+        AddAction("SetFrame", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_frame", 0f, frameParams));
         AddCondition("IsPlaying", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_is_playing", null));
     }
 	protected override void RuntimeToggledLogic()
@@ -364,21 +364,21 @@ public class KGifBehavior : KBehavior {
             case "Flipped Horizontally": //Horizontal scale pivot
                 // Only the sign of the scale changes, so the flip keeps the pivot; the collider is
                 // rebuilt to match.
-                Vector2 k = (Vector2)spriteGameObject.transform.localScale;
+                Vector2 horizontalFlip = (Vector2)spriteGameObject.transform.localScale;
                 if ((bool)GetProperty("Flipped Horizontally").value)
-                    k.x = -1;
+                    horizontalFlip.x = -1;
                 else
-                    k.x = 1;
-                spriteGameObject.transform.localScale = k;
+                    horizontalFlip.x = 1;
+                spriteGameObject.transform.localScale = horizontalFlip;
                 UpdateCollider();
                 break;
             case "Flipped Vertically": //Vertical scale pivot
-                Vector2 m = (Vector2)spriteGameObject.transform.localScale;
+                Vector2 verticalFlip = (Vector2)spriteGameObject.transform.localScale;
                 if ((bool)GetProperty("Flipped Vertically").value)
-                    m.y = -1;
+                    verticalFlip.y = -1;
                 else
-                    m.y = 1;
-                spriteGameObject.transform.localScale = m;
+                    verticalFlip.y = 1;
+                spriteGameObject.transform.localScale = verticalFlip;
                 UpdateCollider();
                 break;
             case "Image Orientation":
@@ -407,7 +407,7 @@ public class KGifBehavior : KBehavior {
 		{
 			return;
 		}
-		Collider2D oldCollider = (GetComponent<Collider2D>() == null) ? GetComponent<Collider2D>() : GetComponent<Collider2D>();
+		Collider2D oldCollider = GetComponent<Collider2D>();
         // The old collider's enabled state, trigger flag and material carry over to the new one.
         bool enabled = oldCollider.enabled;
         bool isTrigger = oldCollider.isTrigger;
@@ -496,7 +496,7 @@ public class KGifBehavior : KBehavior {
     public void ChangeOpacity(float a)
 	{
         // The result is clamped to the Opacity bounds of 0..100, for example 95 + 10 gives 100.
-        SetProperty("Opacity", (float)Mathf.Clamp(((float)GetProperty("Opacity").value + a), (float)GetProperty("Opacity").GetOptionalParameter("lowerBound"),(float)GetProperty("Opacity").GetOptionalParameter("upperBound")));
+        SetProperty("Opacity", Mathf.Clamp(((float)GetProperty("Opacity").value + a), (float)GetProperty("Opacity").GetOptionalParameter("lowerBound"),(float)GetProperty("Opacity").GetOptionalParameter("upperBound")));
 	}
     public void SetColor(Color c)
     {

@@ -129,7 +129,7 @@ using UnityEngine;
                 if( group != null ) {
                     List<KObject> objects = group.groupObjects;
                     foreach ( KObject obj in objects ) {
-                        KParticleBaseBehavior behavior = (KParticleBaseBehavior) obj.gameObject.GetComponent( behaviorClassName ) as KParticleBaseBehavior;
+                        KParticleBaseBehavior behavior = (KParticleBaseBehavior) obj.gameObject.GetComponent( behaviorClassName );
                         if( behavior != null && (bool) behavior.GetProperty( "AddedByGroupOwner" ).value == true ) {
                             Destroy( behavior );
                         }

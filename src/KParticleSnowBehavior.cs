@@ -117,15 +117,15 @@ public class KParticleSnowBehavior : KParticleBaseBehavior
 				{
 					// The slider is read as a percentage of maxParticles; the default 50 gives 0.5
 					// * 300 = 150 particles per second.
-					float num = (float)GetProperty("Number Of Particles").value/100.0f;
-					num=num * maxParticles;
+					float rate = (float)GetProperty("Number Of Particles").value/100.0f;
+					rate=rate * maxParticles;
 					if (particlePrefab != null) 
 					{
 						ParticleSystem system = particlePrefab.GetComponent<ParticleSystem>();
 						// Here the particle system is used without a null check; a prefab without
 						// a root ParticleSystem would throw.
 						var emission = system.emission;
-						emission.rateOverTime = num;
+						emission.rateOverTime = rate;
 					}
 				}
 			}

@@ -50,7 +50,7 @@ public class KParticleSteamBehavior : KParticleBaseBehavior
 
         AddAction("SetDepthIndex", new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_set_depth", "unset"));
 
-        KObject kObject = ThisObject as KObject;
+        KObject kObject = ThisObject;
 
         Vector3 pos = Vector3.zero;
         if (kObject)

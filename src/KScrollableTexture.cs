@@ -34,7 +34,7 @@ public class KScrollableTexture : KBehavior
       speedProps.Add("stepSize", (float).01);
       speedProps.Add("units", "m/s");
 
-      AddProperty("Active", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_active", (bool)true));
+      AddProperty("Active", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_active", true));
       AddProperty("ScrollSpeed", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_scrolltexture_speed", (float)0, speedProps));
       AddProperty("ScrollDirection", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_scrolltexture_direction", (float)0, angleProps));
 

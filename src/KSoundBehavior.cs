@@ -103,12 +103,12 @@ public class KSoundBehavior : KBehavior
       changeVolumeSliders.Add("stepSize", (float)1);
 
       AddProperty("Volume", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_sound_volume", (float)100));
-      AddProperty("Loop", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_sound_loop", (bool)false));
+      AddProperty("Loop", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_sound_loop", false));
       AddProperty("Volume Group", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_volume_group", AudioData.Types.Sfx.ToString(), volumeGroupLists));
 
       AddAction("PlaySound", new KProperty(KProperty.KPropertyGUI.None, behaviorName, "lbl_dsp_play_sound", null));
       AddAction("StopSound", new KProperty(KProperty.KPropertyGUI.None, behaviorName, "lbl_dsp_stop_sound", null));
-      AddAction("SetLoop", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_set_loop", (bool)false));
+      AddAction("SetLoop", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_set_loop", false));
       AddAction("SetVolume", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_volume", (float)0, trackslider));
       AddAction("ChangeVolume", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_volume", (float)0, changeVolumeSliders));
       AddAction("ChangeVolumeOverTime", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_volume_over_time", (float)0, changeVolumeSliders));
@@ -282,7 +282,7 @@ public class KSoundBehavior : KBehavior
    public void ChangeVolumeOverTime(float f)
    {
       // Meant to be called every frame. With f = 30, the volume changes by about 30 per second.
-      float val = (float)(f * Time.deltaTime);
+      float val = f * Time.deltaTime;
       this.SetProperty("Volume", float.Parse(this.GetProperty("Volume").value.ToString()) + val);
    }
 

@@ -104,16 +104,16 @@ public class KSpriteBehavior : KBehavior
         opacityProp.border = KProperty.BorderType.Dotted;
         AddProperty("Opacity", opacityProp);
 
-        // Despite the name, these are the bounds for the ChangeOpacity delta, so one step moves
+        // These are the bounds for the ChangeOpacity delta, so one step moves
         // opacity by -10 to +10 points in steps of 0.1.
-        Dictionary<string, object> opacityParams2 = new Dictionary<string, object>();
-        opacityParams2.Add("lowerBound", -10f);
-        opacityParams2.Add("upperBound", 10f);
-        opacityParams2.Add("stepSize", 0.1f);
-        opacityParams2.Add("units", "a");
+        Dictionary<string, object> changeOpacityParams = new Dictionary<string, object>();
+        changeOpacityParams.Add("lowerBound", -10f);
+        changeOpacityParams.Add("upperBound", 10f);
+        changeOpacityParams.Add("stepSize", 0.1f);
+        changeOpacityParams.Add("units", "a");
 
         AddAction("SetOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_set_opacity", 100.0f));
-        AddAction("ChangeOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_change_opacity", 1f, opacityParams2));
+        AddAction("ChangeOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_change_opacity", 1f, changeOpacityParams));
         AddProperty("Color", new KProperty(KProperty.KPropertyGUI.Color, "Appearance", "lbl_dsp_color", Color.white));
         AddAction("SetColor", new KProperty(KProperty.KPropertyGUI.Color, "Appearance", "lbl_dsp_set_color", Color.white));
 
@@ -136,12 +136,12 @@ public class KSpriteBehavior : KBehavior
         AddProperty("Collider", new KProperty(KProperty.KPropertyGUI.List, "Appearance", "lbl_dsp_col", "Polygon", colliderParams));
 
         //here to fix an earlier saving issue from an older version of the app
-        int tmp;
+        int depthIndex;
         // Older saves may hold the depth as a numeric string; reparsing it and storing it back as
         // an int keeps the value while changing its stored type.
-        if (GetProperty("Depth Index") != null && int.TryParse(GetProperty("Depth Index").value.ToString(), out tmp))
+        if (GetProperty("Depth Index") != null && int.TryParse(GetProperty("Depth Index").value.ToString(), out depthIndex))
         {
-            SetProperty("Depth Index", tmp);
+            SetProperty("Depth Index", depthIndex);
         }
     }
 
