@@ -71,9 +71,9 @@ public class KButtonBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler
             // 0.005 world units, so the default 200 x 50 button spans 1 x 0.25.
             canvasObj.transform.localScale = Vector3.one * 0.5f;
             canvasObj.layer = LayerMask.NameToLayer("Default");
-            var canvasO = canvasObj.AddComponent<Canvas>();
-            canvasO.renderMode = RenderMode.WorldSpace;
-            canvasO.gameObject.AddComponent<AutoWorldCanvasSetter>();
+            var canvas = canvasObj.AddComponent<Canvas>();
+            canvas.renderMode = RenderMode.WorldSpace;
+            canvas.gameObject.AddComponent<AutoWorldCanvasSetter>();
             //set the canvas size
             canvasObj.GetComponent<RectTransform>().sizeDelta = Vector3.one;
 
@@ -112,15 +112,15 @@ public class KButtonBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler
         AddProperty("Font Size", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_font_size", 20));
         AddAction("SetFontSize", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_set_font_size", 20));
 
-        Dictionary<string, object> obj = new Dictionary<string, object>();
-        obj.Add("listMembers", AudioManager.I.SoundNames);
+        Dictionary<string, object> soundParameters = new Dictionary<string, object>();
+        soundParameters.Add("listMembers", AudioManager.I.SoundNames);
 
-        AddProperty("Touch Sound", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_touch_sound", "None", obj));
+        AddProperty("Touch Sound", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_touch_sound", "None", soundParameters));
 
         AddProperty("Size", new KProperty(KProperty.KPropertyGUI.Vector3, behaviorName, "lbl_dsp_size", new Vector3(200, 50, 0)));
         // Depth Index is hidden in the inspector and is changed through the SetDepthIndex action
         // instead.
-        KProperty prop = (new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_depth", 50));
+        KProperty prop = new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_depth", 50);
         prop.showInInspector = false;
         AddProperty("Depth Index", prop);
         AddAction("SetDepthIndex", new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_set_depth", 50));
@@ -131,7 +131,7 @@ public class KButtonBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler
         CreateLabelComponent();
 
         //ensure all children of the button are on the same layer as the button
-        foreach (Transform t in base.gameObject.GetComponentsInChildren<Transform>(true)) {
+        foreach (Transform t in gameObject.GetComponentsInChildren<Transform>(true)) {
             t.gameObject.layer = gameObject.layer;
         }
     }
@@ -188,8 +188,8 @@ public class KButtonBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler
                 label.text = text;
                 break;
             case "Button Color":
-                Color colorCHNG = (Color)GetProperty("Button Color").value;
-                sprite.color = colorCHNG;
+                Color buttonColor = (Color)GetProperty("Button Color").value;
+                sprite.color = buttonColor;
                 break;
             case "Text Color":
                 Color colorText = (Color)GetProperty("Text Color").value;
@@ -214,18 +214,18 @@ public class KButtonBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler
                 if (soundName == "None") {
                     this.sound = null;
                 } else {
-                    this.sound = (AudioClip)AudioManager.I.GetSoundByName(soundName);
+                    this.sound = AudioManager.I.GetSoundByName(soundName);
                 }
                 break;
 
             case "Size":
-                Vector3 sizeCHNG = (Vector3)GetProperty("Size").value;
-                sprite.GetComponent<RectTransform>().sizeDelta = new Vector2(sizeCHNG.x, sizeCHNG.y);
+                Vector3 size = (Vector3)GetProperty("Size").value;
+                sprite.GetComponent<RectTransform>().sizeDelta = new Vector2(size.x, size.y);
                 BoxCollider2D bc = this.gameObject.GetComponentInChildren<BoxCollider2D>();
                 // Only the first BoxCollider2D in the object or its children is used; like
                 // UpdateBounds, the 0.01 sprite and 0.5 canvas scales turn the Size into world units.
                 if (bc != null)
-                    bc.size = new Vector2(sizeCHNG.x, sizeCHNG.y) * 0.01f * 0.5f;
+                    bc.size = new Vector2(size.x, size.y) * 0.01f * 0.5f;
 
 
                 break;
@@ -241,10 +241,10 @@ public class KButtonBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler
                     sort = (sort > 100) ? 100 : sort;
                     sort = (sort < 0) ? 0 : sort;
 
-                    var lBeh = GetComponent<KBaseBehavior>();
+                    var baseBehavior = GetComponent<KBaseBehavior>();
 
-                    if (lBeh.GetProperty("Layer") != null) {
-                        var layer = (string)lBeh.GetProperty("Layer").value;
+                    if (baseBehavior.GetProperty("Layer") != null) {
+                        var layer = (string)baseBehavior.GetProperty("Layer").value;
 
                         if (layer.Equals("Background")) {
                             sort -= 1000;
@@ -341,8 +341,8 @@ public class KButtonBehavior : KBehavior, IPointerDownHandler, IPointerUpHandler
         }
     }
 
-    void PlaySound(AudioClip source){
-        AudioManager.I.Play(source);
+    void PlaySound(AudioClip clip){
+        AudioManager.I.Play(clip);
     }
 
     public void SetDepthIndex(string s){

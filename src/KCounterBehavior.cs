@@ -268,7 +268,7 @@ public class KCounterBehavior : KBehavior
                 // Layer 0 is set so the label does not inherit the prefab's layer. If the font
                 // size does not parse, fontSize is left at 0.
                 displayObj = Instantiate(Resources.Load("Editor Prefabs/Label")) as GameObject;
-                displayObj.layer = 0;
+                displayObj.layer = KConstants.SceneDefaultLayer;
                 displayObj.transform.SetParent(gameObject.transform);
                 float fontSize;
                 Single.TryParse(GetProperty("Font Size").value.ToString(), out fontSize);
@@ -306,8 +306,6 @@ public class KCounterBehavior : KBehavior
     {
         while (displayObj != null)
         {
-            Vector3 pos = gameObject.transform.position;
-
             displayObj.transform.eulerAngles = new Vector3(0, 0, 0);
 
             yield return null;

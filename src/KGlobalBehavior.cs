@@ -24,30 +24,30 @@ public abstract class KGlobalBehavior : KBehavior, ILeaderboardDataSource, ILink
 		
         attributeMask = BehaviorAttribute.MultipleAllowed;
         version = new int[] { 1, 0, 0 };
-        string[] type = {
+        string[] types = {
             "Number",
             "Time"
         };
         Dictionary<string, object> displayTypes = new Dictionary<string, object>();
 		
-        displayTypes.Add("listMembers",type);
-		string t = string.Empty;
+        displayTypes.Add("listMembers",types);
+		string defaultType = string.Empty;
 		// The Type default is chosen from the subclass name; Percent matches neither case and is
 		// set after base setup.
 		switch(BehaviorClassName)
 		{
 			case ("KGlobalNumberBehavior"):
-				t = type[0];
+				defaultType = types[0];
 				break;
 			case ("KGlobalTimeBehavior"):
-				t = type[1];
+				defaultType = types[1];
 				break;
 		}
 
         // valueParams is null for the Number type, so its fields have no bounds.
         AddProperty("DefaultValue",new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_def_val",0.0f,valueParams));
         AddProperty("CurrentValue", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_cur_val", 0.0f, valueParams));
-        AddProperty("Type", new KProperty(KProperty.KPropertyGUI.None, behaviorName, "lbl_dsp_type", t, displayTypes));
+        AddProperty("Type", new KProperty(KProperty.KPropertyGUI.None, behaviorName, "lbl_dsp_type", defaultType, displayTypes));
 
         AddCondition("LargerThan", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_larger",valueParams));
         AddCondition("SmallerThan", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_smaller",valueParams));

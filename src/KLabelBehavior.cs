@@ -73,9 +73,9 @@ public class KLabelBehavior : KBehavior
 		KProperty fontProperty = new KProperty(KProperty.KPropertyGUI.List,behaviorName,"lbl_dsp_font",FontManager.I.newfontsNames[0],fontParameter);
 		fontProperty.showInInspector = false;
 		AddProperty("Font",fontProperty);
-		KProperty fontACtionProperty = new KProperty(KProperty.KPropertyGUI.List,behaviorName,"lbl_dsp_set_font",FontManager.I.newfontsNames[0],fontParameter);
-		fontACtionProperty.showInInspector = false;
-        AddAction("SetFont",fontACtionProperty);
+		KProperty fontActionProperty = new KProperty(KProperty.KPropertyGUI.List,behaviorName,"lbl_dsp_set_font",FontManager.I.newfontsNames[0],fontParameter);
+		fontActionProperty.showInInspector = false;
+        AddAction("SetFont",fontActionProperty);
 
         AddProperty("Font Size",new KProperty(KProperty.KPropertyGUI.Number,behaviorName,"lbl_dsp_font_size",7));
         AddAction("SetFontSize",new KProperty(KProperty.KPropertyGUI.Number,behaviorName,"lbl_dsp_set_font_size",7));
@@ -199,11 +199,11 @@ public class KLabelBehavior : KBehavior
 					// Clamped to 0..100, e.g. 150 becomes 100 and -5 becomes 0.
 					index = index > 100 ? 100 : index;
 					index = index < 0 ? 0 : index;
-                    KBaseBehavior bBehavior = GetComponent<KBaseBehavior>();
+                    KBaseBehavior baseBehavior = GetComponent<KBaseBehavior>();
                     
-					if(bBehavior.GetProperty("Layer") != null)
+					if(baseBehavior.GetProperty("Layer") != null)
 					{
-                        string layer = (string)bBehavior.GetProperty("Layer").value;
+                        string layer = (string)baseBehavior.GetProperty("Layer").value;
                         if(layer.Equals("Background"))
 						{
 							// Background objects are shifted by -1000 so they sort below every
@@ -226,7 +226,7 @@ public class KLabelBehavior : KBehavior
     private void ApplyText(string text)
 	{
 		// for cursor call
-		text = text.TrimEnd(new char[]{char.Parse("|")});
+		text = text.TrimEnd('|');
         // for preview mode 
         if (!behaviorRunning && text == string.Empty)
         {
@@ -260,8 +260,7 @@ public class KLabelBehavior : KBehavior
 
     public string Text()
 	{
-		string text = (string) GetProperty("Text").value;
-		return text;
+		return (string) GetProperty("Text").value;
 	}
 
 	public bool TextEqualTo(string text)

@@ -50,7 +50,7 @@ public class KRSSBehavior : KBehavior {
 	  // wrapped by NextItem, so it stays within the list.
 	  if ( ((KObject) GetProperty("ItemTitle").value) != null && postItems != null) {
 		  KObject obj = (KObject)GetProperty("ItemTitle").value;
-      KLabelBehavior label = (KLabelBehavior)((Transform)obj.transform).gameObject.GetComponent("KLabelBehavior");
+      KLabelBehavior label = (KLabelBehavior)obj.transform.gameObject.GetComponent("KLabelBehavior");
   		if (postItems.Count > 0) {
 	      PostItem item = (PostItem) postItems[counter];
         label.SetText(item.title);
@@ -58,7 +58,7 @@ public class KRSSBehavior : KBehavior {
 	  }
 	  if ( ((KObject) GetProperty("ItemPost").value) != null && postItems != null) {
 		  KObject obj = (KObject)GetProperty("ItemPost").value;
-      KLabelBehavior label = (KLabelBehavior)((Transform)obj.transform).gameObject.GetComponent("KLabelBehavior");
+      KLabelBehavior label = (KLabelBehavior)obj.transform.gameObject.GetComponent("KLabelBehavior");
   		if (postItems.Count > 0) {
 	      PostItem item = (PostItem) postItems[counter];
         label.SetText(item.post);
@@ -78,16 +78,16 @@ public class KRSSBehavior : KBehavior {
 	}
 	
 	private string htmlUnescape(string vs) {
-    vs = System.Text.RegularExpressions.Regex.Replace(vs, "/&quot;/g", "'"+"");
-    vs = System.Text.RegularExpressions.Regex.Replace(vs, "/&#39;/g", "\""+"");
-    vs = System.Text.RegularExpressions.Regex.Replace(vs, "/&lt;/g", "<"+"");
-    vs = System.Text.RegularExpressions.Regex.Replace(vs, "/&gt;/g", ">"+"");
-    vs = System.Text.RegularExpressions.Regex.Replace(vs, "/&amp;/g", "&"+"");
+    vs = System.Text.RegularExpressions.Regex.Replace(vs, "/&quot;/g", "'");
+    vs = System.Text.RegularExpressions.Regex.Replace(vs, "/&#39;/g", "\"");
+    vs = System.Text.RegularExpressions.Regex.Replace(vs, "/&lt;/g", "<");
+    vs = System.Text.RegularExpressions.Regex.Replace(vs, "/&gt;/g", ">");
+    vs = System.Text.RegularExpressions.Regex.Replace(vs, "/&amp;/g", "&");
     return vs;
 	}
 	
 	protected override void RuntimeToggledLogic() {
-	  if (behaviorRunning == true) {
+	  if (behaviorRunning) {
       UpdateRSS("" + (string) GetProperty("URL").value);
     }
     else {
@@ -135,15 +135,14 @@ public class KRSSBehavior : KBehavior {
   /// replacing it, so "a&amp;#8217;b" becomes "ab". A "&amp;#" with no later ";" ends the scan and
   /// stays in place.
   /// </summary>
-  private string ScrapeLinks(string st) {
-    int hd = st.IndexOf("&#");
-    while (hd != -1) {
-      var sub = st.Substring(hd);
-      int hlen = sub.IndexOf(";");
-      if (hlen == -1) { break; }
-      var newst = st.Substring(0,hd)+""+st.Substring(hd+(hlen+1));
-      st = newst;
-        hd = st.IndexOf("&#");
+  private string StripCharacterReferences(string st) {
+    int refStart = st.IndexOf("&#");
+    while (refStart != -1) {
+      var sub = st.Substring(refStart);
+      int semicolonOffset = sub.IndexOf(";");
+      if (semicolonOffset == -1) { break; }
+      st = st.Substring(0,refStart)+st.Substring(refStart+(semicolonOffset+1));
+        refStart = st.IndexOf("&#");
     }
     return st;
   }
@@ -166,14 +165,14 @@ public class KRSSBehavior : KBehavior {
 
         switch (reader.NodeType) {
           case XmlNodeType.Element:
-            if (reader.Name.ToString() == "item") {
+            if (reader.Name == "item") {
                 // The title and then the description are found by name among the item's children;
                 // the description's text content is read and then stripped of character references.
                 reader.ReadToDescendant("title");
                 var title = reader.ReadInnerXml();
                 if (reader.Name != "description") { reader.ReadToNextSibling("description"); }
                 string post = reader.ReadElementContentAsString();
-                postItems.Add(new PostItem(title, ScrapeLinks(post)));
+                postItems.Add(new PostItem(title, StripCharacterReferences(post)));
               break;
             }
             break;

@@ -194,7 +194,6 @@ public class KScoreBarBehavior : KBehavior, ILeaderboardDataSource
 				}
 				else
 				{
-					var percent = Mathf.Abs((value - min) / (max - min));
 					var progressBar = progressBarObject.transform.GetChild(0).GetComponent<ProgressBar>();
 					// The bar is drawn from the range above the minimum, so a value of 7 between 5
 					// and 10 fills it 2/5.
@@ -212,8 +211,8 @@ public class KScoreBarBehavior : KBehavior, ILeaderboardDataSource
                 // Opacity runs from 0 to 100 and is scaled to alpha, so 50 gives 0.5. It is
                 // applied to both the fill colour and the canvas group.
                 color.a = opacity / 100;
-     			var barObject = progressBarObject.transform.GetChild(0).GetComponent<CanvasGroup>();
-				barObject.alpha = opacity / 100;
+     			var barCanvasGroup = progressBarObject.transform.GetChild(0).GetComponent<CanvasGroup>();
+				barCanvasGroup.alpha = opacity / 100;
 				var whiteBar = progressBarObject.transform.GetChild(0).GetChild(0).GetComponent<UnityEngine.UI.Image>();
 				whiteBar.color = color;
 				var bkgBar = progressBarObject.transform.GetChild(0).GetComponent<UnityEngine.UI.Image>();

@@ -50,9 +50,9 @@ public class KScoreLabelBehavior : KBehavior, ILeaderboardDataSource
 		AddProperty("Font Size", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_font_size", 7));
 		AddAction("SetFontSize", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_set_font_size", 7));
 
-		KProperty prop2 = new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_depth", 50);
-		prop2.showInInspector = false;
-		AddProperty("Depth Index", prop2);
+		KProperty depthIndexProperty = new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_depth", 50);
+		depthIndexProperty.showInInspector = false;
+		AddProperty("Depth Index", depthIndexProperty);
 		AddAction("SetDepthIndex", new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_set_depth", 50));
 
 		AddCondition("LessThan", new KProperty(KProperty.KPropertyGUI.Text, behaviorName, "lbl_dsp_ls"));
@@ -147,13 +147,13 @@ public class KScoreLabelBehavior : KBehavior, ILeaderboardDataSource
 				break;
 			case "Depth Index":
 
-				int newVal;
-				if (int.TryParse(GetProperty("Depth Index").value.ToString(), out newVal))
+				int depthIndex;
+				if (int.TryParse(GetProperty("Depth Index").value.ToString(), out depthIndex))
 				{
 					// Depth is clamped to 0 to 100 before the background offset is applied. For
 					// example, 150 becomes 100, and -5 becomes 0.
-					newVal = newVal > 100 ? 100 : newVal;
-					newVal = newVal < 0 ? 0 : newVal;
+					depthIndex = depthIndex > 100 ? 100 : depthIndex;
+					depthIndex = depthIndex < 0 ? 0 : depthIndex;
 
 					KBaseBehavior gameObjectBehavior = GetComponent<KBaseBehavior>();
 
@@ -164,12 +164,12 @@ public class KScoreLabelBehavior : KBehavior, ILeaderboardDataSource
 						{
 							// Background labels are moved 1000 below every other label, so a depth
 							// of 50 becomes -950 and is always drawn behind.
-							newVal -= 1000;
+							depthIndex -= 1000;
 						}
 					}
 
 					// then set the sorting layers.
-					textMeshPro.sortingOrder = newVal;
+					textMeshPro.sortingOrder = depthIndex;
 				}
 
 				break;

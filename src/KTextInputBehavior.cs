@@ -93,11 +93,11 @@ public class KTextInputBehavior : KBehavior
 	/// </summary>
 	void RefreshValue(string text) {
 
-		string prefix = text;
-		if (prefix.EndsWith ("|")) {
-			prefix = prefix.Substring (0, prefix.Length - 1);
+		string newValue = text;
+		if (newValue.EndsWith ("|")) {
+			newValue = newValue.Substring (0, newValue.Length - 1);
 		}
-		SetProperty ("Value", prefix); 
+		SetProperty ("Value", newValue); 
 	} 
 	 
 	protected override void RuntimeToggledLogic() { 
@@ -134,9 +134,9 @@ public class KTextInputBehavior : KBehavior
 				idx = idx > 100 ? 100 : idx; 
 				idx = idx < 0 ? 0 : idx; 
 				 
-				KBaseBehavior mommyConfig = GetComponent<KBaseBehavior>();	 
-				if (mommyConfig.GetProperty("Layer") != null) { 
-					string layer = (string)mommyConfig.GetProperty("Layer").value; 
+				KBaseBehavior baseBehavior = GetComponent<KBaseBehavior>();	 
+				if (baseBehavior.GetProperty("Layer") != null) { 
+					string layer = (string)baseBehavior.GetProperty("Layer").value; 
 					if (layer.Equals("Background")) { 
 						idx -= 1000; 
 					} 

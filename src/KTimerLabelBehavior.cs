@@ -54,13 +54,13 @@ public class KTimerLabelBehavior : KBehavior, ILeaderboardDataSource
 		AddAction("SetOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_set_opacity", 100.0f, opacitySlider));
 
 		// fonts
-		Dictionary<string, object> di = new Dictionary<string, object>() { { "listMembers", LocalSingletonBehaviour<GalnoVo.FontManager>.I.newfontsNames } };
+		Dictionary<string, object> fontList = new Dictionary<string, object>() { { "listMembers", GalnoVo.FontManager.I.newfontsNames } };
 
-		KProperty fontProp = new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_font", LocalSingletonBehaviour<GalnoVo.FontManager>.I.newfontsNames[0], di);
+		KProperty fontProp = new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_font", GalnoVo.FontManager.I.newfontsNames[0], fontList);
 		fontProp.showInInspector = false;
 		AddProperty("Font", fontProp);
 
-		KProperty fontAction = new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_set_font", LocalSingletonBehaviour<GalnoVo.FontManager>.I.newfontsNames[0], di);
+		KProperty fontAction = new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_set_font", GalnoVo.FontManager.I.newfontsNames[0], fontList);
 		fontAction.showInInspector = false;
 		AddAction("SetFont", fontAction);
 
@@ -90,7 +90,7 @@ public class KTimerLabelBehavior : KBehavior, ILeaderboardDataSource
 		if (textMeshPro == null)
 			textMeshPro = gameObject.AddComponent<TextMeshPro>();
 
-		textMeshPro.font = LocalSingletonBehaviour<GalnoVo.FontManager>.I.newfonts[0];
+		textMeshPro.font = GalnoVo.FontManager.I.newfonts[0];
 		textMeshPro.enableVertexGradient = true;
 		textMeshPro.richText = true;
 
@@ -128,12 +128,12 @@ public class KTimerLabelBehavior : KBehavior, ILeaderboardDataSource
 				// before parsing, and text that does not parse counts as 0.
 				if (GetProperty("Value").value.GetType() == typeof(string))
 				{
-					float _t;
+					float parsedValue;
 					string str = (string)GetProperty("Value").value;
 					str = str.TrimEnd('|');
-					if (float.TryParse(str, out _t))
+					if (float.TryParse(str, out parsedValue))
 					{
-						SetProperty("Value", _t);
+						SetProperty("Value", parsedValue);
 					}
 					else
 					{
@@ -185,10 +185,10 @@ public class KTimerLabelBehavior : KBehavior, ILeaderboardDataSource
 					depthIndex = depthIndex > 100 ? 100 : depthIndex;
 					depthIndex = depthIndex < 0 ? 0 : depthIndex;
 
-					KBaseBehavior n = GetComponent<KBaseBehavior>();
-					if (n.GetProperty("Layer") != null)
+					KBaseBehavior baseBehavior = GetComponent<KBaseBehavior>();
+					if (baseBehavior.GetProperty("Layer") != null)
 					{
-						string layer = (string)n.GetProperty("Layer").value;
+						string layer = (string)baseBehavior.GetProperty("Layer").value;
 						if (layer.Equals("Background"))
 						{
 							depthIndex -= 1000;
@@ -243,39 +243,39 @@ public class KTimerLabelBehavior : KBehavior, ILeaderboardDataSource
 	/// </summary>
 	public bool LessThan(string rightValueStr)
 	{
-		float _t;
-		if (float.TryParse(rightValueStr, out _t))
+		float rightValue;
+		if (float.TryParse(rightValueStr, out rightValue))
 		{
-			return (time < _t);
+			return (time < rightValue);
 		}
 		return false;
 	}
 	public bool GreaterThan(string rightValueStr)
 	{
-		float _t;
-		if (float.TryParse(rightValueStr, out _t))
+		float rightValue;
+		if (float.TryParse(rightValueStr, out rightValue))
 		{
-			return (time > _t);
+			return (time > rightValue);
 		}
 		return false;
 	}
 
 	public bool EqualTo(string rightValueStr)
 	{
-		float _t;
-		if (float.TryParse(rightValueStr, out _t))
+		float rightValue;
+		if (float.TryParse(rightValueStr, out rightValue))
 		{
 			// Exact float equality; a running timer will rarely hit a given value exactly.
-			return (time == _t);
+			return (time == rightValue);
 		}
 		return false;
 	}
 	public bool NotEqualTo(string rightValueStr)
 	{
-		float _t;
-		if (float.TryParse(rightValueStr, out _t))
+		float rightValue;
+		if (float.TryParse(rightValueStr, out rightValue))
 		{
-			return !(time == _t);
+			return time != rightValue;
 		}
 		return false;
 	}
